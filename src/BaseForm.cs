@@ -58,6 +58,13 @@ namespace PaymentLib
         /// </summary>
         RMB = 0,
         Other = 1,
+        CNY = RMB,
+        USD = 2,
+        USDollar = USD,
+        /// <summary>
+        /// 港币
+        /// </summary>
+        GANGB = 3,
     }
 
 
