@@ -487,6 +487,7 @@ namespace PaymentLib
             bi.MsgType = GetDicKey(BaseInfo.AppPram, "MsgType");
             bi.NotifyUrl = BaseInfo.FrontPayUri;
             bi.ReturnUrl = BaseInfo.FrontEndUrl;
+            bi.QRUrl = BaseInfo.SchUri;
             return new CScanBPay(bi);
         }
         /// <summary>
@@ -504,7 +505,9 @@ namespace PaymentLib
                 Tid = GetDicKey(info.AppPram, "Tid"),
                 Mid = GetDicKey(info.AppPram, "Mid"),
                 RequestTimeStamp = info.OrderTime,
-                Sign = GetDicKey(info.AppPram, "Sign")
+                Sign = GetDicKey(info.AppPram, "Sign"),
+                BillNo = info.OrderNumber,
+                BillDate = info.OrderTime
             };
             return cp.SchQR(qi);
         }
@@ -929,7 +932,10 @@ namespace PaymentLib
                 TxnSubType = "04",
                 SignMethod = "01",
                 OrderId = info.OrderNumber,
-                ChannelType = "07"
+                ChannelType = "07",
+                TxnAmt = info.Je.ToString(),
+                OrigOrdId = info.OrigQryId,
+                TxnTime = info.OrderTime
             };
             PaymentLib.UnionPayB2B.UnionB2BPay up = InitUnionPayB2B();
             return up.UnionRefoundB2B(unionRefoundInfoB2B);
@@ -1756,6 +1762,8 @@ namespace PaymentLib
                     case BankType.UnionPayB2B:
                         //银联B2B
                         return Union_PayB2B(info);
+                    case BankType.WTZPay:
+                        return WTZPay(info);
                     case BankType.AliPay:
                         return Ali_pay(info);
                     case BankType.AliPay2:
@@ -1821,6 +1829,10 @@ namespace PaymentLib
                         cb2n.BankType = BankType.UnionPay2015;
                         cb2n=Union_Refound2015(info);
                         return cb2n;
+                    case BankType.UnionPayB2B:
+                        CallBackInfo cbB2B = Union_RefoundB2B(info);
+                        cbB2B.BankType = BankType.UnionPayB2B;
+                        return cbB2B;
                     case BankType.AliPay:
                         CallBackInfo cbi_ali = new CallBackInfo();
                         cbi_ali.BankType = BankType.AliPay;
@@ -1893,6 +1905,22 @@ namespace PaymentLib
                     case BankType.UnionPay2015:
                         cbi = Union_sch2015(info);
                         cbi.BankType = BankType.UnionPay2015;
+                        break;
+                    case BankType.UnionPayB2B:
+                        cbi = Union_SchB2B(info);
+                        cbi.BankType = BankType.UnionPayB2B;
+                        break;
+                    case BankType.WTZPay:
+                        cbi = WTZSch(info);
+                        cbi.BankType = BankType.WTZPay;
+                        break;
+                    case BankType.CScanbB:
+                        cbi = SchQR(info);
+                        cbi.BankType = BankType.CScanbB;
+                        break;
+                    case BankType.CMBPay:
+                        cbi = CMBPay_sch(info);
+                        cbi.BankType = BankType.CMBPay;
                         break;
                     case BankType.AliPay:
                         cbi = Ali_sch(info);
@@ -1995,6 +2023,10 @@ namespace PaymentLib
                         //B2B银联 
                         PaymentLib.UnionPayB2B.UnionB2BPay upp = InitUnionPayB2B();
                         cbi = upp.UnionPay_GetPost(context);
+                        break;
+                    case BankType.WTZPay:
+                        PaymentLib.WTZPay.WTZPays wtz = InitWTZPay();
+                        cbi = wtz.WTZPay_GetPost(context);
                         break;
                     case BankType.AliPay:
                         PaymentLib.Ali.ALiPay ali = InitAliPay();
