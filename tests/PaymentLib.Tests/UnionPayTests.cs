@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using PaymentLib.Gateway;
+using PaymentLib.Union;
+using Xunit;
+
+namespace PaymentLib.Tests
+{
+    [Collection("Gateway")]
+    public class UnionPayTests
+    {
+        readonly GatewayFixture gateway;
+        public UnionPayTests(GatewayFixture gateway) { this.gateway = gateway; }
+
+        static string Key { get { return File.ReadAllText(GatewayFixture.Key("union_md5.key")).Trim(); } }
+        static string No() { return "U" + PayBase.GetRandom(12, true); }
+
+        PayBaseInfo Base(string key = null)
+        {
+            return new PayBaseInfo
+            {
+                BankType = BankType.UnionPay, MerId = "898000000000001", MerName = "Shop", Sign = key ?? Key, SignMethod = "MD5",
+                Charset = "UTF-8", FrontPayUri = gateway.Url + "/union/front", RefoundUri = gateway.Url + "/union/back",
+                SchUri = gateway.Url + "/union/query", FrontEndUrl = "http://shop/return", BackEndUrl = "http://shop/notify"
+            };
+        }
+
+        static PayInfo NewPay(string no, string ip = "10.1.2.3")
+        {
+            return new PayInfo { OrderNumber = no, OrderTime = DateTime.Now, Je = 1000, Ip = ip, SpName = "Book", TimeOut = TimeSpan.FromMinutes(30) };
+        }
+
+        /// <summary>A refund of je fen of the paid order qid (1500 fen, paid today).</summary>
+        static RefundInfo NewRefund(string no, string qid, int je)
+        {
+            RefundInfo r = new RefundInfo { OrderNumber = no, OrderNumber_Old = qid, OrderTime = DateTime.Now, Je = je, Ip = "10.1.2.3" };
+            r.AppPram["OrderAmount"] = "1500";
+            r.AppPram["OrigOrderTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            return r;
+        }
+
+        static string Notification(Dictionary<string, string> f)
+        {
+            f["signMethod"] = "MD5";
+            f["signature"] = GatewayServer.UnionSign(f, Key, Encoding.UTF8);
+            return string.Join("&", f.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
+        }
+
+        [Fact]
+        public void Pay_GivesTheSignedFormForTheFrontAddress()
+        {
+            string html = Pay(Base(), NewPay("P1"));
+            Assert.Contains("action=\"" + gateway.Url + "/union/front\"", html);
+            Dictionary<string, string> f = Regex.Matches(html, "name=\"(\\w+)\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
+            Assert.Equal("01", f["transType"]);
+            Assert.Equal("1000", f["orderAmount"]);
+            Assert.Equal(GatewayServer.UnionSign(f, Key, Encoding.UTF8), f["signature"]);
+        }
+
+        [Theory]
+        [InlineData("paid", SuccessType.Success, 1500)]
+        [InlineData("refunded", SuccessType.Success, 500)]
+        [InlineData("cancelled", SuccessType.Success, 1500)]
+        [InlineData("unknown", SuccessType.NotFound, 0)]
+        public void Sch_FallsBackFromPayToRefundToCancel(string state, SuccessType type, int amount)
+        {
+            string no = No(), asked = no;
+            if (state != "unknown") gateway.Orders.AddPaid(no, 1500);
+            if (state == "refunded" || state == "cancelled") Refund(Base(), NewRefund(asked = No(), "Q" + no, amount));
+            CallBackInfo cb = Sch(Base(), new SchInfo { OrderNumber = asked, OrderTime = DateTime.Now });
+            Assert.Equal(type, cb.Type);
+            Assert.Equal(amount, cb.OrderAmount);
+        }
+
+        [Theory]
+        [InlineData(500, "04")]
+        [InlineData(1500, "31")]
+        public void Refund_CancelsTheSameDaysFullAmountElseRefunds(int je, string transType)
+        {
+            string no = No(), r = No();
+            gateway.Orders.AddPaid(no, 1500);
+            CallBackInfo cb = Refund(Base(), NewRefund(r, "Q" + no, je));
+            Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal(je, cb.OrderAmount);
+            Assert.Equal(je, gateway.Orders.Find(no).Refunded);
+            UnionSchInfo usi = new UnionSchInfo { OrderNumber = r, OrderTime = DateTime.Now, TransType = transType };
+            Assert.Equal(SuccessType.Success, InitUnionPay(Base()).Union_Sch(usi).Type);
+        }
+
+        [Fact]
+        public void GetPost_ReadsTheSignedNotification()
+        {
+            string body = Notification(new Dictionary<string, string> { { "respCode", "00" }, { "respMsg", "成功 ok" }, { "orderNumber", "N1" },
+                { "orderAmount", "1200" }, { "orderCurrency", "156" }, { "qid", "QN1" }, { "respTime", "20261218101500" } });
+            CallBackInfo cb = GetPost(Base(), Web.Post(body, Encoding.UTF8));
+            Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal("N1 1200 QN1 成功 ok", cb.OrderNumber + " " + cb.OrderAmount + " " + cb.Qid + " " + cb.Msg);
+            Assert.Equal(new DateTime(2026, 12, 18, 10, 15, 0), cb.RespTime);
+        }
+
+        [Theory]
+        [InlineData("6222000011112222", SuccessType.Success)]
+        [InlineData(null, SuccessType.Error)]
+        public void PayBack_SendsTheCardInMerReserved(string card, SuccessType type)
+        {
+            PayInfo p = NewPay(No());
+            UnionPayInfo upi = new UnionPayInfo { OrderNumber = p.OrderNumber, OrderAmount = p.Je, OrderTime = p.OrderTime, Ip = p.Ip,
+                CardNumber = card, CardCvn2 = "123", CardExpire = "2812", FrontEndUrl = "http://shop/return", BackEndUrl = "http://shop/notify" };
+            CallBackInfo cb = InitUnionPay(Base()).Union_PayBack(upi);
+            Assert.Equal(type, cb.Type);
+            Assert.Equal("Q" + p.OrderNumber, cb.Qid);
+        }
+
+        [Theory]
+        [InlineData("wrongKey", "Error E1002:查询时发生异常:UPOP: signature check failed")]
+        [InlineData("tampered", "Error UPOP: signature check failed")]
+        [InlineData("noIp", "E1002:支付时发生异常:UPOP: customerIp is required")]
+        [InlineData("unknownRefund", "Error 银联: [25]")]
+        public void ErrorPaths(string what, string expected)
+        {
+            string got;
+            if (what == "noIp") got = Pay(Base(), NewPay(No(), null));
+            else
+            {
+                CallBackInfo cb = what == "wrongKey" ? Sch(Base("bad"), new SchInfo { OrderNumber = No(), OrderTime = DateTime.Now })
+                    : what == "unknownRefund" ? Refund(Base(), NewRefund(No(), "Q" + No(), 100))
+                    : GetPost(Base(), Web.Post(Notification(new Dictionary<string, string> { { "respCode", "00" }, { "orderNumber", "N2" },
+                        { "orderAmount", "1" } }).Replace("orderAmount=1", "orderAmount=9"), Encoding.UTF8));
+                got = cb.Type + " " + cb.Msg;
+            }
+            Assert.StartsWith(expected, got);
+        }
+
+        // Until PayLib builds: the steps of PayLib's Pay, Sch, Refund and GetPost for BankType.UnionPay
+        // (Union_pay, Union_sch, Union_refund, InitUnionPay and their catch blocks).
+        static UnionPay InitUnionPay(PayBaseInfo bi)
+        {
+            PayBase.BaseEncoding = bi.Encoding;
+            UnionBaseInfo info = new UnionBaseInfo();
+            info.Acqcode = PayBase.GetDicKey(bi.AppPram, "Acqcode");
+            info.Charset = bi.Charset;
+            info.FrontPayURL = bi.FrontPayUri;
+            info.BackPayURL = bi.RefoundUri;
+            info.MerCode = PayBase.GetDicKey(bi.AppPram, "MerCode");
+            info.MerId = bi.MerId;
+            info.Mername = bi.MerName;
+            info.QueryURL = bi.SchUri;
+            info.SecurityKey = bi.Sign;
+            info.SignMethod = bi.SignMethod;
+            info.Version = PayBase.GetDicKey(bi.AppPram, "Version");
+            return new UnionPay(info);
+        }
+
+        static string Pay(PayBaseInfo bi, PayInfo info)
+        {
+            info.SpName = PayBase.FixString(info.SpName);
+            try
+            {
+                UnionPayInfo upi = new UnionPayInfo();
+                upi.BackEndUrl = bi.BackEndUrl;
+                upi.CardCvn2 = PayBase.GetDicKey(info.AppPram, "CardCvn2");
+                upi.CardExpire = PayBase.GetDicKey(info.AppPram, "CardExpire");
+                upi.CardNumber = PayBase.GetDicKey(info.AppPram, "CardNumber");
+                upi.CurrencyType = info.Currency;
+                upi.FrontEndUrl = bi.FrontEndUrl;
+                upi.Ip = info.Ip;
+                upi.OrderAmount = info.Je;
+                upi.OrderNumber = info.OrderNumber;
+                upi.OrderTime = info.OrderTime;
+                upi.Price = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "Price"));
+                upi.SPDJ = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "SPDJ"));
+                upi.SPname = info.SpName;
+                upi.SPSL = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "SPSL"));
+                upi.SPuri = info.SpUri;
+                upi.TimeOut = info.TimeOut;
+                return InitUnionPay(bi).Union_PayFront(upi);
+            }
+            catch (Exception err) { return ErrorMsg.E1002("支付", err); }
+        }
+
+        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
+        {
+            try
+            {
+                UnionPay up = InitUnionPay(bi);
+                UnionSchInfo usi = new UnionSchInfo { OrderNumber = info.OrderNumber, OrderTime = info.OrderTime, TransType = "01" };
+                CallBackInfo cbi = up.Union_Sch(usi);
+                if (cbi.Type == SuccessType.NotFound) { usi.TransType = "04"; cbi = up.Union_Sch(usi); }
+                if (cbi.Type == SuccessType.NotFound) { usi.TransType = "31"; cbi = up.Union_Sch(usi); }
+                cbi.BankType = BankType.UnionPay;
+                return cbi;
+            }
+            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = ErrorMsg.E1002("查询", err) }; }
+        }
+
+        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
+        {
+            try
+            {
+                UnionPay up = InitUnionPay(bi);
+                int oldAmount = 0;
+                int.TryParse(info.AppPram["OrderAmount"], out oldAmount);
+                DateTime oldOrderTime;
+                DateTime.TryParse(info.AppPram["OrigOrderTime"], out oldOrderTime);
+                UnionPayInfo api_fd = new UnionPayInfo { CurrencyType = info.Currency, OrderAmount = info.Je, OrderNumber = info.OrderNumber,
+                    OrderTime = info.OrderTime, OrigQid = info.OrderNumber_Old, Ip = info.Ip, BackEndUrl = bi.BackEndUrl, FrontEndUrl = bi.FrontEndUrl };
+                if (info.OrderTime.Date != oldOrderTime.Date || oldAmount != info.Je) return up.Union_Refund(api_fd);
+                return up.Union_PayCancel(api_fd);
+            }
+            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = ErrorMsg.E1002("退款", err) }; }
+        }
+
+        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext ctx)
+        {
+            try { return InitUnionPay(bi).Union_GetPost(ctx); }
+            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = err.Message }; }
+        }
+    }
+}
