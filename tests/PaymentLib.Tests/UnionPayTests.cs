@@ -71,8 +71,8 @@ namespace PaymentLib.Tests
         public void Sch_FallsBackFromPayToRefundToCancel(string state, SuccessType type, int amount)
         {
             string no = No(), asked = no;
-            if (state != "unknown") gateway.Orders.AddPaid(no, 1500);
-            if (state == "refunded" || state == "cancelled") Refund(Base(), NewRefund(asked = No(), "Q" + no, amount));
+            string qid = state != "unknown" ? gateway.Orders.AddPaid(no, 1500).Qid : null;
+            if (state == "refunded" || state == "cancelled") Refund(Base(), NewRefund(asked = No(), qid, amount));
             CallBackInfo cb = Sch(Base(), new SchInfo { OrderNumber = asked, OrderTime = DateTime.Now });
             Assert.Equal(type, cb.Type);
             Assert.Equal(amount, cb.OrderAmount);
@@ -84,8 +84,7 @@ namespace PaymentLib.Tests
         public void Refund_CancelsTheSameDaysFullAmountElseRefunds(int je, string transType)
         {
             string no = No(), r = No();
-            gateway.Orders.AddPaid(no, 1500);
-            CallBackInfo cb = Refund(Base(), NewRefund(r, "Q" + no, je));
+            CallBackInfo cb = Refund(Base(), NewRefund(r, gateway.Orders.AddPaid(no, 1500).Qid, je));
             Assert.Equal(SuccessType.Success, cb.Type);
             Assert.Equal(je, cb.OrderAmount);
             Assert.Equal(je, gateway.Orders.Find(no).Refunded);
