@@ -303,6 +303,7 @@ namespace PaymentLib
             riskControlInfo.comm_type="01";
             riskControlInfo.comm_name="自营";
             riskControlInfo.shipping_way="01";
+            createOrderParamInfo.RISKCONTROLINFO = Newtonsoft.Json.JsonConvert.SerializeObject(riskControlInfo);
             }
             #endregion
             PayOrderParamInfo payOrderParamInfo = new PayOrderParamInfo();
