@@ -945,7 +945,7 @@ namespace PaymentLib
             info.Version = GetDicKey(BaseInfo.AppPram, "Version");
             info.ValidateCertDir = GetDicKey(BaseInfo.AppPram, "ValidateCertDir");
             info.MiddleCert = GetDicKey(BaseInfo.AppPram, "MiddleCert");
-            info.MiddleCert = GetDicKey(BaseInfo.AppPram, "RootCert");
+            info.RootCert = GetDicKey(BaseInfo.AppPram, "RootCert");
             info.SingleQueryUrl = BaseInfo.SchUri;
             info.SignCertPwd = GetDicKey(BaseInfo.AppPram, "SignCertPwd");
             info.SignCertPath = GetDicKey(BaseInfo.AppPram, "SignCertPath");
@@ -1135,7 +1135,7 @@ namespace PaymentLib
             info.Version = GetDicKey(BaseInfo.AppPram, "Version");
             info.ValidateCertDir = GetDicKey(BaseInfo.AppPram, "ValidateCertDir");
             info.MiddleCert = GetDicKey(BaseInfo.AppPram, "MiddleCert");
-            info.MiddleCert = GetDicKey(BaseInfo.AppPram, "RootCert");
+            info.RootCert = GetDicKey(BaseInfo.AppPram, "RootCert");
             info.SingleQueryUrl = BaseInfo.SchUri;
             info.SignCertPwd = GetDicKey(BaseInfo.AppPram, "SignCertPwd");
             info.SignCertPath = GetDicKey(BaseInfo.AppPram, "SignCertPath");

@@ -7,6 +7,13 @@ using PaymentLib.UnionPayB2B;
 
 namespace PaymentLib.Union2015
 {
+    /// <summary>
+    /// 商户基础信息实体（与B2B相同）
+    /// </summary>
+    public class UnionBaseInfo2015 : UnionBaseInfoB2B
+    {
+    }
+
     #region  交易类型
     public class Union_BizType2015
     {

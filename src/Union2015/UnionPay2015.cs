@@ -7,8 +7,6 @@
  * and checked against the certificates in ValidateCertDir before their fields are copied into the
  * result; outcomes other than success are logged with the raw text.
  */
-using PaymentLib.Beans;
-using PaymentLib.Utils;
 using PaymentLib.UnionPayB2B;
 using System;
 using System.Collections.Generic;
