@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using PaymentLib.Gateway;
+using PaymentLib.Union2015;
+using PaymentLib.UnionPayB2B;
+using Xunit;
+using static PaymentLib.PayBase;
+
+namespace PaymentLib.Tests
+{
+    [Collection("Gateway")]
+    public class UnionPay2015Tests
+    {
+        readonly GatewayFixture fx;
+        public UnionPay2015Tests(GatewayFixture fx) { this.fx = fx; }
+
+        static readonly DateTime OrderTime = new DateTime(2026, 12, 18, 10, 0, 0);
+
+        PayBaseInfo Base(BankType bank, string verifyDir = "union_verify", string rootCert = "union_root.cer", string middleCert = "union_middle.cer")
+        {
+            string path = bank == BankType.UnionPay2015 ? "/union2015" : bank == BankType.UnionPayB2B ? "/unionb2b" : "/wtz";
+            return new PayBaseInfo
+            {
+                BankType = bank,
+                MerId = "777290058110048",
+                Charset = "UTF-8",
+                FrontPayUri = fx.Url + path + "/front",
+                FrontEndUrl = "http://127.0.0.1/shop/front",
+                BackEndUrl = "http://127.0.0.1/shop/back",
+                SchUri = fx.Url + path + "/query",
+                RefundBackEndUrl = fx.Url + path + "/refund",
+                AppPram = new Dictionary<string, string>
+                {
+                    { "Version", "5.1.0" }, { "SignCertPath", GatewayFixture.Key("union_merchant.pfx") }, { "SignCertPwd", "000000" },
+                    { "ValidateCertDir", GatewayFixture.Key(verifyDir) }, { "MiddleCert", GatewayFixture.Key(middleCert) },
+                    { "RootCert", GatewayFixture.Key(rootCert) }, { "EncryptCert", GatewayFixture.Key("union_encrypt.cer") }
+                }
+            };
+        }
+
+        static Dictionary<string, string> Fields(string form)
+        {
+            return Regex.Matches(form, "name=\"([^\"]*)\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
+        }
+
+        static bool SignedByMerchant(Dictionary<string, string> f)
+        {
+            string text = string.Join("&", f.Where(p => p.Key != "signature").OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
+            return new X509Certificate2(GatewayFixture.Key("union_merchant.cer")).GetRSAPublicKey()
+                .VerifyData(Encoding.UTF8.GetBytes(text), Convert.FromBase64String(f["signature"]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015)]
+        [InlineData(BankType.UnionPayB2B)]
+        [InlineData(BankType.WTZPay)]
+        public void PayGivesASignedFormForTheGateway(BankType bank)
+        {
+            PayBaseInfo bi = Base(bank);
+            string form = Pay(bi, new PayInfo { OrderNumber = "P" + (int)bank, OrderTime = OrderTime, Je = 1234, TimeOut = TimeSpan.FromMinutes(30) });
+            Dictionary<string, string> f = Fields(form);
+            Assert.Contains("action=\"" + bi.FrontPayUri + "\"", form);
+            Assert.Equal("1234", f["txnAmt"]);
+            Assert.Equal("P" + (int)bank, f["orderId"]);
+            Assert.Equal("7002", f["certId"]);
+            Assert.True(SignedByMerchant(f));
+            if (bank == BankType.WTZPay) Assert.Equal("7003", f["encryptCertId"]);
+            else Assert.Equal("20261218103000", f["payTimeout"]);
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015)]
+        [InlineData(BankType.UnionPayB2B)]
+        [InlineData(BankType.WTZPay)]
+        public void SchReadsAPaidOrder(BankType bank)
+        {
+            Order o = fx.Orders.AddPaid("S" + (int)bank, 2500);
+            CallBackInfo cb = Sch(Base(bank), new SchInfo { OrderNumber = o.OrderNumber, OrderTime = OrderTime });
+            Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal(o.OrderNumber, cb.OrderNumber);
+            Assert.Equal(o.Qid, cb.Qid);
+            Assert.Equal(2500, cb.OrderAmount);
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015)]
+        [InlineData(BankType.UnionPayB2B)]
+        public void RefundReturnsPartOfAPaidOrder(BankType bank)
+        {
+            Order o = fx.Orders.AddPaid("R" + (int)bank, 3000);
+            CallBackInfo cb = Refund(Base(bank), new RefundInfo { OrderNumber = "T" + (int)bank, OrigQryId = o.Qid, Je = 1000, OrderTime = OrderTime });
+            Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal(1000, cb.OrderAmount);
+            Assert.Equal(1000, o.Refunded);
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015, false, SuccessType.Success)]
+        [InlineData(BankType.UnionPayB2B, false, SuccessType.Success)]
+        [InlineData(BankType.WTZPay, false, SuccessType.Success)]
+        [InlineData(BankType.UnionPay2015, true, SuccessType.Fail)]
+        [InlineData(BankType.WTZPay, true, SuccessType.Fail)]
+        public void GetPostReadsASignedNotificationAndRefusesATamperedOne(BankType bank, bool tamper, SuccessType expected)
+        {
+            Dictionary<string, string> n = new Dictionary<string, string>
+            {
+                { "respCode", "00" }, { "respMsg", "ok" }, { "orderId", "N1" }, { "queryId", "QN1" }, { "txnTime", "20261218100000" },
+                { "settleAmt", "990" }, { "settleCurrencyCode", "156" }
+            };
+            GatewayServer.UnionSign(n, GatewayFixture.KeysDir);
+            if (tamper) n["settleAmt"] = "99000";
+            CallBackInfo cb = GetPost(Base(bank), Web.Post(string.Join("&", n.Select(p => p.Key + "=" + HttpUtility.UrlEncode(p.Value))), Encoding.UTF8));
+            Assert.Equal(expected, cb.Type);
+            if (!tamper)
+            {
+                Assert.Equal(990, cb.OrderAmount);
+                Assert.Equal("N1", cb.OrderNumber);
+                Assert.Equal(new DateTime(2026, 12, 18, 10, 0, 0), cb.RespTime);
+            }
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015, "union_forged", "union_root.cer", "union_middle.cer", true, SuccessType.Error)]
+        [InlineData(BankType.WTZPay, "union_forged", "union_root.cer", "union_middle.cer", true, SuccessType.Error)]
+        [InlineData(BankType.UnionPayB2B, "union_verify", "union_middle.cer", "union_middle.cer", true, SuccessType.Error)]
+        [InlineData(BankType.WTZPay, "union_verify", "union_root.cer", "union_root.cer", true, SuccessType.Error)]
+        [InlineData(BankType.UnionPay2015, "union_verify", "union_root.cer", "union_middle.cer", false, SuccessType.Fail)]
+        [InlineData(BankType.UnionPayB2B, "union_verify", "union_root.cer", "union_middle.cer", false, SuccessType.Fail)]
+        public void SchErrsOnABadSignatureOrChainAndFailsWhenNotPaid(BankType bank, string verifyDir, string root, string middle, bool paid, SuccessType expected)
+        {
+            string no = "E" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            if (paid) fx.Orders.AddPaid(no, 100);
+            CallBackInfo cb = Sch(Base(bank, verifyDir, root, middle), new SchInfo { OrderNumber = no, OrderTime = OrderTime });
+            Assert.Equal(expected, cb.Type);
+        }
+
+        [Theory]
+        [InlineData(BankType.UnionPay2015, "union_forged", 100)]
+        [InlineData(BankType.UnionPayB2B, "union_forged", 100)]
+        [InlineData(BankType.UnionPayB2B, "union_verify", 500)]
+        public void RefundFailsOnABadSignatureOrTooMuch(BankType bank, string verifyDir, int je)
+        {
+            Order o = fx.Orders.AddPaid("F" + Guid.NewGuid().ToString("N").Substring(0, 10), 300);
+            CallBackInfo cb = Refund(Base(bank, verifyDir), new RefundInfo { OrderNumber = "T" + o.OrderNumber, OrigQryId = o.Qid, Je = je, OrderTime = OrderTime });
+            Assert.Equal(SuccessType.Fail, cb.Type);
+            Assert.Equal(verifyDir == "union_forged" ? je : 0, o.Refunded);
+        }
+
+        // Until PayLib builds: the steps of PayLib's Union_Pay2015 / Union_PayB2B / WTZPay, Union_sch2015 /
+        // Union_SchB2B / WTZSch, Union_Refound2015 / Union_RefoundB2B (with amount, OrigQryId and time),
+        // the GetPost cases and InitUnionPay2015 / InitUnionPayB2B / InitWTZPay.
+        static string Pay(PayBaseInfo bi, PayInfo info)
+        {
+            switch (bi.BankType)
+            {
+                case BankType.UnionPay2015:
+                    return InitUnionPay2015(bi).pay(new UnionPayInfo2015 { AccessType = "0", BizType = "000201", ChannelType = "07", CurrencyCode = info.Currency, OrderId = info.OrderNumber, ReqReserved = info.Prev, SignMethod = "01", TxnAmt = info.Je, TxnType = "01", TxnSubType = "01", TxnTime = info.OrderTime, TimeOut = info.TimeOut });
+                case BankType.UnionPayB2B:
+                    return InitUnionPayB2B(bi).pay(new UnionPayInfoB2B { AccessType = 0, BizType = "000202", TxnTime = info.OrderTime, CurrencyCode = info.Currency, TxnAmt = info.Je.ToString(), TxnType = "01", TxnSubType = "01", SignMethod = "01", ChannelType = "07", OrderId = info.OrderNumber, ReqReserved = info.Prev, TimeOut = info.TimeOut });
+                default:
+                    return InitWTZPay(bi).WTZPay(new WTZPay.WTZPayInfo { AccessType = "0", BizType = "000202", TxnTime = info.OrderTime, CurrencyCode = info.Currency, TxnAmt = info.Je.ToString(), TxnType = "000301", TxnSubType = "000301", SignMethod = "01", ChannelType = "07", OrderId = info.OrderNumber, ReqReserved = info.Prev });
+            }
+        }
+
+        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
+        {
+            switch (bi.BankType)
+            {
+                case BankType.UnionPay2015:
+                    return InitUnionPay2015(bi).UnionPay_Sch(new UnionSchInfo2015 { AccessType = "0", BizType = "000000", ChannelType = "07", OrderId = info.OrderNumber, SignMethod = "01", TxnSubType = "00", TxnType = "00", TxnTime = info.OrderTime });
+                case BankType.UnionPayB2B:
+                    return InitUnionPayB2B(bi).UnionPay_SchB2B(new UnionSchInfoB2B { AccessType = 0, BizType = "000802", TxnTime = info.OrderTime, TxnType = "00", TxnSubType = "00", OrderId = info.OrderNumber, SignMethod = "01" });
+                default:
+                    return InitWTZPay(bi).WTZSch(new WTZPay.WTZSchInfo { AccessType = 0, BizType = "000301", OrderId = info.OrderNumber, SignMethod = "01", TxnSubType = "00", TxnType = "00", TxnTime = info.OrderTime });
+            }
+        }
+
+        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
+        {
+            if (bi.BankType == BankType.UnionPay2015)
+                return InitUnionPay2015(bi).refound(new UnionRefoundInfo2015 { AccessType = "0", BizType = "000201", ChannelType = "07", CurrencyCode = info.Currency, OrderId = info.OrderNumber, OrigQryId = info.OrigQryId, SignMethod = "01", TxnAmt = info.Je, TxnType = "04", TxnSubType = "04", TxnTime = info.OrderTime });
+            return InitUnionPayB2B(bi).UnionRefoundB2B(new UnionRefoundInfoB2B { AccessType = 0, BizType = "000201", TxnType = "04", TxnSubType = "04", SignMethod = "01", OrderId = info.OrderNumber, ChannelType = "07", TxnAmt = info.Je.ToString(), OrigOrdId = info.OrigQryId, TxnTime = info.OrderTime });
+        }
+
+        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext ctx)
+        {
+            switch (bi.BankType)
+            {
+                case BankType.UnionPay2015: return InitUnionPay2015(bi).UnionPay2015_GetPost(ctx);
+                case BankType.UnionPayB2B: return InitUnionPayB2B(bi).UnionPay_GetPost(ctx);
+                default: return InitWTZPay(bi).WTZPay_GetPost(ctx);
+            }
+        }
+
+        static UnionPay2015 InitUnionPay2015(PayBaseInfo bi)
+        {
+            UnionBaseInfo2015 info = new UnionBaseInfo2015();
+            Init(info, bi);
+            return new UnionPay2015(info);
+        }
+
+        static UnionB2BPay InitUnionPayB2B(PayBaseInfo bi)
+        {
+            UnionBaseInfoB2B info = new UnionBaseInfoB2B();
+            Init(info, bi);
+            info.MiddleCert = GetDicKey(bi.AppPram, "MiddleCert");
+            info.RootCert = GetDicKey(bi.AppPram, "RootCert");
+            return new UnionB2BPay(info);
+        }
+
+        static void Init(UnionBaseInfoB2B info, PayBaseInfo bi)
+        {
+            info.Version = GetDicKey(bi.AppPram, "Version");
+            info.ValidateCertDir = GetDicKey(bi.AppPram, "ValidateCertDir");
+            info.SingleQueryUrl = bi.SchUri;
+            info.SignCertPwd = GetDicKey(bi.AppPram, "SignCertPwd");
+            info.SignCertPath = GetDicKey(bi.AppPram, "SignCertPath");
+            info.MerId = bi.MerId;
+            info.FrontUrl = bi.FrontEndUrl;
+            info.FrontTransUrl = bi.FrontPayUri;
+            info.ChannelType = GetDicKey(bi.AppPram, "ChannelType");
+            info.EncryptCert = GetDicKey(bi.AppPram, "EncryptCert");
+            info.Encoding = bi.Charset;
+            info.BackUrl = bi.BackEndUrl;
+            info.BackTransUrl = bi.RefundBackEndUrl;
+        }
+
+        static WTZPay.WTZPays InitWTZPay(PayBaseInfo bi)
+        {
+            WTZPay.WTZBaseInfo info = new WTZPay.WTZBaseInfo();
+            info.Version = GetDicKey(bi.AppPram, "Version");
+            info.ValidateCertDir = GetDicKey(bi.AppPram, "ValidateCertDir");
+            info.MiddleCert = GetDicKey(bi.AppPram, "MiddleCert");
+            info.RootCert = GetDicKey(bi.AppPram, "RootCert");
+            info.SingleQueryUrl = bi.SchUri;
+            info.SignCertPwd = GetDicKey(bi.AppPram, "SignCertPwd");
+            info.SignCertPath = GetDicKey(bi.AppPram, "SignCertPath");
+            info.MerId = bi.MerId;
+            info.FrontUrl = bi.FrontEndUrl;
+            info.FrontTransUrl = bi.FrontPayUri;
+            info.ChannelType = GetDicKey(bi.AppPram, "ChannelType");
+            info.EncryptCert = GetDicKey(bi.AppPram, "EncryptCert");
+            info.Encoding = bi.Charset;
+            info.BackUrl = bi.BackEndUrl;
+            info.BackTransUrl = bi.RefundBackEndUrl;
+            return new WTZPay.WTZPays(info);
+        }
+    }
+}
