@@ -952,7 +952,7 @@ namespace PaymentLib
             info.Version = GetDicKey(BaseInfo.AppPram, "Version");
             info.ValidateCertDir = GetDicKey(BaseInfo.AppPram, "ValidateCertDir");
             info.MiddleCert = GetDicKey(BaseInfo.AppPram, "MiddleCert");
-            info.MiddleCert = GetDicKey(BaseInfo.AppPram, "RootCert");
+            info.RootCert = GetDicKey(BaseInfo.AppPram, "RootCert");
             info.SingleQueryUrl = BaseInfo.SchUri;
             info.SignCertPwd = GetDicKey(BaseInfo.AppPram, "SignCertPwd");
             info.SignCertPath = GetDicKey(BaseInfo.AppPram, "SignCertPath");
@@ -1142,7 +1142,7 @@ namespace PaymentLib
             info.Version = GetDicKey(BaseInfo.AppPram, "Version");
             info.ValidateCertDir = GetDicKey(BaseInfo.AppPram, "ValidateCertDir");
             info.MiddleCert = GetDicKey(BaseInfo.AppPram, "MiddleCert");
-            info.MiddleCert = GetDicKey(BaseInfo.AppPram, "RootCert");
+            info.RootCert = GetDicKey(BaseInfo.AppPram, "RootCert");
             info.SingleQueryUrl = BaseInfo.SchUri;
             info.SignCertPwd = GetDicKey(BaseInfo.AppPram, "SignCertPwd");
             info.SignCertPath = GetDicKey(BaseInfo.AppPram, "SignCertPath");
