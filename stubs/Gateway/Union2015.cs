@@ -18,7 +18,7 @@ namespace PaymentLib.Gateway
         [Route("/unionb2b/query")]
         [Route("/unionb2b/refund")]
         [Route("/wtz/query")]
-        string UnionQuery(GatewayRequest req)
+        string Union2015Trans(GatewayRequest req)
         {
             NameValueCollection form = req.Form(Encoding.UTF8);
             Dictionary<string, string> f = form.AllKeys.ToDictionary(k => k, k => form[k]);
