@@ -734,7 +734,7 @@ namespace PaymentLib
             PaymentLib.China.ChinaPayRefoundInfo cpri = new PaymentLib.China.ChinaPayRefoundInfo()
             {
                 Refoundorderid = info.OrderNumber,
-                Orderid = info.OrderNumber_Old,
+                Orderid = info.OrderNumber_Old.PadLeft(16, '0'),
                 Je = info.Je,
                 TransDate = info.OrderTime
             };
