@@ -1820,15 +1820,15 @@ namespace PaymentLib
                 {
                     case BankType.UnionPay:
                         CallBackInfo cbi = new CallBackInfo();
-                        cbi.BankType = BankType.UnionPay;
                         cbi = Union_refund(info);
+                        cbi.BankType = BankType.UnionPay;
                         
                         return cbi;
                     case BankType.UnionPay2015:
                         //银联
                         CallBackInfo cb2n = new CallBackInfo();
-                        cb2n.BankType = BankType.UnionPay2015;
                         cb2n=Union_Refound2015(info);
+                        cb2n.BankType = BankType.UnionPay2015;
                         return cb2n;
                     case BankType.UnionPayB2B:
                         CallBackInfo cbB2B = Union_RefoundB2B(info);
@@ -1854,20 +1854,20 @@ namespace PaymentLib
                         return cb_aly2;
                     case BankType.ICBCPay:
                         CallBackInfo refoundcb = new CallBackInfo();
-                        refoundcb.BankType = BankType.ICBCPay;
                         refoundcb = ICBC_refund(info);
+                        refoundcb.BankType = BankType.ICBCPay;
                         return refoundcb;
                     case BankType.ChinaPay:
                         CallBackInfo refoundCx = new CallBackInfo();
                         
-                        refoundCx.BankType = BankType.ChinaPay;
                         refoundCx = China_refound(info);
+                        refoundCx.BankType = BankType.ChinaPay;
                         
                         return refoundCx;
                     case BankType.WxPay:
                         CallBackInfo refund_wx = new CallBackInfo();
-                        refund_wx.BankType = BankType.WxPay;
                         refund_wx = WxPay_refund(info);
+                        refund_wx.BankType = BankType.WxPay;
                         return refund_wx;             
                     default:
                         CallBackInfo cbiE = new CallBackInfo();
