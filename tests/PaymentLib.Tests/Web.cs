@@ -8,6 +8,9 @@ namespace PaymentLib.Tests
     /// <summary>HttpContexts for notifications, as ASP.NET would hand them to the shop.</summary>
     public static class Web
     {
+        /// <summary>Trace reads its settings once, through the current request when there is one: read them first.</summary>
+        static Web() { System.Diagnostics.Trace.IndentSize.ToString(); }
+
         /// <summary>A form POST: the method, the form content type and the body.</summary>
         class PostRequest : SimpleWorkerRequest
         {
