@@ -50,6 +50,7 @@ namespace PaymentLib.ICBC
 
             StreamReader reader = new StreamReader(response.GetResponseStream(), BaseEncoding);
             string datastr = reader.ReadToEnd();
+            response.Close();
             if (datastr.StartsWith("reqData"))
             {
                 string xmlstr = DecodeBase64(BaseEncoding, datastr.Substring(8));
@@ -84,6 +85,7 @@ namespace PaymentLib.ICBC
 
             StreamReader reader = new StreamReader(response.GetResponseStream(), BaseEncoding);
             string datastr = reader.ReadToEnd();
+            response.Close();
             if (datastr.StartsWith("reqData"))
             {
                 string xmlstr = DecodeBase64(BaseEncoding, datastr.Substring(8));
@@ -153,6 +155,7 @@ namespace PaymentLib.ICBC
             HttpWebResponse response = GetResponse(baseinfo.SignUri, signstr, "INFOSEC_SIGN/1.0", BaseEncoding);
             StreamReader reader = new StreamReader(response.GetResponseStream(), BaseEncoding);
             string datastr = new StreamReader(response.GetResponseStream(), BaseEncoding).ReadToEnd();
+            response.Close();
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             document.LoadXml(datastr);
