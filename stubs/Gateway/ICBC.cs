@@ -48,7 +48,9 @@ namespace PaymentLib.Gateway
                     CmsSignedData signed = new CmsSignedData(Convert.FromBase64String(data));
                     IEnumerator signer = signed.GetSignerInfos().GetSigners().GetEnumerator();
                     if (!signer.MoveNext() || !((SignerInformation)signer.Current).Verify(IcbcMerchantCert())) throw new Exception();
-                    data = IcbcGbk.GetString((byte[])signed.SignedContent.GetContent());
+                    MemoryStream content = new MemoryStream();
+                    signed.SignedContent.Write(content);
+                    data = IcbcGbk.GetString(content.ToArray());
                 }
                 else if (code != "B2CPAYINF") throw new Exception();
                 doc.LoadXml(data);
