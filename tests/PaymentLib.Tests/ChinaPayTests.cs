@@ -205,6 +205,7 @@ namespace PaymentLib.Tests
 
         static ChinaPay2016.ChinaPay InitChinaPay2016(PayBaseInfo bi)
         {
+            PayBase.BaseEncoding = bi.Encoding;
             return new ChinaPay2016.ChinaPay(new ChinaPay2016.ChinaBaseInfo
             {
                 Schuri = bi.SchUri, Backuri = bi.BackEndUrl, Fountbackuri = bi.FrontEndUrl, GateId = PayBase.GetDicKey(bi.AppPram, "GateId"), Merid = bi.MerId,
