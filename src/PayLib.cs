@@ -647,7 +647,9 @@ namespace PaymentLib
                 REMARK2 = "",
                 TXCODE = "520100",
                 PAYMENT = 0,//不为空
-                URL = "https://ibsbjstar.ccb.com.cn/app/ccbMain",
+                URL = GetDicKey(BaseInfo.AppPram, "CCBUrl", "https://ibsbjstar.ccb.com.cn/app/ccbMain"),
+                SIGNIP = GetDicKey(BaseInfo.AppPram, "CCBSignIP", "10.0.48.31"),
+                SIGNPORT = GetInt(GetDicKey(BaseInfo.AppPram, "CCBSignPort", "55533")),
                 BEGORDERTIME = "00:00:00",
                 ENDORDERTIME = "23:59:59",
                 KIND = "0",

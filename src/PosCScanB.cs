@@ -786,7 +786,6 @@ namespace PaymentLib
                 pram.Add("tid", schinfo.Tid);
                 pram.Add("billNo", schinfo.BillNo);
                 pram.Add("billDate", schinfo.BillDate.ToString("yyyy-MM-dd"));
-                pram.Add("billNo", CScanBUtil.CreateBillNo(_baseinfo.MsgSrcId));
                 pram.Add("instMid", schinfo.InstMid);
                 pram.Add("requestTimestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -832,7 +831,7 @@ namespace PaymentLib
                 pram.Add("tid", refundinfo.Tid);
                 pram.Add("billNo", refundinfo.BillNo);
                 pram.Add("billDate", refundinfo.BillDate.ToString("yyyy-MM-dd"));
-                pram.Add("billNo", CScanBUtil.CreateBillNo(_baseinfo.MsgSrcId));
+                pram.Add("refundOrderId", CScanBUtil.CreateBillNo(_baseinfo.MsgSrcId));
                 pram.Add("instMid", refundinfo.InstMid);
                 pram.Add("refundAmount", refundinfo.RefundAmount);
                 pram.Add("requestTimestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));

@@ -237,5 +237,25 @@ namespace PaymentLib.CCB
             get { return _CHANNEL; }
             set { _CHANNEL = value; }
         }
+
+        private string _SIGNIP = "";
+        /// <summary>
+        /// 验签服务器地址
+        /// </summary>
+        public string SIGNIP
+        {
+            get { return _SIGNIP; }
+            set { _SIGNIP = value; }
+        }
+
+        private int _SIGNPORT = 0;
+        /// <summary>
+        /// 验签服务器端口
+        /// </summary>
+        public int SIGNPORT
+        {
+            get { return _SIGNPORT; }
+            set { _SIGNPORT = value; }
+        }
     }
 }

@@ -164,7 +164,7 @@ namespace PaymentLib.CCB
         {
             NetPaySocketUtil util = new NetPaySocketUtil();
             // 验签
-            string rlt = util.exeSign("10.0.48.31", 55533, notifyData);
+            string rlt = util.exeSign(baseInfo.SIGNIP, baseInfo.SIGNPORT, notifyData);
             if (rlt.Substring(0, 1) == "Y")
             {
                 return true;
@@ -296,7 +296,7 @@ namespace PaymentLib.CCB
                     else
                     {
                         model.Type = SuccessType.Fail;
-                        model.Msg = responsexml.SelectSingleNode("DOCUMENT").InnerText;
+                        model.Msg = retxml.SelectSingleNode("DOCUMENT").InnerText;
                     }
                 }
             }
@@ -342,7 +342,7 @@ namespace PaymentLib.CCB
 
             NetPaySocketUtil util = new NetPaySocketUtil();
             // 验签
-            string rlt = util.exeSign("10.0.48.31", 55533, pramstr.ToString());
+            string rlt = util.exeSign(baseInfo.SIGNIP, baseInfo.SIGNPORT, pramstr.ToString());
             if (rlt.Substring(0, 1) == "Y")
             {
                 return true;
