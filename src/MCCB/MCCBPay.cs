@@ -147,30 +147,9 @@ namespace PaymentLib.MCCB
     }
 
     /// <summary>
-    /// 退款查询记录
+    /// 退款查询记录（CCB2BackSrchResult.lists）
     /// </summary>
     public class list
     {
-        public string merId { get; set; }
-
-        public string orderNumber { get; set; }
-
-        public string qid { get; set; }
-
-        public string refId { get; set; }
-
-        public string refAmount { get; set; }
-
-        public string state { get; set; }
-
-        public string orderCurrency { get; set; }
-
-        public string orderTime { get; set; }
-
-        public string refConfTime { get; set; }
-
-        public string merReserved1 { get; set; }
-
-        public string sign { get; set; }
     }
 }
