@@ -32,7 +32,7 @@ namespace PaymentLib.Tests
             return new PayBaseInfo
             {
                 BankType = bank, MerId = "105000000001", Sign = KeyText("ccb_mccb.key"), FrontPayUri = gateway.Url + "/mccb/pay",
-                SchUri = gateway.Url + "/mccb/query", BackEndUrl = "http://127.0.0.1/notify.aspx", FrontEndUrl = "http://127.0.0.1/return.aspx",
+                SchUri = gateway.Url + (bank == BankType.CScanbB ? "/cscanb/bills" : "/mccb/query"), BackEndUrl = "http://127.0.0.1/notify.aspx", FrontEndUrl = "http://127.0.0.1/return.aspx",
                 AppPram = new Dictionary<string, string>
                 {
                     { "CCBUrl", gateway.Url + "/ccb/query" }, { "CCBSignIP", "127.0.0.1" }, { "CCBSignPort", gateway.Server.CcbSignPort.ToString() },
@@ -40,6 +40,8 @@ namespace PaymentLib.Tests
                 }
             };
         }
+
+        static readonly Dictionary<string, string> QRPram = new Dictionary<string, string> { { "Mid", "898" }, { "Tid", "001" } };
 
         /// <summary>A CCB notification (query string) signed with the bank key; amount in yuan.</summary>
         static string CcbNotify(string no, string payment, string success)
@@ -154,7 +156,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void CScanBRequestsAndReflashesTheQRCode()
         {
-            CScanBPay cp = InitCScanB(Base(BankType.CCBPay), gateway.Url + "/cscanb/bills");
+            CScanBPay cp = InitCScanB(Base(BankType.CScanbB));
             CallBackInfo r = cp.RequsetQR(new RequestQR { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q1", BillDate = DateTime.Today, TotalAmount = "150" });
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.StartsWith(gateway.Url + "/cscanb/qrcode", r.CupReserved);
@@ -167,11 +169,10 @@ namespace PaymentLib.Tests
         public void CScanBQueriesAndRefundsThePaidBill()
         {
             gateway.Orders.AddPaid("3194Q2", 150);
-            CScanBPay cp = InitCScanB(Base(BankType.CCBPay), gateway.Url + "/cscanb/bills");
-            CallBackInfo s = cp.SchQR(new QRSch { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q2", BillDate = DateTime.Today });
+            CallBackInfo s = Sch(Base(BankType.CScanbB), new SchInfo { OrderNumber = "3194Q2", OrderTime = DateTime.Today, AppPram = QRPram });
             Assert.Equal(SuccessType.Success, s.Type);
             Assert.Equal("3194Q2", s.OrderNumber);
-            CallBackInfo r = cp.QRRefund(new QRRefund { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q2", BillDate = DateTime.Today, RefundAmount = "100" });
+            CallBackInfo r = InitCScanB(Base(BankType.CScanbB)).QRRefund(new QRRefund { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q2", BillDate = DateTime.Today, RefundAmount = "100" });
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal(100, gateway.Orders.Find("3194Q2").Refunded);
         }
@@ -179,15 +180,15 @@ namespace PaymentLib.Tests
         [Fact]
         public void CScanBAnswerWhoseSignFailsIsAnError()
         {
-            PayBaseInfo bi = Base(BankType.CCBPay);
+            PayBaseInfo bi = Base(BankType.CScanbB);
             bi.AppPram["AppKey"] = "wrong";
-            CallBackInfo r = InitCScanB(bi, gateway.Url + "/cscanb/bills").SchQR(new QRSch { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q3", BillDate = DateTime.Today });
+            CallBackInfo r = Sch(bi, new SchInfo { OrderNumber = "3194Q3", OrderTime = DateTime.Today, AppPram = QRPram });
             Assert.Equal(SuccessType.Error, r.Type);
             Assert.Null(r.Msg);
         }
 
         // Until PayLib builds: the steps of PayLib's Pay, Sch, GetPost, CCB2Pay, CCB2PaySrch
-        // (with InitCCBPay, CCB_pay, CCBPay_sch, InitMCCBPay) and initCScanB (+ QRUrl).
+        // (with InitCCBPay, CCB_pay, CCBPay_sch, InitMCCBPay, SchQR) and initCScanB as main has them.
         static string Pay(PayBaseInfo bi, PayInfo info)
         {
             try
@@ -211,6 +212,11 @@ namespace PaymentLib.Tests
         {
             CallBackInfo cbi = bi.BankType == BankType.CCBPay
                 ? InitCCBPay(bi).CCBPay_Sch(new CCBPaySchInfo { OrderID = info.OrderNumber, Resv = info.Prev, TransDate = info.OrderTime })
+                : bi.BankType == BankType.CScanbB ? InitCScanB(bi).SchQR(new QRSch
+                {
+                    InstMid = "QRPAYDEFAULT", Tid = GetDicKey(info.AppPram, "Tid"), Mid = GetDicKey(info.AppPram, "Mid"), RequestTimeStamp = info.OrderTime,
+                    Sign = GetDicKey(info.AppPram, "Sign"), BillNo = info.OrderNumber, BillDate = info.OrderTime
+                })
                 : CCB2PaySrch(bi, info);
             cbi.BankType = bi.BankType;
             return cbi;
@@ -283,7 +289,7 @@ namespace PaymentLib.Tests
             });
         }
 
-        static CScanBPay InitCScanB(PayBaseInfo BaseInfo, string qrUrl)
+        static CScanBPay InitCScanB(PayBaseInfo BaseInfo)
         {
             CScanBBaseInfo bi = new CScanBBaseInfo();
             bi.AppKey = GetDicKey(BaseInfo.AppPram, "AppKey");
@@ -292,7 +298,7 @@ namespace PaymentLib.Tests
             bi.MsgType = GetDicKey(BaseInfo.AppPram, "MsgType");
             bi.NotifyUrl = BaseInfo.FrontPayUri;
             bi.ReturnUrl = BaseInfo.FrontEndUrl;
-            bi.QRUrl = qrUrl;
+            bi.QRUrl = BaseInfo.SchUri;
             return new CScanBPay(bi);
         }
     }
