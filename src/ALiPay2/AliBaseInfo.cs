@@ -1,8 +1,6 @@
 namespace PaymentLib.ALiPay2
 {
-    /// <summary>
-    /// 支付宝2.0商户配置
-    /// </summary>
+    /// <summary>支付宝2.0商户配置</summary>
     public class AliBaseInfo
     {
         private string _appid;
@@ -18,105 +16,79 @@ namespace PaymentLib.ALiPay2
         private string _refunduri;
         private string _alipayrequesttype;
         private string _trade_type;
-        /// <summary>
-        /// 应用ID
-        /// </summary>
+        /// <summary>应用ID</summary>
         public string Appid
         {
             get { return _appid; }
             set { _appid = value; }
         }
-        /// <summary>
-        /// 开放平台网关地址
-        /// </summary>
+        /// <summary>开放平台网关地址</summary>
         public string GateUri
         {
             get { return _gateuri; }
             set { _gateuri = value; }
         }
-        /// <summary>
-        /// 查询地址
-        /// </summary>
+        /// <summary>查询地址</summary>
         public string SchUri
         {
             get { return _schuri; }
             set { _schuri = value; }
         }
-        /// <summary>
-        /// 字符集
-        /// </summary>
+        /// <summary>字符集</summary>
         public string Input_charset
         {
             get { return _input_charset; }
             set { _input_charset = value; }
         }
-        /// <summary>
-        /// 接口名称
-        /// </summary>
+        /// <summary>接口名称</summary>
         public string Method
         {
             get { return _method; }
             set { _method = value; }
         }
-        /// <summary>
-        /// 签名方式(RSA2/RSA)
-        /// </summary>
+        /// <summary>签名方式(RSA2/RSA)</summary>
         public string Sign_type
         {
             get { return _sign_type; }
             set { _sign_type = value; }
         }
-        /// <summary>
-        /// 通知地址
-        /// </summary>
+        /// <summary>通知地址</summary>
         public string Notify_url
         {
             get { return _notify_url; }
             set { _notify_url = value; }
         }
-        /// <summary>
-        /// 接口版本
-        /// </summary>
+        /// <summary>接口版本</summary>
         public string Version
         {
             get { return _version; }
             set { _version = value; }
         }
-        /// <summary>
-        /// 商户私钥文件路径
-        /// </summary>
+        /// <summary>商户私钥文件路径</summary>
         public string PrivateKey
         {
             get { return _privatekey; }
             set { _privatekey = value; }
         }
-        /// <summary>
-        /// 支付宝公钥文件路径
-        /// </summary>
+        /// <summary>支付宝公钥文件路径</summary>
         public string PublicKey
         {
             get { return _publickey; }
             set { _publickey = value; }
         }
-        /// <summary>
-        /// 退款地址
-        /// </summary>
+        /// <summary>退款地址</summary>
         public string RefundUri
         {
             get { return _refunduri; }
             set { _refunduri = value; }
         }
-        /// <summary>
-        /// 请求方式
-        /// </summary>
+        /// <summary>请求方式</summary>
         public string AliPayRequestType
         {
             get { return _alipayrequesttype; }
             set { _alipayrequesttype = value; }
         }
-        /// <summary>
-        /// 交易类型，WAP为手机网站支付，其它为APP支付
-        /// </summary>
+        /// <summary>交易类型，WAP为手机网站支付，其它为APP支付</summary>
         public string Trade_type
         {
             get { return _trade_type; }

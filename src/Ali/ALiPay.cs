@@ -42,7 +42,7 @@ namespace PaymentLib.Ali
             }
         }
 
-        static Dictionary<string, string> ToDictionary(NameValueCollection nv)
+        internal static Dictionary<string, string> ToDictionary(NameValueCollection nv)
         {
             return nv.AllKeys.Where(k => k != null).ToDictionary(k => k, k => nv[k]);
         }
@@ -100,7 +100,6 @@ namespace PaymentLib.Ali
                 sb.Append("<input type='hidden' name='" + kv.Key + "' value='" + HttpUtility.HtmlAttributeEncode(kv.Value) + "'/>");
             }
             sb.Append("<input type='submit' value='确认' style='display:none;'></form><script>document.forms['alipaysubmit'].submit();</script>");
-            log.Info("支付宝支付", sb.ToString());
             return sb.ToString();
         }
 

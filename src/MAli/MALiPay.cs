@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -67,8 +66,7 @@ namespace PaymentLib.MAli
                 back = sr.ReadToEnd();
             }
             log.Info("支付宝手机支付创建交易返回", back);
-            NameValueCollection nv = HttpUtility.ParseQueryString(back, charset);
-            Dictionary<string, string> res = nv.AllKeys.Where(k => k != null).ToDictionary(k => k, k => nv[k]);
+            Dictionary<string, string> res = ALiPay.ToDictionary(HttpUtility.ParseQueryString(back, charset));
             if (res.ContainsKey("res_error")) throw new Exception("支付宝创建交易失败:" + res["res_error"]);
             if (GetDicKey(res, "sign") != ALiPay.Md5Sign(ALiPay.SignContent(res), Config.Key, charset)) throw new Exception(ErrorMsg.E1003(BankType.MAliPay));
             XmlDocument doc = new XmlDocument();
@@ -84,8 +82,8 @@ namespace PaymentLib.MAli
         {
             CallBackInfo ret = new CallBackInfo();
             bool isPost = context.Request.RequestType.ToUpper() == "POST";
-            NameValueCollection nv = isPost ? context.Request.Form : context.Request.QueryString;
-            Dictionary<string, string> p = nv.AllKeys.Where(k => k != null).ToDictionary(k => k, k => nv[k]);
+            //notify_data是XML，不经ASP.NET的请求验证直接读取表单
+            Dictionary<string, string> p = ALiPay.ToDictionary(isPost ? HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream, charset).ReadToEnd(), charset) : context.Request.QueryString);
             log.Info("支付宝手机支付返回数据", ALiPay.SignContent(p));
             bool notify = p.ContainsKey("notify_data");
             string content = notify ? "service=" + p["service"] + "&v=" + p["v"] + "&sec_id=" + p["sec_id"] + "&notify_data=" + p["notify_data"] : ALiPay.SignContent(p);

@@ -11,6 +11,7 @@ using System.Web;
 using Aop.Api.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
@@ -23,13 +24,14 @@ namespace Aop.Api
     /// <summary>An answer: the common fields and the raw text.</summary>
     public abstract class AopResponse
     {
-        [JsonProperty("code")] public string Code { get; set; }
-        [JsonProperty("msg")] public string Msg { get; set; }
-        [JsonProperty("sub_code")] public string SubCode { get; set; }
-        [JsonProperty("sub_msg")] public string SubMsg { get; set; }
+        internal static readonly JsonSerializerSettings Json = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() } };
+        public string Code { get; set; }
+        public string Msg { get; set; }
+        public string SubCode { get; set; }
+        public string SubMsg { get; set; }
         /// <summary>The raw answer (form, order string or JSON).</summary>
-        [JsonIgnore] public string Body { get; set; }
-        [JsonIgnore] public bool IsError { get { return !string.IsNullOrEmpty(SubCode); } }
+        public string Body { get; set; }
+        public bool IsError { get { return !string.IsNullOrEmpty(SubCode); } }
     }
 
     /// <summary>A request for one API method.</summary>
@@ -69,7 +71,7 @@ namespace Aop.Api
                 { "app_id", appId }, { "method", request.ApiName }, { "format", format }, { "charset", charset }, { "sign_type", signType },
                 { "timestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }, { "version", version },
                 { "notify_url", request.notifyUrl }, { "return_url", request.returnUrl },
-                { "biz_content", JsonConvert.SerializeObject(request.bizModel, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }) },
+                { "biz_content", JsonConvert.SerializeObject(request.bizModel, AopResponse.Json) },
             };
             p["sign"] = AlipaySignature.RSASign(AlipaySignature.GetSignContent(p), privateKey, charset, signType, keyFromFile);
             return p;
@@ -98,7 +100,7 @@ namespace Aop.Api
             int end = body.LastIndexOf('}', signAt);
             if (!AlipaySignature.RSACheckContent(body.Substring(start, end - start + 1), (string)json["sign"], alipayPublicKey, charset, signType, keyFromFile))
                 throw new Exception("sign check fail: " + body);
-            T rsp = json[root].ToObject<T>();
+            T rsp = json[root].ToObject<T>(JsonSerializer.Create(AopResponse.Json));
             rsp.Body = body;
             return rsp;
         }
@@ -133,35 +135,27 @@ namespace Aop.Api.Util
             return string.Join("&", p.Where(kv => kv.Key != "sign" && !string.IsNullOrEmpty(kv.Value)).OrderBy(kv => kv.Key, StringComparer.Ordinal).Select(kv => kv.Key + "=" + kv.Value));
         }
 
-        static ISigner Signer(string signType)
+        /// <summary>A signer for the sign type, given the key and the content.</summary>
+        static ISigner Signer(string content, string key, string charset, string signType, bool keyFromFile, bool forSigning)
         {
-            return SignerUtilities.GetSigner(signType == "RSA2" ? "SHA256withRSA" : "SHA1withRSA");
-        }
-
-        static object Pem(string key, bool keyFromFile)
-        {
+            ISigner s = SignerUtilities.GetSigner(signType == "RSA2" ? "SHA256withRSA" : "SHA1withRSA");
             object o = new PemReader(new StringReader(keyFromFile ? File.ReadAllText(key) : key)).ReadObject();
-            return o is AsymmetricCipherKeyPair ? ((AsymmetricCipherKeyPair)o).Private : o;
+            s.Init(forSigning, (ICipherParameters)(o is AsymmetricCipherKeyPair ? ((AsymmetricCipherKeyPair)o).Private : o));
+            byte[] data = Encoding.GetEncoding(charset).GetBytes(content);
+            s.BlockUpdate(data, 0, data.Length);
+            return s;
         }
 
         public static string RSASign(string content, string privateKey, string charset, string signType, bool keyFromFile)
         {
-            ISigner s = Signer(signType);
-            s.Init(true, (ICipherParameters)Pem(privateKey, keyFromFile));
-            byte[] data = Encoding.GetEncoding(charset).GetBytes(content);
-            s.BlockUpdate(data, 0, data.Length);
-            return Convert.ToBase64String(s.GenerateSignature());
+            return Convert.ToBase64String(Signer(content, privateKey, charset, signType, keyFromFile, true).GenerateSignature());
         }
 
         public static bool RSACheckContent(string content, string sign, string publicKey, string charset, string signType, bool keyFromFile)
         {
             try
             {
-                ISigner s = Signer(signType);
-                s.Init(false, (ICipherParameters)Pem(publicKey, keyFromFile));
-                byte[] data = Encoding.GetEncoding(charset).GetBytes(content);
-                s.BlockUpdate(data, 0, data.Length);
-                return s.VerifySignature(Convert.FromBase64String(sign));
+                return Signer(content, publicKey, charset, signType, keyFromFile, false).VerifySignature(Convert.FromBase64String(sign));
             }
             catch (FormatException) { return false; }
             catch (ArgumentNullException) { return false; }
@@ -179,52 +173,40 @@ namespace Aop.Api.Util
 
 namespace Aop.Api.Domain
 {
-    public class AlipayTradeWapPayModel : AopObject
+    public class AlipayTradeWapPayModel : AlipayTradeAppPayModel
     {
-        [JsonProperty("body")] public string Body { get; set; }
-        [JsonProperty("subject")] public string Subject { get; set; }
-        [JsonProperty("total_amount")] public string TotalAmount { get; set; }
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("product_code")] public string ProductCode { get; set; }
-        [JsonProperty("quit_url")] public string QuitUrl { get; set; }
-        [JsonProperty("timeout_express")] public string TimeoutExpress { get; set; }
-        [JsonProperty("store_id")] public string StoreId { get; set; }
+        public string QuitUrl { get; set; }
     }
 
     public class AlipayTradeAppPayModel : AopObject
     {
-        [JsonProperty("body")] public string Body { get; set; }
-        [JsonProperty("subject")] public string Subject { get; set; }
-        [JsonProperty("total_amount")] public string TotalAmount { get; set; }
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("product_code")] public string ProductCode { get; set; }
-        [JsonProperty("timeout_express")] public string TimeoutExpress { get; set; }
-        [JsonProperty("store_id")] public string StoreId { get; set; }
+        public string Body { get; set; }
+        public string Subject { get; set; }
+        public string TotalAmount { get; set; }
+        public string OutTradeNo { get; set; }
+        public string ProductCode { get; set; }
+        public string TimeoutExpress { get; set; }
+        public string StoreId { get; set; }
     }
 
     public class AlipayTradeQueryModel : AopObject
     {
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("trade_no")] public string TradeNo { get; set; }
+        public string OutTradeNo { get; set; }
+        public string TradeNo { get; set; }
     }
 
-    public class AlipayTradeRefundModel : AopObject
+    public class AlipayTradeRefundModel : AlipayTradeFastpayRefundQueryModel
     {
-        [JsonProperty("trade_no")] public string TradeNo { get; set; }
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("out_request_no")] public string OutRequestNo { get; set; }
-        [JsonProperty("refund_amount")] public string RefundAmount { get; set; }
-        [JsonProperty("refund_reason")] public string RefundReason { get; set; }
-        [JsonProperty("store_id")] public string StoreId { get; set; }
-        [JsonProperty("terminal_id")] public string TerminalId { get; set; }
-        [JsonProperty("operator_id")] public string OperatorId { get; set; }
+        public string RefundAmount { get; set; }
+        public string RefundReason { get; set; }
+        public string StoreId { get; set; }
+        public string TerminalId { get; set; }
+        public string OperatorId { get; set; }
     }
 
-    public class AlipayTradeFastpayRefundQueryModel : AopObject
+    public class AlipayTradeFastpayRefundQueryModel : AlipayTradeQueryModel
     {
-        [JsonProperty("trade_no")] public string TradeNo { get; set; }
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("out_request_no")] public string OutRequestNo { get; set; }
+        public string OutRequestNo { get; set; }
     }
 }
 
@@ -237,11 +219,11 @@ namespace Aop.Api.Response
 
     public class AlipayTradeQueryResponse : AopResponse
     {
-        [JsonProperty("trade_no")] public string TradeNo { get; set; }
-        [JsonProperty("out_trade_no")] public string OutTradeNo { get; set; }
-        [JsonProperty("trade_status")] public string TradeStatus { get; set; }
-        [JsonProperty("total_amount")] public string TotalAmount { get; set; }
-        [JsonProperty("send_pay_date")] public string SendPayDate { get; set; }
+        public string TradeNo { get; set; }
+        public string OutTradeNo { get; set; }
+        public string TradeStatus { get; set; }
+        public string TotalAmount { get; set; }
+        public string SendPayDate { get; set; }
     }
 }
 
