@@ -57,10 +57,10 @@ namespace PaymentLib.Gateway
             req.ContentType = "text/xml";
             req.ResponseEncoding = enc;
             string key = AliMd5Key;
-            if (GetValue(p, "sign") != AliMd5(AliContent(p), key, enc)) return AliXml("<is_success>F</is_success><error>ILLEGAL_SIGN</error>");
+            if (AliValue(p, "sign") != AliMd5(AliContent(p), key, enc)) return AliXml("<is_success>F</is_success><error>ILLEGAL_SIGN</error>");
             if (p["service"] == "single_trade_query")
             {
-                Order o = AliOrder(GetValue(p, "out_trade_no"), GetValue(p, "trade_no"));
+                Order o = AliOrder(AliValue(p, "out_trade_no"), AliValue(p, "trade_no"));
                 if (o == null) return AliXml("<is_success>F</is_success><error>TRADE_NOT_EXIST</error>");
                 Dictionary<string, string> t = new Dictionary<string, string>
                 {
@@ -86,7 +86,7 @@ namespace PaymentLib.Gateway
         {
             Dictionary<string, string> p = AliForm(req, Encoding.UTF8);
             Dictionary<string, string> a = new Dictionary<string, string> { { "partner", p["partner"] }, { "req_id", p["req_id"] }, { "sec_id", "MD5" }, { "service", p["service"] }, { "v", "2.0" } };
-            if (GetValue(p, "sign") != AliMd5(AliContent(p), AliMd5Key, Encoding.UTF8) || p["service"] != "alipay.wap.trade.create.direct")
+            if (AliValue(p, "sign") != AliMd5(AliContent(p), AliMd5Key, Encoding.UTF8) || p["service"] != "alipay.wap.trade.create.direct")
             {
                 a["res_error"] = "<?xml version=\"1.0\" encoding=\"utf-8\"?><err><code>0005</code><msg>illegal sign or service</msg></err>";
             }
@@ -115,19 +115,19 @@ namespace PaymentLib.Gateway
             Dictionary<string, string> p = AliForm(req, enc);
             req.ContentType = "application/json";
             req.ResponseEncoding = enc;
-            string signType = GetValue(p, "sign_type") ?? "RSA2", method = GetValue(p, "method") ?? "";
+            string signType = AliValue(p, "sign_type") ?? "RSA2", method = AliValue(p, "method") ?? "";
             string root = method.Replace('.', '_') + "_response";
-            JObject r = new JObject();
+            JObject r;
             bool signed = false;
             try
             {
-                signed = AliSigner(signType, false, "ali_merchant_public.pem", enc.GetBytes(AliContent(p, null))).VerifySignature(Convert.FromBase64String(GetValue(p, "sign") ?? ""));
+                signed = AliSigner(signType, false, "ali_merchant_public.pem", enc.GetBytes(AliContent(p, null))).VerifySignature(Convert.FromBase64String(AliValue(p, "sign") ?? ""));
             }
             catch (FormatException) { }
-            JObject biz = JObject.Parse(GetValue(p, "biz_content") ?? "{}");
+            JObject biz = JObject.Parse(AliValue(p, "biz_content") ?? "{}");
             Order o = AliOrder((string)biz["out_trade_no"], (string)biz["trade_no"]);
             string requestNo = (string)biz["out_request_no"];
-            if (string.IsNullOrEmpty(GetValue(p, "app_id")))
+            if (string.IsNullOrEmpty(AliValue(p, "app_id")))
             {
                 root = "error_response";
                 r = Ali2Code("40001", "Missing Required Arguments", "isv.missing-app-id", "缺少AppID参数");
@@ -135,7 +135,7 @@ namespace PaymentLib.Gateway
             else if (!signed) r = Ali2Code("40002", "Invalid Arguments", "isv.invalid-signature", "验签出错");
             else if (method == "alipay.trade.fastpay.refund.query")
             {
-                r = Ali2Code("10000", "Success", null, null);
+                r = Ali2Code("10000", "Success");
                 KeyValuePair<string, int> rf;
                 if (requestNo != null && aliRefunds.TryGetValue(requestNo, out rf) && (o = Orders.Find(rf.Key)) != null)
                 {
@@ -146,7 +146,7 @@ namespace PaymentLib.Gateway
             else if (o == null) r = Ali2Code("40004", "Business Failed", "ACQ.TRADE_NOT_EXIST", "交易不存在");
             else if (method == "alipay.trade.query")
             {
-                r = Ali2Code("10000", "Success", null, null);
+                r = Ali2Code("10000", "Success");
                 r["trade_no"] = o.Qid; r["out_trade_no"] = o.OrderNumber; r["trade_status"] = "TRADE_SUCCESS";
                 r["total_amount"] = (o.Amount / 100m).ToString("F2"); r["send_pay_date"] = o.PaidTime.ToString("yyyy-MM-dd HH:mm:ss");
             }
@@ -157,7 +157,7 @@ namespace PaymentLib.Gateway
                 else
                 {
                     lock (aliRefunds) aliRefunds[requestNo ?? o.OrderNumber] = new KeyValuePair<string, int>(o.OrderNumber, fen);
-                    r = Ali2Code("10000", "Success", null, null);
+                    r = Ali2Code("10000", "Success");
                     r["trade_no"] = o.Qid; r["out_trade_no"] = o.OrderNumber; r["fund_change"] = "Y";
                     r["refund_fee"] = (o.Refunded / 100m).ToString("F2"); r["gmt_refund_pay"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 }
@@ -168,13 +168,13 @@ namespace PaymentLib.Gateway
             return "{\"" + root + "\":" + json + ",\"sign\":\"" + sign + "\"}";
         }
 
-        static string GetValue(Dictionary<string, string> p, string key)
+        static string AliValue(Dictionary<string, string> p, string key)
         {
             string v;
             return p.TryGetValue(key, out v) ? v : null;
         }
 
-        static JObject Ali2Code(string code, string msg, string subCode, string subMsg)
+        static JObject Ali2Code(string code, string msg, string subCode = null, string subMsg = null)
         {
             JObject r = new JObject { { "code", code }, { "msg", msg } };
             if (subCode != null) { r["sub_code"] = subCode; r["sub_msg"] = subMsg; }

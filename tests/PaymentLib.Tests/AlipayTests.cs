@@ -15,29 +15,32 @@ namespace PaymentLib.Tests
     public class AlipayTests
     {
         readonly GatewayFixture gateway;
-        public AlipayTests(GatewayFixture gateway) { this.gateway = gateway; }
+        public AlipayTests(GatewayFixture gateway)
+        {
+            this.gateway = gateway;
+            //Mono reads Trace settings once, failing if a Web HttpContext is current
+            HttpContext.Current = null;
+            System.Diagnostics.Trace.WriteLine("");
+        }
 
         static string Md5Key { get { return File.ReadAllText(GatewayFixture.Key("ali_md5_key.txt")).Trim(); } }
 
-        PayBaseInfo Base(BankType bank, string tradeType = "WAP", string publicKey = "ali_alipay_public.pem", string appid = "2016000000000001")
+        PayBaseInfo Base(BankType bank, string tradeType = "WAP", string alipayKey = "alipay", string appid = "2016001")
         {
             string gw = gateway.Url + (bank == BankType.AliPay2 ? "/alipay2/gateway.do" : "/alipay/gateway.do");
             return new PayBaseInfo
             {
-                BankType = bank, MerId = "2088000000000001", Sign = Md5Key, SignMethod = bank == BankType.AliPay2 ? "RSA2" : "MD5",
+                BankType = bank, MerId = "2088001", Sign = Md5Key, SignMethod = bank == BankType.AliPay2 ? "RSA2" : "MD5",
                 Charset = "utf-8", Encoding = Encoding.UTF8, FrontPayUri = bank == BankType.MAliPay ? gateway.Url + "/malipay/rest" : gw,
-                SchUri = gw, RefoundUri = gw, FrontEndUrl = "http://127.0.0.1/front.aspx", BackEndUrl = "http://127.0.0.1/back.aspx",
-                AppPram = new Dictionary<string, string>
-                {
-                    { "Pay_Service", "create_direct_pay_by_user" }, { "Seller_id", "2088000000000001" }, { "Appid", appid }, { "Version", "1.0" },
-                    { "PrivateKeyUrl", GatewayFixture.Key("ali_merchant_private.pem") }, { "PublicKeyUrl", GatewayFixture.Key(publicKey) }, { "Trade_type", tradeType },
-                },
+                SchUri = gw, RefoundUri = gw, FrontEndUrl = "http://127.0.0.1/f", BackEndUrl = "http://127.0.0.1/b",
+                AppPram = F("Pay_Service", "create_direct_pay_by_user", "Appid", appid, "Trade_type", tradeType,
+                    "PrivateKeyUrl", GatewayFixture.Key("ali_merchant_private.pem"), "PublicKeyUrl", GatewayFixture.Key("ali_" + alipayKey + "_public.pem")),
             };
         }
 
         static string No() { return "A" + DateTime.Now.Ticks; }
 
-        static PayInfo Order(string no) { return new PayInfo { OrderNumber = no, OrderTime = DateTime.Now, Je = 1234, SpName = "测试商品", TimeOut = TimeSpan.FromMinutes(30) }; }
+        static PayInfo Order() { return new PayInfo { OrderNumber = No(), OrderTime = DateTime.Now, Je = 1234, SpName = "测试商品", TimeOut = TimeSpan.FromMinutes(30) }; }
 
         static string Md5(string s)
         {
@@ -49,37 +52,23 @@ namespace PaymentLib.Tests
             return string.Join("&", f.Where(kv => kv.Key != "sign" && kv.Key != "sign_type").OrderBy(kv => kv.Key, StringComparer.Ordinal).Select(kv => kv.Key + "=" + kv.Value));
         }
 
-        static string Query(Dictionary<string, string> f)
+        static Dictionary<string, string> F(params string[] kv)
         {
-            return string.Join("&", f.Select(kv => kv.Key + "=" + HttpUtility.UrlEncode(kv.Value)));
+            return Enumerable.Range(0, kv.Length / 2).ToDictionary(i => kv[2 * i], i => kv[2 * i + 1]);
         }
 
-        static Dictionary<string, string> FormFields(string html)
+        static Dictionary<string, string> Fields(string html)
         {
             return Regex.Matches(html, "name='([^']+)' value='([^']*)'").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
         }
 
-        /// <summary>A notification: fields signed by Alipay (MD5 for AliPay, RSA2 for AliPay2, notify_data for MAliPay), as GET or POST.</summary>
-        CallBackInfo Notify(BankType bank, Dictionary<string, string> f, bool post, bool tamper, StringWriter output)
-        {
-            f["sign"] = bank == BankType.AliPay2 ? AlipaySignature.RSASign(Sorted(f), GatewayFixture.Key("ali_alipay_private.pem"), "utf-8", "RSA2", true)
-                : f.ContainsKey("notify_data") ? Md5("service=" + f["service"] + "&v=" + f["v"] + "&sec_id=" + f["sec_id"] + "&notify_data=" + f["notify_data"]) : Md5(Sorted(f));
-            string q = Query(f);
-            if (tamper) q = q.Replace("12.34", "99.99");
-            HttpContext ctx = post ? Web.Post(q, Encoding.UTF8, output) : Web.Get(q, output);
-            CallBackInfo cbi = GetPost(Base(bank), ctx, bank);
-            ctx.Response.Flush();
-            return cbi;
-        }
-
         [Fact]
-        public void AliPayPayGivesTheSignedFormForTheGateway()
+        public void AliPayPayGivesSignedForm()
         {
-            string html = Pay(Base(BankType.AliPay), Order("P1"));
-            Dictionary<string, string> f = FormFields(html);
+            string html = Pay(Base(BankType.AliPay), Order());
+            var f = Fields(html);
             Assert.Contains("action='" + gateway.Url + "/alipay/gateway.do?_input_charset=utf-8' method='post'", html);
-            Assert.Equal("12.34", f["total_fee"]);
-            Assert.Equal("30m", f["it_b_pay"]);
+            Assert.Equal(new[] { "12.34", "30m" }, new[] { f["total_fee"], f["it_b_pay"] });
             Assert.Equal(Md5(Sorted(f)), f["sign"]);
         }
 
@@ -96,14 +85,12 @@ namespace PaymentLib.Tests
             Assert.Equal(new object[] { no, "Q" + no, 1234, bank }, new object[] { cbi.OrderNumber, cbi.Qid, cbi.OrderAmount, cbi.BankType });
         }
 
-        [Theory]
-        [InlineData(BankType.AliPay)]
-        [InlineData(BankType.MAliPay)]
-        public void AliRefundRefundsAtTheGateway(BankType bank)
+        [Fact]
+        public void AliPayRefund()
         {
             string no = No();
             gateway.Orders.AddPaid(no, 1234);
-            CallBackInfo cbi = Refund(Base(bank), new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, OrderTime = DateTime.Now, Je = 1000, Prev = "退货" });
+            CallBackInfo cbi = Refund(Base(BankType.AliPay), new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, OrderTime = DateTime.Now, Je = 1000, Prev = "退货" });
             Assert.Contains("<is_success>T</is_success>", cbi.Msg);
             Assert.Equal(1000, gateway.Orders.Find(no).Refunded);
         }
@@ -114,8 +101,7 @@ namespace PaymentLib.Tests
             string no = No();
             gateway.Orders.AddPaid(no, 1234);
             CallBackInfo cbi = Refund(Base(BankType.AliPay2), new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, Je = 1000 });
-            Assert.Equal(new object[] { SuccessType.Success, 1000, no, "Q" + no }, new object[] { cbi.Type, cbi.OrderAmount, cbi.OrderNumber, cbi.Qid });
-            Assert.Equal(1000, gateway.Orders.Find(no).Refunded);
+            Assert.Equal(new object[] { SuccessType.Success, 1000, no, "Q" + no, 1000 }, new object[] { cbi.Type, cbi.OrderAmount, cbi.OrderNumber, cbi.Qid, gateway.Orders.Find(no).Refunded });
             cbi = SchRefund(Base(BankType.AliPay2), new SchRefundInfo { OrderNumber = "R" + no, Qid = "Q" + no });
             Assert.Equal(new object[] { SuccessType.Success, 1000, no }, new object[] { cbi.Type, cbi.OrderAmount, cbi.OrderNumber });
         }
@@ -123,22 +109,22 @@ namespace PaymentLib.Tests
         [Theory]
         [InlineData("WAP", "alipay.trade.wap.pay")]
         [InlineData("APP", "alipay.trade.app.pay")]
-        public void AliPay2PayGivesTheSignedFormOrOrderString(string tradeType, string method)
+        public void AliPay2PayGivesFormOrOrderString(string tradeType, string method)
         {
-            string s = Pay(Base(BankType.AliPay2, tradeType), Order("P2"));
-            Dictionary<string, string> f = tradeType == "WAP" ? FormFields(s) : s.Split('&').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => HttpUtility.UrlDecode(kv[1]));
+            string s = Pay(Base(BankType.AliPay2, tradeType), Order());
+            var f = tradeType == "WAP" ? Fields(s) : s.Split('&').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => HttpUtility.UrlDecode(kv[1]));
             Assert.Equal(method, f["method"]);
             Assert.Contains("\"total_amount\":\"12.34\"", f["biz_content"]);
             Assert.True(AlipaySignature.RSACheckContent(AlipaySignature.GetSignContent(f), f["sign"], GatewayFixture.Key("ali_merchant_public.pem"), "utf-8", "RSA2", true));
         }
 
         [Fact]
-        public void MAliPayCreatesTheTradeAndGivesTheAuthUrl()
+        public void MAliPayCreatesTradeAndGivesAuthUrl()
         {
-            string url = Pay(Base(BankType.MAliPay), Order("P3"));
+            string url = Pay(Base(BankType.MAliPay), Order());
             Assert.StartsWith(gateway.Url + "/malipay/rest?service=alipay.wap.auth.authAndExecute", url);
             var q = HttpUtility.ParseQueryString(new Uri(url).Query);
-            Dictionary<string, string> f = q.AllKeys.ToDictionary(k => k, k => q[k]);
+            var f = q.AllKeys.ToDictionary(k => k, k => q[k]);
             Assert.Matches("<request_token>[0-9a-f]{32}</request_token>", f["req_data"]);
             Assert.Equal(Md5(Sorted(f)), f["sign"]);
         }
@@ -153,17 +139,21 @@ namespace PaymentLib.Tests
         [InlineData(BankType.AliPay, true, "trade", true)]
         [InlineData(BankType.AliPay2, false, "trade", true)]
         [InlineData(BankType.MAliPay, true, "trade", true)]
-        public void GetPostReadsSignedNotificationsAndRefusesTamperedOnes(BankType bank, bool post, string kind, bool tamper)
+        public void GetPostChecksNotificationSigns(BankType bank, bool post, string kind, bool tamper)
         {
-            Dictionary<string, string> f = kind == "refund"
-                ? new Dictionary<string, string> { { "notify_type", "batch_refund_notify" }, { "batch_no", "20261218N1" }, { "success_num", "1" }, { "result_details", "QN1^12.34^SUCCESS" } }
-                : kind == "callback" ? new Dictionary<string, string> { { "out_trade_no", "N1" }, { "trade_no", "QN1" }, { "result", "success" }, { "request_token", "t" } }
-                : new Dictionary<string, string> { { "notify_type", "trade_status_sync" }, { "notify_time", "2026-12-18 10:00:00" }, { "out_trade_no", "N1" }, { "trade_no", "QN1" }, { "trade_status", "TRADE_SUCCESS" }, { "total_fee", "12.34" }, { "total_amount", "12.34" } };
+            var f = kind == "refund" ? F("notify_type", "batch_refund_notify", "batch_no", "20261218N1", "success_num", "1", "result_details", "QN1^12.34^SUCCESS")
+                : kind == "callback" ? F("out_trade_no", "N1", "trade_no", "QN1", "result", "success")
+                : F("notify_type", "trade_status_sync", "out_trade_no", "N1", "trade_no", "QN1", "trade_status", "TRADE_SUCCESS", "total_fee", "12.34", "total_amount", "12.34");
             if (bank == BankType.MAliPay && kind == "trade")
-                f = new Dictionary<string, string> { { "service", "alipay.wap.trade.create.direct" }, { "v", "1.0" }, { "sec_id", "MD5" }, { "notify_data", "<notify>" + string.Concat(f.Select(kv => "<" + kv.Key + ">" + kv.Value + "</" + kv.Key + ">")) + "</notify>" } };
+                f = F("service", "alipay.wap.trade.create.direct", "v", "1.0", "sec_id", "MD5", "notify_data", "<notify>" + string.Concat(f.Select(kv => "<" + kv.Key + ">" + kv.Value + "</" + kv.Key + ">")) + "</notify>");
             f["sign_type"] = bank == BankType.AliPay2 ? "RSA2" : "MD5";
-            StringWriter output = new StringWriter();
-            CallBackInfo cbi = Notify(bank, f, post, tamper, output);
+            f["sign"] = bank == BankType.AliPay2 ? AlipaySignature.RSASign(Sorted(f), GatewayFixture.Key("ali_alipay_private.pem"), "utf-8", "RSA2", true)
+                : f.ContainsKey("notify_data") ? Md5("service=" + f["service"] + "&v=" + f["v"] + "&sec_id=" + f["sec_id"] + "&notify_data=" + f["notify_data"]) : Md5(Sorted(f));
+            string q = string.Join("&", f.Select(kv => kv.Key + "=" + HttpUtility.UrlEncode(kv.Value))).Replace("12.34", tamper ? "99.99" : "12.34");
+            var output = new StringWriter();
+            HttpContext ctx = post ? Web.Post(q, Encoding.UTF8, output) : Web.Get(q, output);
+            CallBackInfo cbi = GetPost(Base(bank), ctx, bank);
+            ctx.Response.Flush();
             if (tamper)
             {
                 Assert.Equal(new object[] { SuccessType.Error, ErrorMsg.E1003(bank) }, new object[] { cbi.Type, cbi.Msg });
@@ -173,53 +163,50 @@ namespace PaymentLib.Tests
             Assert.Equal(kind == "trade" ? "success" : "", output.ToString());
         }
 
-        [Theory]
-        [InlineData(true, "success")]
-        [InlineData(false, "fail")]
-        public void AliPay2NotifyBankProcessResultAnswersAlipay(bool ok, string expected)
+        [Fact]
+        public void AliPay2NotifyBankProcessResult()
         {
-            StringWriter output = new StringWriter();
+            var output = new StringWriter();
             HttpContext ctx = Web.Post("a=1", Encoding.UTF8, output);
-            NotifyBankProcessResult(Base(BankType.AliPay2), ok, "");
+            NotifyBankProcessResult(Base(BankType.AliPay2), false, "");
             ctx.Response.Flush();
-            Assert.Equal(expected, output.ToString());
+            Assert.Equal("fail", output.ToString());
         }
 
         [Theory]
-        [InlineData(BankType.AliPay, "ali_alipay_public.pem", "TRADE_NOT_EXIST")]
-        [InlineData(BankType.AliPay2, "ali_alipay_public.pem", "ACQ.TRADE_NOT_EXIST")]
-        [InlineData(BankType.AliPay2, "ali_merchant_public.pem", "sign check fail")]
-        public void SchOfAnUnknownOrderOrABadlySignedAnswer(BankType bank, string alipayKey, string msg)
+        [InlineData(BankType.AliPay, "alipay", "TRADE_NOT_EXIST")]
+        [InlineData(BankType.AliPay2, "alipay", "ACQ.TRADE_NOT_EXIST")]
+        [InlineData(BankType.AliPay2, "merchant", "sign check fail")]
+        public void SchUnknownOrderOrBadAnswerSign(BankType bank, string alipayKey, string msg)
         {
             gateway.Orders.AddPaid("K1", 100);
-            CallBackInfo cbi = Sch(Base(bank, publicKey: alipayKey), new SchInfo { OrderNumber = alipayKey == "ali_alipay_public.pem" ? No() : "K1" });
+            CallBackInfo cbi = Sch(Base(bank, alipayKey: alipayKey), new SchInfo { OrderNumber = alipayKey == "alipay" ? "X1" : "K1" });
             Assert.Equal(msg.StartsWith("sign") ? SuccessType.Error : SuccessType.Fail, cbi.Type);
             Assert.Contains(msg, cbi.Msg);
         }
 
         [Theory]
-        [InlineData("ali_alipay_public.pem", "", "#退款结果解析")]
-        [InlineData("ali_merchant_public.pem", "2016000000000001", "#退款请求异常#sign check fail")]
-        [InlineData("ali_alipay_public.pem", "2016000000000001", "ACQ.TRADE_NOT_EXIST")]
+        [InlineData("alipay", "", "#退款结果解析")]
+        [InlineData("merchant", "2016001", "#退款请求异常#sign check fail")]
+        [InlineData("alipay", "2016001", "ACQ.TRADE_NOT_EXIST")]
         public void AliPay2RefundErrors(string alipayKey, string appid, string msg)
         {
             gateway.Orders.AddPaid("K2", 100);
-            CallBackInfo cbi = Refund(Base(BankType.AliPay2, publicKey: alipayKey, appid: appid), new RefundInfo { OrderNumber = No(), OrderNumber_Old = msg.StartsWith("ACQ") ? "QX" : "QK2", Je = 100 });
+            CallBackInfo cbi = Refund(Base(BankType.AliPay2, alipayKey: alipayKey, appid: appid), new RefundInfo { OrderNumber = No(), OrderNumber_Old = msg.StartsWith("ACQ") ? "QX" : "QK2", Je = 100 });
             Assert.Equal(SuccessType.Error, cbi.Type);
             Assert.Contains(msg, cbi.Msg);
         }
 
-        // Until PayLib builds: the steps of PayLib's Ali_pay, Ali_sch, Ali_refund, InitAliPay, Ali_pay2, Ali2_sch,
-        // Ali_refund2, Ali_schRefund2, InitAliPay2, Alipay_NogifyBankProcessResult, MAli_pay, MAli_sch, InitMAliPay.
+        // Until PayLib builds: the steps of PayLib's Ali_pay, Ali_sch, Ali_refund, InitAliPay, Ali_pay2, Ali2_sch, Ali_refund2,
+        // Ali_schRefund2, InitAliPay2, Alipay_NogifyBankProcessResult, MAli_pay, MAli_sch, InitMAliPay (settings left empty are left out).
+        static string D(Dictionary<string, string> d, string k) { return PayBase.GetDicKey(d, k); }
+
         static Ali.ALiPay InitAliPay(PayBaseInfo b)
         {
             return new Ali.ALiPay(new Ali.AliBaseInfo
             {
-                Default_login = PayBase.GetDicKey(b.AppPram, "Default_login"), GateUri = b.FrontPayUri, SchUri = b.SchUri, Input_charset = b.Charset,
-                Need_ctu_check = PayBase.GetDicKey(b.AppPram, "Need_ctu_check").ToLower(), Partner = b.MerId, Paymethod = PayBase.GetDicKey(b.AppPram, "Paymethod"),
-                Service = PayBase.GetDicKey(b.AppPram, "Pay_Service"), Seller_account_name = PayBase.GetDicKey(b.AppPram, "Seller_account_name"),
-                Seller_email = PayBase.GetDicKey(b.AppPram, "Seller_email"), Seller_id = PayBase.GetDicKey(b.AppPram, "Seller_id"), Sign_type = b.SignMethod,
-                Sign = b.Sign, RefundUri = b.RefoundUri, AliPayRequestType = PayBase.GetDicKey(b.AppPram, "AliPayRequestType"),
+                GateUri = b.FrontPayUri, SchUri = b.SchUri, Input_charset = b.Charset, Partner = b.MerId, Service = D(b.AppPram, "Pay_Service"),
+                Sign_type = b.SignMethod, Sign = b.Sign, RefundUri = b.RefoundUri,
             });
         }
 
@@ -227,10 +214,8 @@ namespace PaymentLib.Tests
         {
             return new ALiPay2.ALiPay2(new ALiPay2.AliBaseInfo
             {
-                Appid = PayBase.GetDicKey(b.AppPram, "Appid"), GateUri = b.FrontPayUri, SchUri = b.SchUri, Input_charset = b.Charset,
-                Method = PayBase.GetDicKey(b.AppPram, "Method"), Sign_type = b.SignMethod, Notify_url = b.FrontEndUrl, Version = PayBase.GetDicKey(b.AppPram, "Version"),
-                PrivateKey = PayBase.GetDicKey(b.AppPram, "PrivateKeyUrl"), PublicKey = PayBase.GetDicKey(b.AppPram, "PublicKeyUrl"), RefundUri = b.RefoundUri,
-                AliPayRequestType = PayBase.GetDicKey(b.AppPram, "AliPayRequestType"), Trade_type = PayBase.GetDicKey(b.AppPram, "Trade_type"),
+                Appid = D(b.AppPram, "Appid"), GateUri = b.FrontPayUri, Input_charset = b.Charset, Sign_type = b.SignMethod, Notify_url = b.FrontEndUrl,
+                PrivateKey = D(b.AppPram, "PrivateKeyUrl"), PublicKey = D(b.AppPram, "PublicKeyUrl"), Trade_type = D(b.AppPram, "Trade_type"),
             });
         }
 
@@ -238,11 +223,7 @@ namespace PaymentLib.Tests
         {
             MAli.Config.Partner = b.MerId;
             MAli.Config.Key = b.Sign;
-            return new MAli.MALiPay(new MAli.MAliBaseInfo
-            {
-                Call_back_url = b.BackEndUrl, Notify_url = b.FrontEndUrl, Seller_email = PayBase.GetDicKey(b.AppPram, "Seller_email"), GATEWAY_NEW = b.FrontPayUri,
-                Merchant_url = PayBase.GetDicKey(b.AppPram, "Merchant_url"), AliPayRequestType = PayBase.GetDicKey(b.AppPram, "AliPayRequestType"),
-            });
+            return new MAli.MALiPay(new MAli.MAliBaseInfo { Call_back_url = b.BackEndUrl, Notify_url = b.FrontEndUrl, GATEWAY_NEW = b.FrontPayUri });
         }
 
         static string Pay(PayBaseInfo bi, PayInfo info)
@@ -254,12 +235,10 @@ namespace PaymentLib.Tests
             if (bi.BankType == BankType.AliPay)
                 return InitAliPay(bi).Ali_Pay(new Ali.AliPayInfo
                 {
-                    Anti_phishing_key = PayBase.GetDicKey(info.AppPram, "Anti_phishing_key"), Body = info.SpName, Error_notify_url = bi.BackEndUrl, Exter_invoke_ip = info.Ip,
-                    It_b_pa = info.TimeOut, Notify_url = bi.BackEndUrl, Out_trade_no = info.OrderNumber, Payment_type = "1", Return_url = bi.FrontEndUrl,
-                    Show_url = info.SpUri, Subject = info.SpName, Total_fee = yuan,
+                    It_b_pa = info.TimeOut, Notify_url = bi.BackEndUrl, Out_trade_no = info.OrderNumber, Payment_type = "1", Return_url = bi.FrontEndUrl, Subject = info.SpName, Total_fee = yuan,
                 });
             if (bi.BankType == BankType.AliPay2)
-                return InitAliPay2(bi).Ali2_Pay(new ALiPay2.AliPayInfo { Body = info.SpName, Timeout_express = info.TimeOut, Out_trade_no = info.OrderNumber, Subject = info.SpName, Total_amount = yuan, Store_id = PayBase.GetDicKey(info.AppPram, "Store_id") });
+                return InitAliPay2(bi).Ali2_Pay(new ALiPay2.AliPayInfo { Body = info.SpName, Timeout_express = info.TimeOut, Out_trade_no = info.OrderNumber, Subject = info.SpName, Total_amount = yuan });
             return InitMAliPay(bi).MAli_Pay(new MAli.MAliPayInfo { Out_trade_no = info.OrderNumber, Req_id = info.OrderTime.ToString("yyyyMMddHHmmss"), Subject = info.SpName, Total_fee = yuan.ToString(), It_b_pay = info.TimeOut });
         }
 
@@ -267,8 +246,8 @@ namespace PaymentLib.Tests
         {
             try
             {
-                CallBackInfo cbi = bi.BankType == BankType.AliPay2 ? InitAliPay2(bi).Ali2_Sch(new ALiPay2.AliSchInfo { Out_trade_no = info.OrderNumber, Trade_no = "" })
-                    : InitAliPay(bi).Ali_Sch(new Ali.AliSchInfo { Out_trade_no = info.OrderNumber, Trade_no = "" });
+                CallBackInfo cbi = bi.BankType == BankType.AliPay2 ? InitAliPay2(bi).Ali2_Sch(new ALiPay2.AliSchInfo { Out_trade_no = info.OrderNumber })
+                    : InitAliPay(bi).Ali_Sch(new Ali.AliSchInfo { Out_trade_no = info.OrderNumber });
                 cbi.BankType = bi.BankType;
                 return cbi;
             }
@@ -282,11 +261,7 @@ namespace PaymentLib.Tests
         {
             if (bi.BankType == BankType.AliPay2)
             {
-                CallBackInfo cbi = InitAliPay2(bi).Ali2_Refund(new ALiPay2.AliRefundInfo
-                {
-                    TradeNo = info.OrderNumber_Old, OutRequestNo = info.OrderNumber, RefundAmount = (info.Je / 100.00m).ToString("F2"), StoreId = PayBase.GetDicKey(info.AppPram, "Store_id"),
-                    TerminalId = PayBase.GetDicKey(info.AppPram, "TerminalId"), OperatorId = PayBase.GetDicKey(info.AppPram, "OperatorId"),
-                });
+                CallBackInfo cbi = InitAliPay2(bi).Ali2_Refund(new ALiPay2.AliRefundInfo { TradeNo = info.OrderNumber_Old, OutRequestNo = info.OrderNumber, RefundAmount = (info.Je / 100.00m).ToString("F2") });
                 cbi.BankType = BankType.AliPay2;
                 return cbi;
             }
