@@ -15,13 +15,7 @@ namespace PaymentLib.Tests
     public class AlipayTests
     {
         readonly GatewayFixture gateway;
-        public AlipayTests(GatewayFixture gateway)
-        {
-            this.gateway = gateway;
-            //Mono reads Trace settings once, failing if a Web HttpContext is current
-            HttpContext.Current = null;
-            System.Diagnostics.Trace.WriteLine("");
-        }
+        public AlipayTests(GatewayFixture gateway) { this.gateway = gateway; }
 
         static string Md5Key { get { return File.ReadAllText(GatewayFixture.Key("ali_md5_key.txt")).Trim(); } }
 
