@@ -201,6 +201,7 @@ namespace PaymentLib.Ten
             HttpWebResponse webReponse = GetResponse(baseinfo.GateSchUri, param, System.Text.Encoding.GetEncoding(info.Charset));
             StreamReader Reader = new StreamReader(webReponse.GetResponseStream(), System.Text.Encoding.GetEncoding(info.Charset));
             string responseString = Reader.ReadToEnd();
+            webReponse.Close();
             CallBackInfo cbinfo = new CallBackInfo();
 
             if (!string.IsNullOrEmpty(responseString))
