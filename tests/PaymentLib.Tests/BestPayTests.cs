@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
-using PaymentLib.BestPay.Model;
 using Xunit;
 
 namespace PaymentLib.Tests
@@ -37,7 +36,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void PayCreatesTheOrderAndGivesTheSignedPayLink()
         {
-            string link = Pay(Shop(), new PayInfo { OrderNumber = "BP1", OrderTime = new DateTime(2026, 12, 1, 10, 0, 0), Je = 1234, SpName = "书", TimeOut = TimeSpan.FromMinutes(30) });
+            string link = new PayLib(Shop()).Pay(new PayInfo { OrderNumber = "BP1", OrderTime = new DateTime(2026, 12, 1, 10, 0, 0), Je = 1234, SpName = "书", TimeOut = TimeSpan.FromMinutes(30) });
             Assert.StartsWith(gateway.Url + "/bestpay/pay?", link);
             var q = HttpUtility.ParseQueryString(new Uri(link).Query);
             Assert.Equal("BP1", q["ORDERSEQ"]);
@@ -51,7 +50,7 @@ namespace PaymentLib.Tests
         public void SchReadsAPaidOrder()
         {
             gateway.Orders.AddPaid("BP2", 500);
-            CallBackInfo cbi = Sch(Shop(), new SchInfo { OrderNumber = "BP2", OrderTime = DateTime.Now });
+            CallBackInfo cbi = new PayLib(Shop()).Sch(new SchInfo { OrderNumber = "BP2", OrderTime = DateTime.Now });
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal(500, cbi.OrderAmount);
             Assert.Equal("QBP2", cbi.Qid);
@@ -62,14 +61,15 @@ namespace PaymentLib.Tests
         {
             string fields = "ORDERAMOUNT=12.30&ORDERSEQ=BP3&RETNCODE=0000&RETNINFO=OK&TRANDATE=20261201101500&UPTRANSEQ=U77";
             StringWriter output = new StringWriter();
-            CallBackInfo cbi = GetPost(Shop(), Web.Post(fields + "&SIGN=" + Md5(fields + "&KEY=" + DataKey), Encoding.UTF8, output));
+            PayLib pay = new PayLib(Shop());
+            CallBackInfo cbi = pay.GetPost(Web.Post(fields + "&SIGN=" + Md5(fields + "&KEY=" + DataKey), Encoding.UTF8, output), BankType.BestPay);
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal("BP3", cbi.OrderNumber);
             Assert.Equal("U77", cbi.Qid);
             Assert.Equal(1230, cbi.OrderAmount);
             Assert.Equal(new DateTime(2026, 12, 1, 10, 15, 0), cbi.RespTime);
 
-            BestPay_ResponeBankPayAsyncResult(Shop(), true, "", cbi);
+            pay.NotifyBankProcessResult(true, "", cbi);
             Assert.Equal("SUCCESS_BP3", output.ToString());
         }
 
@@ -80,8 +80,8 @@ namespace PaymentLib.Tests
         public void BadMacsAndUnknownOrdersAreNotBelieved(string kind, SuccessType expected)
         {
             CallBackInfo cbi = kind == "badNotify"
-                ? GetPost(Shop(), Web.Post("ORDERSEQ=BP4&RETNCODE=0000&SIGN=" + Md5("ORDERSEQ=BP4&RETNCODE=0000&KEY=other"), Encoding.UTF8))
-                : Sch(Shop(kind == "badMac" ? "other" : null), new SchInfo { OrderNumber = "BP-none", OrderTime = DateTime.Now });
+                ? new PayLib(Shop()).GetPost(Web.Post("ORDERSEQ=BP4&RETNCODE=0000&SIGN=" + Md5("ORDERSEQ=BP4&RETNCODE=0000&KEY=other"), Encoding.UTF8), BankType.BestPay)
+                : new PayLib(Shop(kind == "badMac" ? "other" : null)).Sch(new SchInfo { OrderNumber = "BP-none", OrderTime = DateTime.Now });
             Assert.Equal(expected, cbi.Type);
             if (expected == SuccessType.Error) Assert.Equal(ErrorMsg.E1003(BankType.BestPay), cbi.Msg);
         }
@@ -90,39 +90,9 @@ namespace PaymentLib.Tests
         public void AnOrderTheGatewayRefusesToCreateGivesNoPayLink()
         {
             gateway.Orders.AddPaid("BP5", 100);
-            Exception e = Assert.Throws<Exception>(() => Pay(Shop(), new PayInfo { OrderNumber = "BP5", OrderTime = DateTime.Now, Je = 100 }));
-            Assert.Contains("订单已存在", e.Message);
-        }
-
-        // Until PayLib builds: the steps of PayLib's BestPay_Pay, BestPay_sch, GetPost and BestPay_ResponeBankPayAsyncResult.
-        static BestPay.BestPay InitBestPay(PayBaseInfo bi)
-        {
-            return new BestPay.BestPay(new BestPay.BestePayBaseInfo
-            {
-                merchantId = bi.MerId, dataKey = bi.Sign, tradeKey = PayBase.GetDicKey(bi.AppPram, "tradeKey"), input_charset = bi.Charset,
-                submitUrl = PayBase.GetDicKey(bi.AppPram, "submitUrl"), payUrl = bi.FrontPayUri, payBeforeUrl = bi.FrontEndUrl,
-                payBackUrl = bi.BackEndUrl, searchPayUrl = bi.SchUri,
-            });
-        }
-
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            CreateOrderParamInfo create = new CreateOrderParamInfo { ORDERSEQ = info.OrderNumber, ORDERREQTRANSEQ = info.OrderNumber, ORDERAMT = info.Je.ToString(), ORDERREQTIME = info.OrderTime.ToString("yyyyMMddHHmmss"), TRANSCODE = "01" };
-            string sum = (info.Je / 100m).ToString("F2");
-            PayOrderParamInfo pay = new PayOrderParamInfo { ORDERREQTRANSEQ = info.OrderNumber, ORDERSEQ = info.OrderNumber, ORDERTIME = info.OrderTime.ToString("yyyyMMddHHmmss"), ORDERVALIDITYTIME = info.OrderTime.Add(info.TimeOut).ToString("yyyyMMddHHmmss"), ORDERAMOUNT = sum, PRODUCTAMOUNT = sum, SERVICE = "mobile.securitypay.pay", SIGNTYPE = "MD5" };
-            return InitBestPay(bi).BestPay_Pay(create, pay);
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            return InitBestPay(bi).BestPay_Search(new SearchOrderPayParamInfo { orderNo = info.OrderNumber, orderReqNo = info.OrderNumber, orderDate = info.OrderTime.ToString("yyyyMMdd") });
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext context) { return InitBestPay(bi).BestPay_GetPost(context); }
-
-        static void BestPay_ResponeBankPayAsyncResult(PayBaseInfo bi, bool successFlag, string rMsg, CallBackInfo call)
-        {
-            InitBestPay(bi).BestPay_ResponeBankPayAsyncResult(successFlag, rMsg, call);
+            string answer = new PayLib(Shop()).Pay(new PayInfo { OrderNumber = "BP5", OrderTime = DateTime.Now, Je = 100 });
+            Assert.StartsWith("E1002:", answer);
+            Assert.Contains("订单已存在", answer);
         }
     }
 }
