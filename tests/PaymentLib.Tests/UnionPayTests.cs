@@ -30,6 +30,14 @@ namespace PaymentLib.Tests
             };
         }
 
+        /// <summary>The bank class as PayLib's InitUnionPay builds it, for its own public calls.</summary>
+        UnionPay Bank()
+        {
+            PayBaseInfo bi = Base();
+            return new UnionPay(new UnionBaseInfo { Acqcode = "", MerCode = "", Version = "", Charset = bi.Charset, MerId = bi.MerId, Mername = bi.MerName,
+                FrontPayURL = bi.FrontPayUri, BackPayURL = bi.RefoundUri, QueryURL = bi.SchUri, SecurityKey = bi.Sign, SignMethod = bi.SignMethod });
+        }
+
         static PayInfo NewPay(string no, string ip = "10.1.2.3")
         {
             return new PayInfo { OrderNumber = no, OrderTime = DateTime.Now, Je = 1000, Ip = ip, SpName = "Book", TimeOut = TimeSpan.FromMinutes(30) };
@@ -54,7 +62,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void Pay_GivesTheSignedFormForTheFrontAddress()
         {
-            string html = Pay(Base(), NewPay("P1"));
+            string html = new PayLib(Base()).Pay(NewPay("P1"));
             Assert.Contains("action=\"" + gateway.Url + "/union/front\"", html);
             Dictionary<string, string> f = Regex.Matches(html, "name=\"(\\w+)\" value=\"([^\"]*)\"").Cast<Match>()
                 .ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
@@ -72,8 +80,8 @@ namespace PaymentLib.Tests
         {
             string no = No(), asked = no;
             string qid = state != "unknown" ? gateway.Orders.AddPaid(no, 1500).Qid : null;
-            if (state == "refunded" || state == "cancelled") Refund(Base(), NewRefund(asked = No(), qid, amount));
-            CallBackInfo cb = Sch(Base(), new SchInfo { OrderNumber = asked, OrderTime = DateTime.Now });
+            if (state == "refunded" || state == "cancelled") new PayLib(Base()).Refund(NewRefund(asked = No(), qid, amount));
+            CallBackInfo cb = new PayLib(Base()).Sch(new SchInfo { OrderNumber = asked, OrderTime = DateTime.Now });
             Assert.Equal(type, cb.Type);
             Assert.Equal(amount, cb.OrderAmount);
         }
@@ -84,12 +92,12 @@ namespace PaymentLib.Tests
         public void Refund_CancelsTheSameDaysFullAmountElseRefunds(int je, string transType)
         {
             string no = No(), r = No();
-            CallBackInfo cb = Refund(Base(), NewRefund(r, gateway.Orders.AddPaid(no, 1500).Qid, je));
+            CallBackInfo cb = new PayLib(Base()).Refund(NewRefund(r, gateway.Orders.AddPaid(no, 1500).Qid, je));
             Assert.Equal(SuccessType.Success, cb.Type);
             Assert.Equal(je, cb.OrderAmount);
             Assert.Equal(je, gateway.Orders.Find(no).Refunded);
             UnionSchInfo usi = new UnionSchInfo { OrderNumber = r, OrderTime = DateTime.Now, TransType = transType };
-            Assert.Equal(SuccessType.Success, InitUnionPay(Base()).Union_Sch(usi).Type);
+            Assert.Equal(SuccessType.Success, Bank().Union_Sch(usi).Type);
         }
 
         [Fact]
@@ -97,7 +105,7 @@ namespace PaymentLib.Tests
         {
             string body = Notification(new Dictionary<string, string> { { "respCode", "00" }, { "respMsg", "成功 ok" }, { "orderNumber", "N1" },
                 { "orderAmount", "1200" }, { "orderCurrency", "156" }, { "qid", "QN1" }, { "respTime", "20261218101500" } });
-            CallBackInfo cb = GetPost(Base(), Web.Post(body, Encoding.UTF8));
+            CallBackInfo cb = new PayLib(Base()).GetPost(Web.Post(body, Encoding.UTF8), BankType.UnionPay);
             Assert.Equal(SuccessType.Success, cb.Type);
             Assert.Equal("N1 1200 QN1 成功 ok", cb.OrderNumber + " " + cb.OrderAmount + " " + cb.Qid + " " + cb.Msg);
             Assert.Equal(new DateTime(2026, 12, 18, 10, 15, 0), cb.RespTime);
@@ -111,7 +119,7 @@ namespace PaymentLib.Tests
             PayInfo p = NewPay(No());
             UnionPayInfo upi = new UnionPayInfo { OrderNumber = p.OrderNumber, OrderAmount = p.Je, OrderTime = p.OrderTime, Ip = p.Ip,
                 CardNumber = card, CardCvn2 = "123", CardExpire = "2812", FrontEndUrl = "http://shop/return", BackEndUrl = "http://shop/notify" };
-            CallBackInfo cb = InitUnionPay(Base()).Union_PayBack(upi);
+            CallBackInfo cb = Bank().Union_PayBack(upi);
             Assert.Equal(type, cb.Type);
             Assert.Equal("Q" + p.OrderNumber, cb.Qid);
         }
@@ -124,101 +132,16 @@ namespace PaymentLib.Tests
         public void ErrorPaths(string what, string expected)
         {
             string got;
-            if (what == "noIp") got = Pay(Base(), NewPay(No(), null));
+            if (what == "noIp") got = new PayLib(Base()).Pay(NewPay(No(), null));
             else
             {
-                CallBackInfo cb = what == "wrongKey" ? Sch(Base("bad"), new SchInfo { OrderNumber = No(), OrderTime = DateTime.Now })
-                    : what == "unknownRefund" ? Refund(Base(), NewRefund(No(), "Q" + No(), 100))
-                    : GetPost(Base(), Web.Post(Notification(new Dictionary<string, string> { { "respCode", "00" }, { "orderNumber", "N2" },
-                        { "orderAmount", "1" } }).Replace("orderAmount=1", "orderAmount=9"), Encoding.UTF8));
+                CallBackInfo cb = what == "wrongKey" ? new PayLib(Base("bad")).Sch(new SchInfo { OrderNumber = No(), OrderTime = DateTime.Now })
+                    : what == "unknownRefund" ? new PayLib(Base()).Refund(NewRefund(No(), "Q" + No(), 100))
+                    : new PayLib(Base()).GetPost(Web.Post(Notification(new Dictionary<string, string> { { "respCode", "00" }, { "orderNumber", "N2" },
+                        { "orderAmount", "1" } }).Replace("orderAmount=1", "orderAmount=9"), Encoding.UTF8), BankType.UnionPay);
                 got = cb.Type + " " + cb.Msg;
             }
             Assert.StartsWith(expected, got);
-        }
-
-        // Until PayLib builds: the steps of PayLib's Pay, Sch, Refund and GetPost for BankType.UnionPay
-        // (Union_pay, Union_sch, Union_refund, InitUnionPay and their catch blocks).
-        static UnionPay InitUnionPay(PayBaseInfo bi)
-        {
-            PayBase.BaseEncoding = bi.Encoding;
-            UnionBaseInfo info = new UnionBaseInfo();
-            info.Acqcode = PayBase.GetDicKey(bi.AppPram, "Acqcode");
-            info.Charset = bi.Charset;
-            info.FrontPayURL = bi.FrontPayUri;
-            info.BackPayURL = bi.RefoundUri;
-            info.MerCode = PayBase.GetDicKey(bi.AppPram, "MerCode");
-            info.MerId = bi.MerId;
-            info.Mername = bi.MerName;
-            info.QueryURL = bi.SchUri;
-            info.SecurityKey = bi.Sign;
-            info.SignMethod = bi.SignMethod;
-            info.Version = PayBase.GetDicKey(bi.AppPram, "Version");
-            return new UnionPay(info);
-        }
-
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            info.SpName = PayBase.FixString(info.SpName);
-            try
-            {
-                UnionPayInfo upi = new UnionPayInfo();
-                upi.BackEndUrl = bi.BackEndUrl;
-                upi.CardCvn2 = PayBase.GetDicKey(info.AppPram, "CardCvn2");
-                upi.CardExpire = PayBase.GetDicKey(info.AppPram, "CardExpire");
-                upi.CardNumber = PayBase.GetDicKey(info.AppPram, "CardNumber");
-                upi.CurrencyType = info.Currency;
-                upi.FrontEndUrl = bi.FrontEndUrl;
-                upi.Ip = info.Ip;
-                upi.OrderAmount = info.Je;
-                upi.OrderNumber = info.OrderNumber;
-                upi.OrderTime = info.OrderTime;
-                upi.Price = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "Price"));
-                upi.SPDJ = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "SPDJ"));
-                upi.SPname = info.SpName;
-                upi.SPSL = PayBase.GetInt(PayBase.GetDicKey(info.AppPram, "SPSL"));
-                upi.SPuri = info.SpUri;
-                upi.TimeOut = info.TimeOut;
-                return InitUnionPay(bi).Union_PayFront(upi);
-            }
-            catch (Exception err) { return ErrorMsg.E1002("支付", err); }
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            try
-            {
-                UnionPay up = InitUnionPay(bi);
-                UnionSchInfo usi = new UnionSchInfo { OrderNumber = info.OrderNumber, OrderTime = info.OrderTime, TransType = "01" };
-                CallBackInfo cbi = up.Union_Sch(usi);
-                if (cbi.Type == SuccessType.NotFound) { usi.TransType = "04"; cbi = up.Union_Sch(usi); }
-                if (cbi.Type == SuccessType.NotFound) { usi.TransType = "31"; cbi = up.Union_Sch(usi); }
-                cbi.BankType = BankType.UnionPay;
-                return cbi;
-            }
-            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = ErrorMsg.E1002("查询", err) }; }
-        }
-
-        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
-        {
-            try
-            {
-                UnionPay up = InitUnionPay(bi);
-                int oldAmount = 0;
-                int.TryParse(info.AppPram["OrderAmount"], out oldAmount);
-                DateTime oldOrderTime;
-                DateTime.TryParse(info.AppPram["OrigOrderTime"], out oldOrderTime);
-                UnionPayInfo api_fd = new UnionPayInfo { CurrencyType = info.Currency, OrderAmount = info.Je, OrderNumber = info.OrderNumber,
-                    OrderTime = info.OrderTime, OrigQid = info.OrderNumber_Old, Ip = info.Ip, BackEndUrl = bi.BackEndUrl, FrontEndUrl = bi.FrontEndUrl };
-                if (info.OrderTime.Date != oldOrderTime.Date || oldAmount != info.Je) return up.Union_Refund(api_fd);
-                return up.Union_PayCancel(api_fd);
-            }
-            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = ErrorMsg.E1002("退款", err) }; }
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext ctx)
-        {
-            try { return InitUnionPay(bi).Union_GetPost(ctx); }
-            catch (Exception err) { return new CallBackInfo { Type = SuccessType.Error, Msg = err.Message }; }
         }
     }
 }
