@@ -18,10 +18,10 @@ namespace PaymentLib.Tests
         static readonly string Bank = GatewayFixture.Key("chinapay_bank.pfx");
         static readonly string Merchant = GatewayFixture.Key("chinapay_merchant.cer");
 
-        PayBaseInfo Base(BankType type)
+        PayLib Lib(BankType type)
         {
             string b = type == BankType.ChinaPay ? "/chinapay/" : "/chinapay2016/";
-            return new PayBaseInfo
+            return new PayLib(new PayBaseInfo
             {
                 BankType = type,
                 MerId = "808080000000001",
@@ -38,7 +38,7 @@ namespace PaymentLib.Tests
                     { "ConfigDir", GatewayFixture.Key("chinapay_config") },
                     { "PirkeyPwd", "123456" }
                 }
-            };
+            });
         }
 
         static NameValueCollection Inputs(string form)
@@ -69,7 +69,7 @@ namespace PaymentLib.Tests
         public void ChinaPay_Pay_SignsTheFormForPayuri()
         {
             PayInfo info = new PayInfo { OrderNumber = "1234", Je = 12345, Currency = CurrencyType.RMB, OrderTime = new DateTime(2026, 12, 18, 10, 0, 0), Prev = "p1" };
-            string form = Pay(Base(BankType.ChinaPay), info);
+            string form = Lib(BankType.ChinaPay).Pay(info);
             NameValueCollection f = Inputs(form);
             Assert.Contains("action=\"" + gw.Url + "/chinapay/pay\"", form);
             Assert.Equal("0000000000001234", f["OrdId"]);
@@ -83,7 +83,7 @@ namespace PaymentLib.Tests
         public void ChinaPay2016_Pay_SignsTheFormForPayuri()
         {
             PayInfo info = new PayInfo { OrderNumber = "2016001", Je = 990, Currency = CurrencyType.RMB, OrderTime = new DateTime(2026, 12, 18, 10, 5, 9), SpName = "书", Ip = "10.1.2.3", TimeOut = TimeSpan.FromMinutes(30), Prev = "p1" };
-            NameValueCollection f = Inputs(Pay(Base(BankType.ChinaPay2016), info));
+            NameValueCollection f = Inputs(Lib(BankType.ChinaPay2016).Pay(info));
             Assert.Equal("2016001", f["MerOrderNo"]);
             Assert.Equal("990", f["OrderAmt"]);
             Assert.Equal("20261218", f["TranDate"]);
@@ -99,7 +99,7 @@ namespace PaymentLib.Tests
         public void Sch_PaidOrder_IsSuccess(BankType type, string known)
         {
             gw.Orders.AddPaid(known, 4200);
-            CallBackInfo cbi = Sch(Base(type), new SchInfo { OrderNumber = "2001", OrderTime = DateTime.Today, Prev = "r" });
+            CallBackInfo cbi = Lib(type).Sch(new SchInfo { OrderNumber = "2001", OrderTime = DateTime.Today, Prev = "r" });
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal(known, cbi.OrderNumber);
             Assert.Equal(4200, cbi.OrderAmount);
@@ -110,7 +110,7 @@ namespace PaymentLib.Tests
         public void ChinaPay_Refund_RefundsThePaddedOrder()
         {
             gw.Orders.AddPaid("0000000000003001", 1000);
-            CallBackInfo cbi = Refund(Base(BankType.ChinaPay), new RefundInfo { OrderNumber = "R3001", OrderNumber_Old = "3001", Je = 400, OrderTime = DateTime.Today });
+            CallBackInfo cbi = Lib(BankType.ChinaPay).Refund(new RefundInfo { OrderNumber = "R3001", OrderNumber_Old = "3001", Je = 400, OrderTime = DateTime.Today });
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal("R3001", cbi.CupReserved);
             Assert.Equal(400, gw.Orders.Find("0000000000003001").Refunded);
@@ -121,7 +121,7 @@ namespace PaymentLib.Tests
         [InlineData(BankType.ChinaPay2016)]
         public void GetPost_BankSignedNotification_IsSuccess(BankType type)
         {
-            CallBackInfo cbi = GetPost(Base(type), Web.Post(Notify(type, "4001", 1500, Bank), Encoding.UTF8));
+            CallBackInfo cbi = Lib(type).GetPost(Web.Post(Notify(type, "4001", 1500, Bank), Encoding.UTF8), type);
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal("4001", cbi.OrderNumber);
             Assert.Equal(1500, cbi.OrderAmount);
@@ -135,7 +135,7 @@ namespace PaymentLib.Tests
         public void GetPost_NotSignedByChinaPay_IsE1003(BankType type)
         {
             string forged = Notify(type, "4002", 1500, GatewayFixture.Key("chinapay_config/chinapay_merchant.pfx"));
-            CallBackInfo cbi = GetPost(Base(type), Web.Post(forged, Encoding.UTF8));
+            CallBackInfo cbi = Lib(type).GetPost(Web.Post(forged, Encoding.UTF8), type);
             Assert.Equal(SuccessType.Error, cbi.Type);
             Assert.Equal(ErrorMsg.E1003(type), cbi.Msg);
         }
@@ -145,7 +145,7 @@ namespace PaymentLib.Tests
         [InlineData(BankType.ChinaPay2016)]
         public void Sch_UnknownOrder_Fails(BankType type)
         {
-            CallBackInfo cbi = Sch(Base(type), new SchInfo { OrderNumber = "5999", OrderTime = DateTime.Today });
+            CallBackInfo cbi = Lib(type).Sch(new SchInfo { OrderNumber = "5999", OrderTime = DateTime.Today });
             Assert.Equal(SuccessType.Fail, cbi.Type);
         }
 
@@ -155,62 +155,9 @@ namespace PaymentLib.Tests
         public void ChinaPay_RefundRefusedByGateway_Fails(string old, int fen)
         {
             gw.Orders.AddPaid("0000000000006001", 500);
-            CallBackInfo cbi = Refund(Base(BankType.ChinaPay), new RefundInfo { OrderNumber = "R" + old, OrderNumber_Old = old, Je = fen, OrderTime = DateTime.Today });
+            CallBackInfo cbi = Lib(BankType.ChinaPay).Refund(new RefundInfo { OrderNumber = "R" + old, OrderNumber_Old = old, Je = fen, OrderTime = DateTime.Today });
             Assert.Equal(SuccessType.Fail, cbi.Type);
             Assert.Equal(0, gw.Orders.Find("0000000000006001").Refunded);
-        }
-
-        // Until PayLib builds: the steps of PayLib's Pay, Sch, Refund, GetPost with ChinaPay, China_refound, ChinaPay_sch, InitChinaPay and the ChinaPay2016 ones
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            info.SpName = PayBase.FixString(info.SpName);
-            if (bi.BankType == BankType.ChinaPay)
-                return InitChinaPay(bi).Pay(new China.ChinaPayInfo { Currtype = info.Currency, Je = info.Je, Orderid = info.OrderNumber.PadLeft(16, '0'), TransTime = info.OrderTime, Priv = info.Prev });
-            return InitChinaPay2016(bi).Pay(new ChinaPay2016.ChinaPayInfo
-            {
-                Currtype = info.Currency, Je = info.Je, Orderid = info.OrderNumber, TransTime = info.OrderTime,
-                CommodityMsg = info.SpName, RemoteAddr = info.Ip, TimeOut = info.TimeOut, Priv = info.Prev
-            });
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            CallBackInfo cbi = bi.BankType == BankType.ChinaPay
-                ? InitChinaPay(bi).ChinaPay_Sch(new China.ChinaPaySchInfo { OrderID = info.OrderNumber.PadLeft(16, '0'), Resv = info.Prev, TransDate = info.OrderTime })
-                : InitChinaPay2016(bi).ChinaPay_Sch(new ChinaPay2016.ChinaPaySchInfo { OrderID = info.OrderNumber, Resv = info.Prev, TransDate = info.OrderTime });
-            cbi.BankType = bi.BankType;
-            return cbi;
-        }
-
-        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
-        {
-            return InitChinaPay(bi).ChinaPay_Refound(new China.ChinaPayRefoundInfo { Refoundorderid = info.OrderNumber, Orderid = info.OrderNumber_Old.PadLeft(16, '0'), Je = info.Je, TransDate = info.OrderTime });
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext context)
-        {
-            CallBackInfo cbi = bi.BankType == BankType.ChinaPay ? InitChinaPay(bi).ChinaPay_GetPost(context) : InitChinaPay2016(bi).ChinaPay2016_GetPost(context);
-            cbi.BankType = bi.BankType;
-            return cbi;
-        }
-
-        static China.ChinaPay InitChinaPay(PayBaseInfo bi)
-        {
-            return new China.ChinaPay(new China.ChinaBaseInfo
-            {
-                Schuri = bi.SchUri, Backuri = bi.BackEndUrl, Fountbackuri = bi.FrontEndUrl, GateId = PayBase.GetDicKey(bi.AppPram, "GateId"), Merid = bi.MerId,
-                Payuri = bi.FrontPayUri, Refounduri = bi.RefoundUri, Pirkey = PayBase.GetDicKey(bi.AppPram, "Pirkey"), Pubkey = PayBase.GetDicKey(bi.AppPram, "Pubkey")
-            });
-        }
-
-        static ChinaPay2016.ChinaPay InitChinaPay2016(PayBaseInfo bi)
-        {
-            PayBase.BaseEncoding = bi.Encoding;
-            return new ChinaPay2016.ChinaPay(new ChinaPay2016.ChinaBaseInfo
-            {
-                Schuri = bi.SchUri, Backuri = bi.BackEndUrl, Fountbackuri = bi.FrontEndUrl, GateId = PayBase.GetDicKey(bi.AppPram, "GateId"), Merid = bi.MerId,
-                Payuri = bi.FrontPayUri, Refounduri = bi.RefoundUri, ConfigDir = PayBase.GetDicKey(bi.AppPram, "ConfigDir"), PirkeyPwd = PayBase.GetDicKey(bi.AppPram, "PirkeyPwd")
-            });
         }
     }
 }
