@@ -6,12 +6,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
-using PaymentLib.CCB;
 using PaymentLib.Gateway;
-using PaymentLib.MCCB;
 using PaymentLib.PosCScanB;
 using Xunit;
-using static PaymentLib.PayBase;
 
 namespace PaymentLib.Tests
 {
@@ -69,7 +66,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void CCBPayBuildsTheSelfSubmittingFormWithMac()
         {
-            string html = Pay(Base(BankType.CCBPay), new PayInfo { OrderNumber = "C1001", Je = 150, OrderTime = DateTime.Now });
+            string html = new PayLib(Base(BankType.CCBPay)).Pay(new PayInfo { OrderNumber = "C1001", Je = 150, OrderTime = DateTime.Now });
             Assert.Matches("action='" + gateway.Url + "/ccb/query\\?MERCHANTID=105000000001&POSID=512903566&BRANCHID=130000000&ORDERID=C1001&PAYMENT=1.5[0-9]*&CURCODE=01&TXCODE=520100.*&MAC=[0-9a-f]{32}'", html);
         }
 
@@ -77,7 +74,7 @@ namespace PaymentLib.Tests
         public void CCBPaySchReadsThePaidOrderSignedByTheBank()
         {
             gateway.Orders.AddPaid("C1002", 150);
-            CallBackInfo r = Sch(Base(BankType.CCBPay), new SchInfo { OrderNumber = "C1002", OrderTime = DateTime.Now });
+            CallBackInfo r = new PayLib(Base(BankType.CCBPay)).Sch(new SchInfo { OrderNumber = "C1002", OrderTime = DateTime.Now });
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal("C1002", r.OrderNumber);
             Assert.Equal(150, r.OrderAmount);
@@ -86,7 +83,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void CCBGetPostReadsANotificationTheSigningServerAccepts()
         {
-            CallBackInfo r = GetPost(Base(BankType.CCBPay), CcbGet(CcbNotify("C1003", "1.50", "Y")), BankType.CCBPay);
+            CallBackInfo r = new PayLib(Base(BankType.CCBPay)).GetPost(CcbGet(CcbNotify("C1003", "1.50", "Y")), BankType.CCBPay);
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal("C1003", r.OrderNumber);
             Assert.Equal(150, r.OrderAmount);
@@ -99,7 +96,7 @@ namespace PaymentLib.Tests
         {
             HttpContext ctx = bank == BankType.CCBPay ? CcbGet(CcbNotify("C1004", "1.50", "Y").Replace("PAYMENT=1.50", "PAYMENT=9.50"))
                 : Web.Post(MccbNotify("M1004", "950"), Encoding.UTF8);
-            CallBackInfo r = GetPost(Base(bank), ctx, bank);
+            CallBackInfo r = new PayLib(Base(bank)).GetPost(ctx, bank);
             Assert.Equal(SuccessType.Error, r.Type);
             Assert.Equal(ErrorMsg.E1003(bank), r.Msg);
         }
@@ -108,7 +105,7 @@ namespace PaymentLib.Tests
         public void CCBPaySchOfAnOrderWhoseStatusIsNotSuccessFails()
         {
             gateway.Orders.AddPaid("C1005", 150).Paid = false;
-            CallBackInfo r = Sch(Base(BankType.CCBPay), new SchInfo { OrderNumber = "C1005", OrderTime = DateTime.Now });
+            CallBackInfo r = new PayLib(Base(BankType.CCBPay)).Sch(new SchInfo { OrderNumber = "C1005", OrderTime = DateTime.Now });
             Assert.Equal(SuccessType.Fail, r.Type);
             Assert.Contains("失败", r.Msg);
         }
@@ -117,11 +114,15 @@ namespace PaymentLib.Tests
         public void MCCBPayBuildsTheSignedForm()
         {
             Web.Post("", Encoding.UTF8);
-            string html = Pay(Base(BankType.MCCBPay), new PayInfo { OrderNumber = "M1001", Je = 150, OrderTime = DateTime.Now, AppPram = new Dictionary<string, string>() });
-            Assert.Contains("action='" + gateway.Url + "/mccb/pay'", html);
-            Assert.Contains("name='orderNumber' value='M1001'", html);
-            Assert.Contains("name='orderAmount' value='150'", html);
-            Assert.Matches("name='sign' value='[0-9a-f]{32}'", html);
+            PayLib lib = new PayLib(Base(BankType.MCCBPay));
+            PayInfo info = new PayInfo { OrderNumber = "M1001", Je = 150, OrderTime = DateTime.Now, AppPram = new Dictionary<string, string>() };
+            foreach (string html in new[] { lib.Pay(info), lib.CCB2Pay(info) })
+            {
+                Assert.Contains("action='" + gateway.Url + "/mccb/pay'", html);
+                Assert.Contains("name='orderNumber' value='M1001'", html);
+                Assert.Contains("name='orderAmount' value='150'", html);
+                Assert.Matches("name='sign' value='[0-9a-f]{32}'", html);
+            }
         }
 
         [Fact]
@@ -130,23 +131,27 @@ namespace PaymentLib.Tests
             Web.Post("", Encoding.UTF8);
             PayBaseInfo bi = Base(BankType.MCCBPay);
             bi.AppPram.Remove("DefaultBankNumber");
-            Assert.Contains("defaultBankNumber不能为空", Pay(bi, new PayInfo { OrderNumber = "M1002", Je = 150, AppPram = new Dictionary<string, string>() }));
+            Assert.Contains("defaultBankNumber不能为空", new PayLib(bi).Pay(new PayInfo { OrderNumber = "M1002", Je = 150, AppPram = new Dictionary<string, string>() }));
         }
 
         [Fact]
         public void MCCBPaySrchReadsThePaidOrder()
         {
             gateway.Orders.AddPaid("M1003", 150);
-            CallBackInfo r = Sch(Base(BankType.MCCBPay), new SchInfo { OrderNumber = "M1003", OrderTime = DateTime.Now });
-            Assert.Equal(SuccessType.Success, r.Type);
-            Assert.Equal("QM1003", r.Qid);
-            Assert.Equal(150, r.OrderAmount);
+            PayLib lib = new PayLib(Base(BankType.MCCBPay));
+            SchInfo info = new SchInfo { OrderNumber = "M1003", OrderTime = DateTime.Now };
+            foreach (CallBackInfo r in new[] { lib.Sch(info), lib.CCB2PaySrch(info) })
+            {
+                Assert.Equal(SuccessType.Success, r.Type);
+                Assert.Equal("QM1003", r.Qid);
+                Assert.Equal(150, r.OrderAmount);
+            }
         }
 
         [Fact]
         public void MCCBPayResultReadsASignedNotification()
         {
-            CallBackInfo r = GetPost(Base(BankType.MCCBPay), Web.Post(MccbNotify("M1005", "150"), Encoding.UTF8), BankType.MCCBPay);
+            CallBackInfo r = new PayLib(Base(BankType.MCCBPay)).GetPost(Web.Post(MccbNotify("M1005", "150"), Encoding.UTF8), BankType.MCCBPay);
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal("M1005", r.OrderNumber);
             Assert.Equal(150, r.OrderAmount);
@@ -156,7 +161,8 @@ namespace PaymentLib.Tests
         [Fact]
         public void CScanBRequestsAndReflashesTheQRCode()
         {
-            CScanBPay cp = InitCScanB(Base(BankType.CScanbB));
+            PayBaseInfo bi = Base(BankType.CScanbB);
+            CScanBPay cp = new CScanBPay(new CScanBBaseInfo { AppKey = bi.AppPram["AppKey"], MsgSrc = bi.AppPram["MsgSrc"], MsgSrcId = bi.AppPram["MsgSrcId"], NotifyUrl = bi.FrontPayUri, ReturnUrl = bi.FrontEndUrl, QRUrl = bi.SchUri });
             CallBackInfo r = cp.RequsetQR(new RequestQR { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q1", BillDate = DateTime.Today, TotalAmount = "150" });
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.StartsWith(gateway.Url + "/cscanb/qrcode", r.CupReserved);
@@ -169,10 +175,12 @@ namespace PaymentLib.Tests
         public void CScanBQueriesAndRefundsThePaidBill()
         {
             gateway.Orders.AddPaid("3194Q2", 150);
-            CallBackInfo s = Sch(Base(BankType.CScanbB), new SchInfo { OrderNumber = "3194Q2", OrderTime = DateTime.Today, AppPram = QRPram });
+            PayBaseInfo bi = Base(BankType.CScanbB);
+            CallBackInfo s = new PayLib(bi).Sch(new SchInfo { OrderNumber = "3194Q2", OrderTime = DateTime.Today, AppPram = QRPram });
             Assert.Equal(SuccessType.Success, s.Type);
             Assert.Equal("3194Q2", s.OrderNumber);
-            CallBackInfo r = InitCScanB(Base(BankType.CScanbB)).QRRefund(new QRRefund { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q2", BillDate = DateTime.Today, RefundAmount = "100" });
+            CScanBPay cp = new CScanBPay(new CScanBBaseInfo { AppKey = bi.AppPram["AppKey"], MsgSrc = bi.AppPram["MsgSrc"], MsgSrcId = bi.AppPram["MsgSrcId"], NotifyUrl = bi.FrontPayUri, ReturnUrl = bi.FrontEndUrl, QRUrl = bi.SchUri });
+            CallBackInfo r = cp.QRRefund(new QRRefund { Mid = "898", Tid = "001", InstMid = "QRPAYDEFAULT", BillNo = "3194Q2", BillDate = DateTime.Today, RefundAmount = "100" });
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal(100, gateway.Orders.Find("3194Q2").Refunded);
         }
@@ -182,124 +190,9 @@ namespace PaymentLib.Tests
         {
             PayBaseInfo bi = Base(BankType.CScanbB);
             bi.AppPram["AppKey"] = "wrong";
-            CallBackInfo r = Sch(bi, new SchInfo { OrderNumber = "3194Q3", OrderTime = DateTime.Today, AppPram = QRPram });
+            CallBackInfo r = new PayLib(bi).Sch(new SchInfo { OrderNumber = "3194Q3", OrderTime = DateTime.Today, AppPram = QRPram });
             Assert.Equal(SuccessType.Error, r.Type);
             Assert.Null(r.Msg);
-        }
-
-        // Until PayLib builds: the steps of PayLib's Pay, Sch, GetPost, CCB2Pay, CCB2PaySrch
-        // (with InitCCBPay, CCB_pay, CCBPay_sch, InitMCCBPay, SchQR) and initCScanB as main has them.
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            try
-            {
-                switch (bi.BankType)
-                {
-                    case BankType.CCBPay:
-                        return InitCCBPay(bi).Pay(new CCBPayInfo { Currtype = info.Currency, Je = info.Je, Orderid = info.OrderNumber, TransTime = info.OrderTime, Priv = info.Prev });
-                    case BankType.MCCBPay:
-                        return CCB2Pay(bi, info);
-                }
-                return null;
-            }
-            catch (Exception err)
-            {
-                return ErrorMsg.E1002("支付", err);
-            }
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            CallBackInfo cbi = bi.BankType == BankType.CCBPay
-                ? InitCCBPay(bi).CCBPay_Sch(new CCBPaySchInfo { OrderID = info.OrderNumber, Resv = info.Prev, TransDate = info.OrderTime })
-                : bi.BankType == BankType.CScanbB ? InitCScanB(bi).SchQR(new QRSch
-                {
-                    InstMid = "QRPAYDEFAULT", Tid = GetDicKey(info.AppPram, "Tid"), Mid = GetDicKey(info.AppPram, "Mid"), RequestTimeStamp = info.OrderTime,
-                    Sign = GetDicKey(info.AppPram, "Sign"), BillNo = info.OrderNumber, BillDate = info.OrderTime
-                })
-                : CCB2PaySrch(bi, info);
-            cbi.BankType = bi.BankType;
-            return cbi;
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext context, BankType banktype)
-        {
-            return banktype == BankType.CCBPay ? InitCCBPay(bi).CCB_GetPost(context)
-                : new MCCBPay(new CCB2BaseInfo { SignKey = bi.Sign }).CCB2_PayResult(HttpContext.Current);
-        }
-
-        static string CCB2Pay(PayBaseInfo bi, PayInfo info)
-        {
-            return new MCCBPay(new CCB2BaseInfo { SignKey = bi.Sign }).CCB2_pay(new CCB2SubmitInfo
-            {
-                BackEndUrl = bi.BackEndUrl, FrontEndUrl = bi.FrontEndUrl, MerId = bi.MerId, OrderAmount = info.Je.ToString(),
-                DefaultBankNumber = GetDicKey(bi.AppPram, "DefaultBankNumber"), AgentAmount = GetDicKey(info.AppPram, "AgentAmount"), OrderNumber = info.OrderNumber
-            }, bi.FrontPayUri);
-        }
-
-        static CallBackInfo CCB2PaySrch(PayBaseInfo bi, SchInfo info)
-        {
-            bool isSaveTrans;
-            CCB2PaySrchResult result = new MCCBPay(new CCB2BaseInfo { SignKey = bi.Sign }).CCB2_PaySrch(new CCB2PaySrch
-            {
-                MerId = bi.MerId, OrderNumber = info.OrderNumber, OrderTime = info.OrderTime.ToString("yyyyMMddHHmmss"), Qid = info.Qid
-            }, bi.SchUri, out isSaveTrans);
-            CallBackInfo rev = new CallBackInfo();
-            if (!isSaveTrans)
-            {
-                rev.Type = SuccessType.Error;
-                rev.Msg = ErrorMsg.E1003(BankType.MCCBPay);
-                return rev;
-            }
-            if (result.respCode == "00")
-            {
-                int position = 0;
-                for (int i = 0; i < int.Parse(result.recordCount); i++)
-                {
-                    if (result.queryorders[i].state.Equals("1")) { position = i; break; }
-                }
-                queryorder o = result.queryorders[position];
-                rev.Qid = o.qid;
-                rev.RespTime = DateTime.ParseExact(o.orderTime, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
-                rev.OrderAmount = int.Parse(o.orderAmount);
-                rev.OrderCurrency = o.orderCurrency.Equals("156") ? CurrencyType.CNY : CurrencyType.USD;
-                rev.Type = SuccessType.Success;
-                rev.VoucherNo = o.merId;
-                rev.Msg = result.respMsg;
-            }
-            else
-            {
-                rev.Msg = result.respMsg;
-                rev.Type = SuccessType.Fail;
-            }
-            return rev;
-        }
-
-        static CCBPay InitCCBPay(PayBaseInfo BaseInfo)
-        {
-            return new CCBPay(new CCBBaseInfo
-            {
-                MERCHANTID = BaseInfo.MerId, BRANCHID = "130000000", CLIENTIP = "192.168.111.161", POSID = "512903566", CURCODE = "01", TYPE = "3",
-                PUB = "3ddde184fab4de00d4957f7d020111", TXCODE = "520100", PAYMENT = 0,
-                URL = GetDicKey(BaseInfo.AppPram, "CCBUrl", "https://ibsbjstar.ccb.com.cn/app/ccbMain"),
-                SIGNIP = GetDicKey(BaseInfo.AppPram, "CCBSignIP", "10.0.48.31"),
-                SIGNPORT = GetInt(GetDicKey(BaseInfo.AppPram, "CCBSignPort", "55533")),
-                BEGORDERTIME = "00:00:00", ENDORDERTIME = "23:59:59", KIND = "0", PAGE = "1", ORDERDATE = "20141210", QUPWD = "QUERY_PASSWORD",
-                SEL_TYPE = "3", STATUS = "1"
-            });
-        }
-
-        static CScanBPay InitCScanB(PayBaseInfo BaseInfo)
-        {
-            CScanBBaseInfo bi = new CScanBBaseInfo();
-            bi.AppKey = GetDicKey(BaseInfo.AppPram, "AppKey");
-            bi.MsgSrc = GetDicKey(BaseInfo.AppPram, "MsgSrc");
-            bi.MsgSrcId = GetDicKey(BaseInfo.AppPram, "MsgSrcId");
-            bi.MsgType = GetDicKey(BaseInfo.AppPram, "MsgType");
-            bi.NotifyUrl = BaseInfo.FrontPayUri;
-            bi.ReturnUrl = BaseInfo.FrontEndUrl;
-            bi.QRUrl = BaseInfo.SchUri;
-            return new CScanBPay(bi);
         }
     }
 }
