@@ -7,10 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using PaymentLib.Gateway;
-using PaymentLib.Union2015;
-using PaymentLib.UnionPayB2B;
 using Xunit;
-using static PaymentLib.PayBase;
 
 namespace PaymentLib.Tests
 {
@@ -64,7 +61,7 @@ namespace PaymentLib.Tests
         public void PayGivesASignedFormForTheGateway(BankType bank)
         {
             PayBaseInfo bi = Base(bank);
-            string form = Pay(bi, new PayInfo { OrderNumber = "P" + (int)bank, OrderTime = OrderTime, Je = 1234, TimeOut = TimeSpan.FromMinutes(30) });
+            string form = new PayLib(bi).Pay(new PayInfo { OrderNumber = "P" + (int)bank, OrderTime = OrderTime, Je = 1234, TimeOut = TimeSpan.FromMinutes(30) });
             Dictionary<string, string> f = Fields(form);
             Assert.Contains("action=\"" + bi.FrontPayUri + "\"", form);
             Assert.Equal("1234", f["txnAmt"]);
@@ -82,8 +79,9 @@ namespace PaymentLib.Tests
         public void SchReadsAPaidOrder(BankType bank)
         {
             Order o = fx.Orders.AddPaid("S" + (int)bank, 2500);
-            CallBackInfo cb = Sch(Base(bank), new SchInfo { OrderNumber = o.OrderNumber, OrderTime = OrderTime });
+            CallBackInfo cb = new PayLib(Base(bank)).Sch(new SchInfo { OrderNumber = o.OrderNumber, OrderTime = OrderTime });
             Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal(bank, cb.BankType);
             Assert.Equal(o.OrderNumber, cb.OrderNumber);
             Assert.Equal(o.Qid, cb.Qid);
             Assert.Equal(2500, cb.OrderAmount);
@@ -95,8 +93,9 @@ namespace PaymentLib.Tests
         public void RefundReturnsPartOfAPaidOrder(BankType bank)
         {
             Order o = fx.Orders.AddPaid("R" + (int)bank, 3000);
-            CallBackInfo cb = Refund(Base(bank), new RefundInfo { OrderNumber = "T" + (int)bank, OrigQryId = o.Qid, Je = 1000, OrderTime = OrderTime });
+            CallBackInfo cb = new PayLib(Base(bank)).Refund(new RefundInfo { OrderNumber = "T" + (int)bank, OrigQryId = o.Qid, Je = 1000, OrderTime = OrderTime });
             Assert.Equal(SuccessType.Success, cb.Type);
+            Assert.Equal(bank, cb.BankType);
             Assert.Equal(1000, cb.OrderAmount);
             Assert.Equal(1000, o.Refunded);
         }
@@ -116,8 +115,9 @@ namespace PaymentLib.Tests
             };
             GatewayServer.UnionSign(n, GatewayFixture.KeysDir);
             if (tamper) n["settleAmt"] = "99000";
-            CallBackInfo cb = GetPost(Base(bank), Web.Post(string.Join("&", n.Select(p => p.Key + "=" + HttpUtility.UrlEncode(p.Value))), Encoding.UTF8));
+            CallBackInfo cb = new PayLib(Base(bank)).GetPost(Web.Post(string.Join("&", n.Select(p => p.Key + "=" + HttpUtility.UrlEncode(p.Value))), Encoding.UTF8), bank);
             Assert.Equal(expected, cb.Type);
+            Assert.Equal(bank, cb.BankType);
             if (!tamper)
             {
                 Assert.Equal(990, cb.OrderAmount);
@@ -137,7 +137,7 @@ namespace PaymentLib.Tests
         {
             string no = "E" + Guid.NewGuid().ToString("N").Substring(0, 10);
             if (paid) fx.Orders.AddPaid(no, 100);
-            CallBackInfo cb = Sch(Base(bank, verifyDir, root, middle), new SchInfo { OrderNumber = no, OrderTime = OrderTime });
+            CallBackInfo cb = new PayLib(Base(bank, verifyDir, root, middle)).Sch(new SchInfo { OrderNumber = no, OrderTime = OrderTime });
             Assert.Equal(expected, cb.Type);
         }
 
@@ -148,109 +148,9 @@ namespace PaymentLib.Tests
         public void RefundFailsOnABadSignatureOrTooMuch(BankType bank, string verifyDir, int je)
         {
             Order o = fx.Orders.AddPaid("F" + Guid.NewGuid().ToString("N").Substring(0, 10), 300);
-            CallBackInfo cb = Refund(Base(bank, verifyDir), new RefundInfo { OrderNumber = "T" + o.OrderNumber, OrigQryId = o.Qid, Je = je, OrderTime = OrderTime });
+            CallBackInfo cb = new PayLib(Base(bank, verifyDir)).Refund(new RefundInfo { OrderNumber = "T" + o.OrderNumber, OrigQryId = o.Qid, Je = je, OrderTime = OrderTime });
             Assert.Equal(SuccessType.Fail, cb.Type);
             Assert.Equal(verifyDir == "union_forged" ? je : 0, o.Refunded);
-        }
-
-        // Until PayLib builds: the steps of PayLib's Union_Pay2015 / Union_PayB2B / WTZPay, Union_sch2015 /
-        // Union_SchB2B / WTZSch, Union_Refound2015 / Union_RefoundB2B (with amount, OrigQryId and time),
-        // the GetPost cases and InitUnionPay2015 / InitUnionPayB2B / InitWTZPay.
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            switch (bi.BankType)
-            {
-                case BankType.UnionPay2015:
-                    return InitUnionPay2015(bi).pay(new UnionPayInfo2015 { AccessType = "0", BizType = "000201", ChannelType = "07", CurrencyCode = info.Currency, OrderId = info.OrderNumber, ReqReserved = info.Prev, SignMethod = "01", TxnAmt = info.Je, TxnType = "01", TxnSubType = "01", TxnTime = info.OrderTime, TimeOut = info.TimeOut });
-                case BankType.UnionPayB2B:
-                    return InitUnionPayB2B(bi).pay(new UnionPayInfoB2B { AccessType = 0, BizType = "000202", TxnTime = info.OrderTime, CurrencyCode = info.Currency, TxnAmt = info.Je.ToString(), TxnType = "01", TxnSubType = "01", SignMethod = "01", ChannelType = "07", OrderId = info.OrderNumber, ReqReserved = info.Prev, TimeOut = info.TimeOut });
-                default:
-                    return InitWTZPay(bi).WTZPay(new WTZPay.WTZPayInfo { AccessType = "0", BizType = "000202", TxnTime = info.OrderTime, CurrencyCode = info.Currency, TxnAmt = info.Je.ToString(), TxnType = "000301", TxnSubType = "000301", SignMethod = "01", ChannelType = "07", OrderId = info.OrderNumber, ReqReserved = info.Prev });
-            }
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            switch (bi.BankType)
-            {
-                case BankType.UnionPay2015:
-                    return InitUnionPay2015(bi).UnionPay_Sch(new UnionSchInfo2015 { AccessType = "0", BizType = "000000", ChannelType = "07", OrderId = info.OrderNumber, SignMethod = "01", TxnSubType = "00", TxnType = "00", TxnTime = info.OrderTime });
-                case BankType.UnionPayB2B:
-                    return InitUnionPayB2B(bi).UnionPay_SchB2B(new UnionSchInfoB2B { AccessType = 0, BizType = "000802", TxnTime = info.OrderTime, TxnType = "00", TxnSubType = "00", OrderId = info.OrderNumber, SignMethod = "01" });
-                default:
-                    return InitWTZPay(bi).WTZSch(new WTZPay.WTZSchInfo { AccessType = 0, BizType = "000301", OrderId = info.OrderNumber, SignMethod = "01", TxnSubType = "00", TxnType = "00", TxnTime = info.OrderTime });
-            }
-        }
-
-        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
-        {
-            if (bi.BankType == BankType.UnionPay2015)
-                return InitUnionPay2015(bi).refound(new UnionRefoundInfo2015 { AccessType = "0", BizType = "000201", ChannelType = "07", CurrencyCode = info.Currency, OrderId = info.OrderNumber, OrigQryId = info.OrigQryId, SignMethod = "01", TxnAmt = info.Je, TxnType = "04", TxnSubType = "04", TxnTime = info.OrderTime });
-            return InitUnionPayB2B(bi).UnionRefoundB2B(new UnionRefoundInfoB2B { AccessType = 0, BizType = "000201", TxnType = "04", TxnSubType = "04", SignMethod = "01", OrderId = info.OrderNumber, ChannelType = "07", TxnAmt = info.Je.ToString(), OrigOrdId = info.OrigQryId, TxnTime = info.OrderTime });
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext ctx)
-        {
-            switch (bi.BankType)
-            {
-                case BankType.UnionPay2015: return InitUnionPay2015(bi).UnionPay2015_GetPost(ctx);
-                case BankType.UnionPayB2B: return InitUnionPayB2B(bi).UnionPay_GetPost(ctx);
-                default: return InitWTZPay(bi).WTZPay_GetPost(ctx);
-            }
-        }
-
-        static UnionPay2015 InitUnionPay2015(PayBaseInfo bi)
-        {
-            UnionBaseInfo2015 info = new UnionBaseInfo2015();
-            Init(info, bi);
-            return new UnionPay2015(info);
-        }
-
-        static UnionB2BPay InitUnionPayB2B(PayBaseInfo bi)
-        {
-            UnionBaseInfoB2B info = new UnionBaseInfoB2B();
-            Init(info, bi);
-            info.MiddleCert = GetDicKey(bi.AppPram, "MiddleCert");
-            info.RootCert = GetDicKey(bi.AppPram, "RootCert");
-            return new UnionB2BPay(info);
-        }
-
-        static void Init(UnionBaseInfoB2B info, PayBaseInfo bi)
-        {
-            info.Version = GetDicKey(bi.AppPram, "Version");
-            info.ValidateCertDir = GetDicKey(bi.AppPram, "ValidateCertDir");
-            info.SingleQueryUrl = bi.SchUri;
-            info.SignCertPwd = GetDicKey(bi.AppPram, "SignCertPwd");
-            info.SignCertPath = GetDicKey(bi.AppPram, "SignCertPath");
-            info.MerId = bi.MerId;
-            info.FrontUrl = bi.FrontEndUrl;
-            info.FrontTransUrl = bi.FrontPayUri;
-            info.ChannelType = GetDicKey(bi.AppPram, "ChannelType");
-            info.EncryptCert = GetDicKey(bi.AppPram, "EncryptCert");
-            info.Encoding = bi.Charset;
-            info.BackUrl = bi.BackEndUrl;
-            info.BackTransUrl = bi.RefundBackEndUrl;
-        }
-
-        static WTZPay.WTZPays InitWTZPay(PayBaseInfo bi)
-        {
-            WTZPay.WTZBaseInfo info = new WTZPay.WTZBaseInfo();
-            info.Version = GetDicKey(bi.AppPram, "Version");
-            info.ValidateCertDir = GetDicKey(bi.AppPram, "ValidateCertDir");
-            info.MiddleCert = GetDicKey(bi.AppPram, "MiddleCert");
-            info.RootCert = GetDicKey(bi.AppPram, "RootCert");
-            info.SingleQueryUrl = bi.SchUri;
-            info.SignCertPwd = GetDicKey(bi.AppPram, "SignCertPwd");
-            info.SignCertPath = GetDicKey(bi.AppPram, "SignCertPath");
-            info.MerId = bi.MerId;
-            info.FrontUrl = bi.FrontEndUrl;
-            info.FrontTransUrl = bi.FrontPayUri;
-            info.ChannelType = GetDicKey(bi.AppPram, "ChannelType");
-            info.EncryptCert = GetDicKey(bi.AppPram, "EncryptCert");
-            info.Encoding = bi.Charset;
-            info.BackUrl = bi.BackEndUrl;
-            info.BackTransUrl = bi.RefundBackEndUrl;
-            return new WTZPay.WTZPays(info);
         }
     }
 }
