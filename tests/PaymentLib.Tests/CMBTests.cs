@@ -24,7 +24,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void PayGivesTheFormForTheBanksPayAddress()
         {
-            string form = Pay(Shop(), new PayInfo { OrderNumber = "CMB1", OrderTime = new DateTime(2026, 12, 1, 10, 5, 0), Je = 1234, Prev = "p" });
+            string form = new PayLib(Shop()).Pay(new PayInfo { OrderNumber = "CMB1", OrderTime = new DateTime(2026, 12, 1, 10, 5, 0), Je = 1234, Prev = "p" });
             Assert.Contains("action='" + gateway.Url + "/cmb/pay'", form);
             Assert.Equal("0755C1", Field(form, "corpID"));
             Assert.Equal("小店", Field(form, "corpName"));
@@ -41,32 +41,13 @@ namespace PaymentLib.Tests
         public void SchReadsAPaidOrderAndAnUnknownOne(string no, SuccessType expected)
         {
             if (expected == SuccessType.Success) gateway.Orders.AddPaid(no, 1005);
-            CallBackInfo cbi = Sch(Shop(), new SchInfo { OrderNumber = no, OrderTime = DateTime.Now });
+            CallBackInfo cbi = new PayLib(Shop()).Sch(new SchInfo { OrderNumber = no, OrderTime = DateTime.Now });
             Assert.Equal(expected, cbi.Type);
             Assert.Equal(no, cbi.OrderNumber);
             if (expected != SuccessType.Success) return;
             Assert.Equal(1005, cbi.OrderAmount);
             Assert.Equal("Q" + no, cbi.Qid);
             Assert.Equal(gateway.Orders.Find(no).PaidTime.ToString("yyyyMMddHHmmss"), cbi.RespTime.ToString("yyyyMMddHHmmss"));
-        }
-
-        // Until PayLib builds: the steps of PayLib's InitCMBPay, CMB_pay and CMBPay_sch.
-        static CMB.CMBPay InitCMBPay(PayBaseInfo bi)
-        {
-            return new CMB.CMBPay(new CMB.CMBBaseInfo { corpID = bi.MerId, corpName = bi.MerName, retUrl = bi.BackEndUrl, URL = bi.FrontPayUri, RefoundUri = bi.RefoundUri, SchUri = bi.SchUri });
-        }
-
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            info.SpName = PayBase.FixString(info.SpName);
-            return InitCMBPay(bi).Pay(new CMB.CMBPayInfo { Currtype = info.Currency, Je = info.Je, Orderid = info.OrderNumber, TransTime = info.OrderTime, Priv = info.Prev });
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            CallBackInfo cbi = InitCMBPay(bi).CMBPay_Sch(new CMB.CMBPaySchInfo { OrderID = info.OrderNumber, Resv = info.Prev, TransDate = info.OrderTime });
-            cbi.BankType = BankType.CMBPay;
-            return cbi;
         }
     }
 }
