@@ -59,7 +59,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void AliPayPayGivesSignedForm()
         {
-            string html = Pay(Base(BankType.AliPay), Order());
+            string html = new PayLib(Base(BankType.AliPay)).Pay(Order());
             var f = Fields(html);
             Assert.Contains("action='" + gateway.Url + "/alipay/gateway.do?_input_charset=utf-8' method='post'", html);
             Assert.Equal(new[] { "12.34", "30m" }, new[] { f["total_fee"], f["it_b_pay"] });
@@ -74,7 +74,7 @@ namespace PaymentLib.Tests
         {
             string no = No();
             gateway.Orders.AddPaid(no, 1234);
-            CallBackInfo cbi = Sch(Base(bank), new SchInfo { OrderNumber = no });
+            CallBackInfo cbi = new PayLib(Base(bank)).Sch(new SchInfo { OrderNumber = no });
             Assert.Equal(SuccessType.Success, cbi.Type);
             Assert.Equal(new object[] { no, "Q" + no, 1234, bank }, new object[] { cbi.OrderNumber, cbi.Qid, cbi.OrderAmount, cbi.BankType });
         }
@@ -84,7 +84,7 @@ namespace PaymentLib.Tests
         {
             string no = No();
             gateway.Orders.AddPaid(no, 1234);
-            CallBackInfo cbi = Refund(Base(BankType.AliPay), new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, OrderTime = DateTime.Now, Je = 1000, Prev = "退货" });
+            CallBackInfo cbi = new PayLib(Base(BankType.AliPay)).Refund(new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, OrderTime = DateTime.Now, Je = 1000, Prev = "退货" });
             Assert.Contains("<is_success>T</is_success>", cbi.Msg);
             Assert.Equal(1000, gateway.Orders.Find(no).Refunded);
         }
@@ -94,9 +94,9 @@ namespace PaymentLib.Tests
         {
             string no = No();
             gateway.Orders.AddPaid(no, 1234);
-            CallBackInfo cbi = Refund(Base(BankType.AliPay2), new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, Je = 1000 });
+            CallBackInfo cbi = new PayLib(Base(BankType.AliPay2)).Refund(new RefundInfo { OrderNumber = "R" + no, OrderNumber_Old = "Q" + no, Je = 1000 });
             Assert.Equal(new object[] { SuccessType.Success, 1000, no, "Q" + no, 1000 }, new object[] { cbi.Type, cbi.OrderAmount, cbi.OrderNumber, cbi.Qid, gateway.Orders.Find(no).Refunded });
-            cbi = SchRefund(Base(BankType.AliPay2), new SchRefundInfo { OrderNumber = "R" + no, Qid = "Q" + no });
+            cbi = new PayLib(Base(BankType.AliPay2)).SchRefund(new SchRefundInfo { OrderNumber = "R" + no, Qid = "Q" + no });
             Assert.Equal(new object[] { SuccessType.Success, 1000, no }, new object[] { cbi.Type, cbi.OrderAmount, cbi.OrderNumber });
         }
 
@@ -105,7 +105,7 @@ namespace PaymentLib.Tests
         [InlineData("APP", "alipay.trade.app.pay")]
         public void AliPay2PayGivesFormOrOrderString(string tradeType, string method)
         {
-            string s = Pay(Base(BankType.AliPay2, tradeType), Order());
+            string s = new PayLib(Base(BankType.AliPay2, tradeType)).Pay(Order());
             var f = tradeType == "WAP" ? Fields(s) : s.Split('&').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => HttpUtility.UrlDecode(kv[1]));
             Assert.Equal(method, f["method"]);
             Assert.Contains("\"total_amount\":\"12.34\"", f["biz_content"]);
@@ -115,7 +115,7 @@ namespace PaymentLib.Tests
         [Fact]
         public void MAliPayCreatesTradeAndGivesAuthUrl()
         {
-            string url = Pay(Base(BankType.MAliPay), Order());
+            string url = new PayLib(Base(BankType.MAliPay)).Pay(Order());
             Assert.StartsWith(gateway.Url + "/malipay/rest?service=alipay.wap.auth.authAndExecute", url);
             var q = HttpUtility.ParseQueryString(new Uri(url).Query);
             var f = q.AllKeys.ToDictionary(k => k, k => q[k]);
@@ -146,7 +146,7 @@ namespace PaymentLib.Tests
             string q = string.Join("&", f.Select(kv => kv.Key + "=" + HttpUtility.UrlEncode(kv.Value))).Replace("12.34", tamper ? "99.99" : "12.34");
             var output = new StringWriter();
             HttpContext ctx = post ? Web.Post(q, Encoding.UTF8, output) : Web.Get(q, output);
-            CallBackInfo cbi = GetPost(Base(bank), ctx, bank);
+            CallBackInfo cbi = new PayLib(Base(bank)).GetPost(ctx, bank);
             ctx.Response.Flush();
             if (tamper)
             {
@@ -162,7 +162,7 @@ namespace PaymentLib.Tests
         {
             var output = new StringWriter();
             HttpContext ctx = Web.Post("a=1", Encoding.UTF8, output);
-            NotifyBankProcessResult(Base(BankType.AliPay2), false, "");
+            new PayLib(Base(BankType.AliPay2)).NotifyBankProcessResult(false, "");
             ctx.Response.Flush();
             Assert.Equal("fail", output.ToString());
         }
@@ -174,7 +174,7 @@ namespace PaymentLib.Tests
         public void SchUnknownOrderOrBadAnswerSign(BankType bank, string alipayKey, string msg)
         {
             gateway.Orders.AddPaid("K1", 100);
-            CallBackInfo cbi = Sch(Base(bank, alipayKey: alipayKey), new SchInfo { OrderNumber = alipayKey == "alipay" ? "X1" : "K1" });
+            CallBackInfo cbi = new PayLib(Base(bank, alipayKey: alipayKey)).Sch(new SchInfo { OrderNumber = alipayKey == "alipay" ? "X1" : "K1" });
             Assert.Equal(msg.StartsWith("sign") ? SuccessType.Error : SuccessType.Fail, cbi.Type);
             Assert.Contains(msg, cbi.Msg);
         }
@@ -186,105 +186,9 @@ namespace PaymentLib.Tests
         public void AliPay2RefundErrors(string alipayKey, string appid, string msg)
         {
             gateway.Orders.AddPaid("K2", 100);
-            CallBackInfo cbi = Refund(Base(BankType.AliPay2, alipayKey: alipayKey, appid: appid), new RefundInfo { OrderNumber = No(), OrderNumber_Old = msg.StartsWith("ACQ") ? "QX" : "QK2", Je = 100 });
+            CallBackInfo cbi = new PayLib(Base(BankType.AliPay2, alipayKey: alipayKey, appid: appid)).Refund(new RefundInfo { OrderNumber = No(), OrderNumber_Old = msg.StartsWith("ACQ") ? "QX" : "QK2", Je = 100 });
             Assert.Equal(SuccessType.Error, cbi.Type);
             Assert.Contains(msg, cbi.Msg);
-        }
-
-        // Until PayLib builds: the steps of PayLib's Ali_pay, Ali_sch, Ali_refund, InitAliPay, Ali_pay2, Ali2_sch, Ali_refund2,
-        // Ali_schRefund2, InitAliPay2, Alipay_NogifyBankProcessResult, MAli_pay, MAli_sch, InitMAliPay (settings left empty are left out).
-        static string D(Dictionary<string, string> d, string k) { return PayBase.GetDicKey(d, k); }
-
-        static Ali.ALiPay InitAliPay(PayBaseInfo b)
-        {
-            return new Ali.ALiPay(new Ali.AliBaseInfo
-            {
-                GateUri = b.FrontPayUri, SchUri = b.SchUri, Input_charset = b.Charset, Partner = b.MerId, Service = D(b.AppPram, "Pay_Service"),
-                Sign_type = b.SignMethod, Sign = b.Sign, RefundUri = b.RefoundUri,
-            });
-        }
-
-        static ALiPay2.ALiPay2 InitAliPay2(PayBaseInfo b)
-        {
-            return new ALiPay2.ALiPay2(new ALiPay2.AliBaseInfo
-            {
-                Appid = D(b.AppPram, "Appid"), GateUri = b.FrontPayUri, Input_charset = b.Charset, Sign_type = b.SignMethod, Notify_url = b.FrontEndUrl,
-                PrivateKey = D(b.AppPram, "PrivateKeyUrl"), PublicKey = D(b.AppPram, "PublicKeyUrl"), Trade_type = D(b.AppPram, "Trade_type"),
-            });
-        }
-
-        static MAli.MALiPay InitMAliPay(PayBaseInfo b)
-        {
-            MAli.Config.Partner = b.MerId;
-            MAli.Config.Key = b.Sign;
-            return new MAli.MALiPay(new MAli.MAliBaseInfo { Call_back_url = b.BackEndUrl, Notify_url = b.FrontEndUrl, GATEWAY_NEW = b.FrontPayUri });
-        }
-
-        static string Pay(PayBaseInfo bi, PayInfo info)
-        {
-            info.SpName = PayBase.FixString(info.SpName);
-            if (info.SpName.Length > 20) info.SpName = info.SpName.Substring(0, 17) + "...";
-            info.SpName = HttpUtility.HtmlEncode(info.SpName.Replace("'", ""));
-            decimal yuan = info.Je / 100.00m;
-            if (bi.BankType == BankType.AliPay)
-                return InitAliPay(bi).Ali_Pay(new Ali.AliPayInfo
-                {
-                    It_b_pa = info.TimeOut, Notify_url = bi.BackEndUrl, Out_trade_no = info.OrderNumber, Payment_type = "1", Return_url = bi.FrontEndUrl, Subject = info.SpName, Total_fee = yuan,
-                });
-            if (bi.BankType == BankType.AliPay2)
-                return InitAliPay2(bi).Ali2_Pay(new ALiPay2.AliPayInfo { Body = info.SpName, Timeout_express = info.TimeOut, Out_trade_no = info.OrderNumber, Subject = info.SpName, Total_amount = yuan });
-            return InitMAliPay(bi).MAli_Pay(new MAli.MAliPayInfo { Out_trade_no = info.OrderNumber, Req_id = info.OrderTime.ToString("yyyyMMddHHmmss"), Subject = info.SpName, Total_fee = yuan.ToString(), It_b_pay = info.TimeOut });
-        }
-
-        static CallBackInfo Sch(PayBaseInfo bi, SchInfo info)
-        {
-            try
-            {
-                CallBackInfo cbi = bi.BankType == BankType.AliPay2 ? InitAliPay2(bi).Ali2_Sch(new ALiPay2.AliSchInfo { Out_trade_no = info.OrderNumber })
-                    : InitAliPay(bi).Ali_Sch(new Ali.AliSchInfo { Out_trade_no = info.OrderNumber });
-                cbi.BankType = bi.BankType;
-                return cbi;
-            }
-            catch (Exception err)
-            {
-                return new CallBackInfo { Type = SuccessType.Error, Msg = ErrorMsg.E1002("查询", err) };
-            }
-        }
-
-        static CallBackInfo Refund(PayBaseInfo bi, RefundInfo info)
-        {
-            if (bi.BankType == BankType.AliPay2)
-            {
-                CallBackInfo cbi = InitAliPay2(bi).Ali2_Refund(new ALiPay2.AliRefundInfo { TradeNo = info.OrderNumber_Old, OutRequestNo = info.OrderNumber, RefundAmount = (info.Je / 100.00m).ToString("F2") });
-                cbi.BankType = BankType.AliPay2;
-                return cbi;
-            }
-            string msg = InitAliPay(bi).Ali_Refund(new Ali.AliRefundInfo
-            {
-                Batch_no = info.OrderTime.ToString("yyyyMMdd") + info.OrderNumber, Refund_date = DateTime.Now, Notify_url = bi.RefundBackEndUrl,
-                Detail_data = new Ali.AliRefundItemInfo { Je = info.Je / 100.00m, Qid_old = info.OrderNumber_Old, Msg = info.Prev },
-            });
-            return new CallBackInfo { BankType = BankType.AliPay, Type = SuccessType.Success, Msg = msg };
-        }
-
-        static CallBackInfo SchRefund(PayBaseInfo bi, SchRefundInfo info)
-        {
-            CallBackInfo cbi = InitAliPay2(bi).Ali2_SchRefund(new ALiPay2.AliRefundInfo { TradeNo = info.Qid, OutRequestNo = info.OrderNumber });
-            cbi.BankType = BankType.AliPay2;
-            return cbi;
-        }
-
-        static CallBackInfo GetPost(PayBaseInfo bi, HttpContext context, BankType banktype)
-        {
-            CallBackInfo cbi = bi.BankType == BankType.AliPay ? InitAliPay(bi).Ali_GetPost(context)
-                : bi.BankType == BankType.AliPay2 ? InitAliPay2(bi).Ali2_GetPost(context) : InitMAliPay(bi).MAli_GetPost(context);
-            cbi.BankType = banktype;
-            return cbi;
-        }
-
-        static void NotifyBankProcessResult(PayBaseInfo bi, bool successFlag, string rMsg)
-        {
-            InitAliPay2(bi).NotifyAlipayProcessResult(successFlag, rMsg);
         }
     }
 }
