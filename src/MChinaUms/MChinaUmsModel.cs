@@ -110,87 +110,15 @@ namespace PaymentLib.MChinaUms
     /// <summary>
     /// 银商支付信息
     /// </summary>
-    public class MChinaUmsPayInfo
+    public class MChinaUmsPayInfo : China.ChinaPayInfo
     {
-        private string _orderid;
-        private int _je;
-        private CurrencyType _currtype;
-        private DateTime _transTime;
-        private string _Priv;
-        /// <summary>
-        /// 订单号
-        /// </summary>
-        public string Orderid
-        {
-            get { return _orderid; }
-            set { _orderid = value; }
-        }
-        /// <summary>
-        /// 金额(分)
-        /// </summary>
-        public int Je
-        {
-            get { return _je; }
-            set { _je = value; }
-        }
-        /// <summary>
-        /// 币种
-        /// </summary>
-        public CurrencyType Currtype
-        {
-            get { return _currtype; }
-            set { _currtype = value; }
-        }
-        /// <summary>
-        /// 交易时间
-        /// </summary>
-        public DateTime TransTime
-        {
-            get { return _transTime; }
-            set { _transTime = value; }
-        }
-        /// <summary>
-        /// 订单描述
-        /// </summary>
-        public string Priv
-        {
-            get { return _Priv; }
-            set { _Priv = value; }
-        }
     }
     /// <summary>
     /// 银商查询信息
     /// </summary>
-    public class MChinaUmsPaySchInfo
+    public class MChinaUmsPaySchInfo : China.ChinaPaySchInfo
     {
-        private string _OrderID;
-        private DateTime _transDate;
-        private string _Resv;
         private string _transid;
-        /// <summary>
-        /// 订单号
-        /// </summary>
-        public string OrderID
-        {
-            get { return _OrderID; }
-            set { _OrderID = value; }
-        }
-        /// <summary>
-        /// 交易日期
-        /// </summary>
-        public DateTime TransDate
-        {
-            get { return _transDate; }
-            set { _transDate = value; }
-        }
-        /// <summary>
-        /// 保留域
-        /// </summary>
-        public string Resv
-        {
-            get { return _Resv; }
-            set { _Resv = value; }
-        }
         /// <summary>
         /// 银商交易号
         /// </summary>
