@@ -1097,12 +1097,12 @@ namespace PaymentLib
             WTZPay.WTZPayInfo upi = new WTZPay.WTZPayInfo()
             {
                 AccessType = "0",
-                BizType = "000202",
+                BizType = "000301",
                 TxnTime = info.OrderTime,
                 CurrencyCode = info.Currency,
                 TxnAmt = info.Je.ToString(),
-                TxnType = "000301",
-                TxnSubType = "000301",
+                TxnType = "01",
+                TxnSubType = "01",
                 SignMethod = "01",
                 ChannelType = "07",
                 OrderId = info.OrderNumber,

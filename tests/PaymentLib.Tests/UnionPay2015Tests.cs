@@ -68,7 +68,13 @@ namespace PaymentLib.Tests
             Assert.Equal("P" + (int)bank, f["orderId"]);
             Assert.Equal("7002", f["certId"]);
             Assert.True(SignedByMerchant(f));
-            if (bank == BankType.WTZPay) Assert.Equal("7003", f["encryptCertId"]);
+            if (bank == BankType.WTZPay)
+            {
+                Assert.Equal("7003", f["encryptCertId"]);
+                Assert.Equal("000301", f["bizType"]);
+                Assert.Equal("01", f["txnType"]);
+                Assert.Equal("01", f["txnSubType"]);
+            }
             else Assert.Equal("20261218103000", f["payTimeout"]);
         }
 
