@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -28,11 +29,17 @@ public class NetPaySocketUtil
 
         //接收数据
         byte[] buffer = new byte[2048];
-        int r = g_Client.Receive(buffer);
+        MemoryStream reply = new MemoryStream();
+        int r;
+        while ((r = g_Client.Receive(buffer)) > 0)
+        {
+            reply.Write(buffer, 0, r);
+            if (buffer[r - 1] == '\n') break;
+        }
 
         g_Client.Shutdown(SocketShutdown.Both);
         g_Client.Close();
 
-        return Encoding.GetEncoding("GBK").GetString(buffer, 0, r);
+        return Encoding.GetEncoding("GBK").GetString(reply.ToArray());
     }
 }

@@ -2065,7 +2065,7 @@ namespace PaymentLib
                         //建行支付2.0
                         PaymentLib.MCCB.MCCBPay mccbp = InitMCCBPay();
                         cbi =
-                            mccbp.CCB2_PayResult(HttpContext.Current);
+                            mccbp.CCB2_PayResult(context);
                         break;
                     case BankType.TenPay:
                         PaymentLib.Ten.TenPay ten = InitTenPay();

@@ -125,7 +125,7 @@ namespace PaymentLib.ALiPay2
             else
             {
                 timeout_express2 = ((int)timeout_express.TotalMinutes).ToString() + "m";
-                if ((int)(timeout_express.TotalMinutes) >= 60)
+                if ((int)(timeout_express.TotalMinutes) >= 60 && (int)(timeout_express.TotalMinutes) % 60 == 0)
                 {
                     timeout_express2 = ((int)timeout_express.TotalHours).ToString() + "h";
                 }

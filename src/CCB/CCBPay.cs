@@ -37,7 +37,7 @@ namespace PaymentLib.CCB
                     "&REMARK1=" + baseInfo.REMARK1 +
                     "&REMARK2=" + baseInfo.REMARK2;
             String CCBSign = "";     //MAC字符串校验值
-            string strParam ="";
+            string strParam = oif;
 
             string macStr = oif;
 

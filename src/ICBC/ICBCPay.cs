@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.Xml;
+using System.Security;
 using ICBCEBANKUTILLib;
 using System.Web;
 namespace PaymentLib.ICBC
@@ -228,9 +229,9 @@ namespace PaymentLib.ICBC
             xml += "<amount>" + info.SubOrderInfo.Amount + "</amount>";
             xml += "<installmentTimes>" + info.SubOrderInfo.InstallmentTimes + "</installmentTimes>";
             xml += "<merAcct>" + info.SubOrderInfo.MerAcct + "</merAcct>";
-            xml += "<goodsID>" + info.SubOrderInfo.GoodsID + "</goodsID>";
-            xml += "<goodsName>" + info.SubOrderInfo.GoodsName + "</goodsName>";
-            xml += "<goodsNum>" + info.SubOrderInfo.GoodsNum + "</goodsNum>";
+            xml += "<goodsID>" + SecurityElement.Escape(info.SubOrderInfo.GoodsID) + "</goodsID>";
+            xml += "<goodsName>" + SecurityElement.Escape(info.SubOrderInfo.GoodsName) + "</goodsName>";
+            xml += "<goodsNum>" + SecurityElement.Escape(info.SubOrderInfo.GoodsNum) + "</goodsNum>";
             xml += "<carriageAmt>" + info.SubOrderInfo.CarriageAmt + "</carriageAmt>";
 
             xml += "</subOrderInfo>";
@@ -246,18 +247,18 @@ namespace PaymentLib.ICBC
             xml += "<creditType>" + info.Message.CreditType + "</creditType>";
             xml += "<notifyType>" + info.Message.NotifyType + "</notifyType>";
             xml += "<resultType>" + info.Message.ResultType + "</resultType>";
-            xml += "<merReference>" + info.Message.MerReference + "</merReference>";
-            xml += "<merCustomIp>" + info.Message.MerCustomIp + "</merCustomIp>";
+            xml += "<merReference>" + SecurityElement.Escape(info.Message.MerReference) + "</merReference>";
+            xml += "<merCustomIp>" + SecurityElement.Escape(info.Message.MerCustomIp) + "</merCustomIp>";
             xml += "<goodsType>" + info.Message.GoodsType + "</goodsType>";
-            xml += "<merCustomID>" + info.Message.MerCustomID + "</merCustomID>";
-            xml += "<merCustomPhone>" + info.Message.MerCustomPhone + "</merCustomPhone>";
-            xml += "<goodsAddress>" + info.Message.GoodsAddress + "</goodsAddress>";
-            xml += "<merOrderRemark>" + info.Message.MerOrderRemark + "</merOrderRemark>";
-            xml += "<merHint>" + info.Message.MerHint + "</merHint>";
-            xml += "<remark1>" + info.Message.Remark1 + "</remark1>";
-            xml += "<remark2>" + info.Message.Remark2 + "</remark2>";
-            xml += "<merURL>" + info.Message.MerURL + "</merURL>";
-            xml += "<merVAR>" + info.Message.MerVAR + "</merVAR>";
+            xml += "<merCustomID>" + SecurityElement.Escape(info.Message.MerCustomID) + "</merCustomID>";
+            xml += "<merCustomPhone>" + SecurityElement.Escape(info.Message.MerCustomPhone) + "</merCustomPhone>";
+            xml += "<goodsAddress>" + SecurityElement.Escape(info.Message.GoodsAddress) + "</goodsAddress>";
+            xml += "<merOrderRemark>" + SecurityElement.Escape(info.Message.MerOrderRemark) + "</merOrderRemark>";
+            xml += "<merHint>" + SecurityElement.Escape(info.Message.MerHint) + "</merHint>";
+            xml += "<remark1>" + SecurityElement.Escape(info.Message.Remark1) + "</remark1>";
+            xml += "<remark2>" + SecurityElement.Escape(info.Message.Remark2) + "</remark2>";
+            xml += "<merURL>" + SecurityElement.Escape(info.Message.MerURL) + "</merURL>";
+            xml += "<merVAR>" + SecurityElement.Escape(info.Message.MerVAR) + "</merVAR>";
 
             xml += "</message>";
 

@@ -68,6 +68,10 @@ namespace PaymentLib.Tests
         {
             string html = new PayLib(Base(BankType.CCBPay)).Pay(new PayInfo { OrderNumber = "C1001", Je = 150, OrderTime = DateTime.Now });
             Assert.Matches("action='" + gateway.Url + "/ccb/query\\?MERCHANTID=105000000001&POSID=512903566&BRANCHID=130000000&ORDERID=C1001&PAYMENT=1.5[0-9]*&CURCODE=01&TXCODE=520100.*&MAC=[0-9a-f]{32}'", html);
+            string plain = new CCB.CCBPay(new CCB.CCBBaseInfo { MERCHANTID = "105000000001", POSID = "512903566", BRANCHID = "130000000", CURCODE = "01", TXCODE = "520100", TYPE = "0", URL = gateway.Url + "/ccb/pay" })
+                .Pay(new CCB.CCBPayInfo { Orderid = "C1006", Je = 150 });
+            string fields = "MERCHANTID=105000000001&POSID=512903566&BRANCHID=130000000&ORDERID=C1006&PAYMENT=1.5&CURCODE=01&TXCODE=520100&REMARK1=&REMARK2=";
+            Assert.Contains("action='" + gateway.Url + "/ccb/pay?" + fields + "&MAC=" + Md5(fields) + "'", plain);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Xml;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -52,11 +53,14 @@ namespace PaymentLib.Tests
         [Fact]
         public void PayGivesTheFormWithTheOrderSignedByTheMerchant()
         {
-            string html = Bank().Pay(new PayInfo { OrderNumber = "12345", Je = 1000, OrderTime = DateTime.Now, SpName = "书" });
+            string html = Bank().Pay(new PayInfo { OrderNumber = "12345", Je = 1000, OrderTime = DateTime.Now, SpName = "书", AppPram = new Dictionary<string, string> { { "MerOrderRemark", "书 & <笔>" } } });
             string tranData = Encoding.Default.GetString(Convert.FromBase64String(Field(html, "tranData"))), sign = Field(html, "merSignMsg");
             X509Certificate cert = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(GatewayFixture.Key("icbc_merchant.crt")));
             Assert.Contains("action='http://127.0.0.1/icbc/pay'", html);
             Assert.Contains("<orderid>000000012345</orderid><amount>1000</amount>", tranData);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(tranData);
+            Assert.Equal("书 & <笔>", doc.SelectSingleNode("//merOrderRemark").InnerText);
             Assert.True(Rsa(cert.GetPublicKey(), tranData, ref sign));
             Assert.Equal(Convert.ToBase64String(cert.GetEncoded()), Field(html, "merCert"));
         }
