@@ -448,7 +448,7 @@ namespace PaymentLib.ICBC
                     break;
 
                 case "orderid":
-                    call.OrderNumber = Convert.ToInt32(nodevalue).ToString();
+                    call.OrderNumber = nodevalue.TrimStart('0');
                     break;
 
                 case "TranBatchNo"://退款使用

@@ -40,10 +40,10 @@ namespace PaymentLib.Tests
         }
 
         /// <summary>ICBC's notification form, signed with the bank key; forged: the amount changed after signing.</summary>
-        static string Notification(string tranStat, bool forged)
+        static string Notification(string tranStat, bool forged, string orderid = "000000012345")
         {
             string xml = "<?xml version=\"1.0\" encoding=\"GBK\" standalone=\"no\"?><B2CRes><interfaceName>ICBC_PERBANK_B2C</interfaceName><orderInfo><curType>001</curType><subOrderInfoList><subOrderInfo>"
-                + "<orderid>000000012345</orderid><amount>1000</amount></subOrderInfo></subOrderInfoList></orderInfo><bank><TranBatchNo>B77</TranBatchNo><notifyDate>20261218103000</notifyDate><tranStat>" + tranStat + "</tranStat><comment>ok</comment></bank></B2CRes>";
+                + "<orderid>" + orderid + "</orderid><amount>1000</amount></subOrderInfo></subOrderInfoList></orderInfo><bank><TranBatchNo>B77</TranBatchNo><notifyDate>20261218103000</notifyDate><tranStat>" + tranStat + "</tranStat><comment>ok</comment></bank></B2CRes>";
             string sign = null;
             Rsa(PrivateKeyFactory.CreateKey(File.ReadAllBytes(GatewayFixture.Key("icbc_bank.key"))), xml, ref sign);
             if (forged) xml = xml.Replace("1000", "1");
@@ -86,12 +86,14 @@ namespace PaymentLib.Tests
             Assert.Equal(400, gateway.Orders.Find("000000012346").Refunded);
         }
 
-        [Fact]
-        public void GetPostReadsTheBanksSignedNotification()
+        [Theory]
+        [InlineData("000000012345", "12345")]
+        [InlineData("202612180001", "202612180001")]
+        public void GetPostReadsTheBanksSignedNotification(string orderid, string orderNumber)
         {
-            CallBackInfo cb = Bank().GetPost(Web.Post(Notification("1", false), Encoding.ASCII), BankType.ICBCPay);
+            CallBackInfo cb = Bank().GetPost(Web.Post(Notification("1", false, orderid), Encoding.ASCII), BankType.ICBCPay);
             Assert.Equal(SuccessType.Success, cb.Type);
-            Assert.Equal("12345", cb.OrderNumber);
+            Assert.Equal(orderNumber, cb.OrderNumber);
             Assert.Equal(1000, cb.OrderAmount);
             Assert.Equal(CurrencyType.RMB, cb.OrderCurrency);
             Assert.Equal("B77", cb.Qid);
