@@ -597,7 +597,7 @@ namespace PaymentLib
                 rev.RespTime = DateTime.ParseExact(result.queryorders[position].orderTime, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
                 rev.OrderAmount = int.Parse(result.queryorders[position].orderAmount);
                 rev.OrderCurrency = (result.queryorders[position].orderCurrency.Equals("156")) ? CurrencyType.CNY : CurrencyType.USD;
-                rev.Type = SuccessType.Success;
+                rev.Type = result.queryorders[position].state == "1" ? SuccessType.Success : SuccessType.Fail;
                 rev.VoucherNo = result.queryorders[position].merId;
                 rev.Msg = result.respMsg;
             }

@@ -118,7 +118,7 @@ namespace PaymentLib.ALiPay2
             string body = info.Body;
             var timeout_express = info.Timeout_express;
             string timeout_express2 = "";
-            if (timeout_express == TimeSpan.MinValue)
+            if (timeout_express <= TimeSpan.Zero)
             {
                 timeout_express2 = "1h";
             }

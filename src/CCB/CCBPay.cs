@@ -190,7 +190,7 @@ namespace PaymentLib.CCB
             string oif = "MERCHANTID=" + baseInfo.MERCHANTID +
                     "&BRANCHID=" + baseInfo.BRANCHID +
                     "&POSID=" + baseInfo.POSID +
-                    "&ORDERDATE=" + baseInfo.ORDERDATE +
+                    "&ORDERDATE=" + info.TransDate.ToString("yyyyMMdd") +
                     "&BEGORDERTIME=" + baseInfo.BEGORDERTIME +
                     "&ENDORDERTIME=" + baseInfo.ENDORDERTIME +
                     "&ORDERID=" + info.OrderID +
@@ -207,7 +207,7 @@ namespace PaymentLib.CCB
             string str = "MERCHANTID=" + baseInfo.MERCHANTID +
                     "&BRANCHID=" + baseInfo.BRANCHID +
                     "&POSID=" + baseInfo.POSID +
-                    "&ORDERDATE=" + baseInfo.ORDERDATE +
+                    "&ORDERDATE=" + info.TransDate.ToString("yyyyMMdd") +
                     "&BEGORDERTIME=" + baseInfo.BEGORDERTIME +
                     "&ENDORDERTIME=" + baseInfo.ENDORDERTIME +
                     "&ORDERID=" + info.OrderID +

@@ -85,7 +85,7 @@ namespace PaymentLib.Gateway
             if (Md5Hex(Encoding.UTF8.GetBytes(mac)) != form["MAC"])
                 return "<DOCUMENT><RETURN_CODE>0130Z1101002</RETURN_CODE><QUERYORDER><retmsg>MAC校验失败</retmsg></QUERYORDER></DOCUMENT>";
             Order o = Orders.Find(form["ORDERID"]);
-            if (o == null)
+            if (o == null || form["ORDERDATE"] != o.PaidTime.ToString("yyyyMMdd"))
                 return "<DOCUMENT><RETURN_CODE>0130Z1101003</RETURN_CODE><QUERYORDER><retmsg>流水记录不存在</retmsg></QUERYORDER></DOCUMENT>";
             string[] names = { "MERCHANTID", "BRANCHID", "POSID", "ORDERID", "ORDERDATE", "ACCDATE", "AMOUNT", "STATUSCODE", "STATUS", "REFUND" };
             string[] values = { form["MERCHANTID"], form["BRANCHID"], form["POSID"], o.OrderNumber, o.PaidTime.ToString("yyyyMMddHHmmss"), o.PaidTime.ToString("yyyyMMdd"),
@@ -119,12 +119,12 @@ namespace PaymentLib.Gateway
             if (form["sign"] != MccbSign(fields))
                 return head + "<respCode>94</respCode><respMsg>签名错误</respMsg><recordCount>0</recordCount></document>";
             Order o = Orders.Find(form["orderNumber"]);
-            if (o == null || !o.Paid)
+            if (o == null)
                 return head + "<respCode>14</respCode><respMsg>无此交易</respMsg><recordCount>0</recordCount></document>";
             Dictionary<string, string> q = new Dictionary<string, string>
             {
                 { "payType", "B2C" }, { "transType", "01" }, { "merId", form["merId"] }, { "orderNumber", o.OrderNumber }, { "qid", o.Qid },
-                { "orderAmount", o.Amount.ToString() }, { "payAmount", o.Amount.ToString() }, { "state", "1" }, { "refundAmount", o.Refunded.ToString() },
+                { "orderAmount", o.Amount.ToString() }, { "payAmount", o.Amount.ToString() }, { "state", o.Paid ? "1" : "0" }, { "refundAmount", o.Refunded.ToString() },
                 { "orderCurrency", "156" }, { "orderTime", o.PaidTime.ToString("yyyyMMddHHmmss") }, { "merReserved1", "" }, { "merReserved2", "" }, { "merReserved3", "" }
             };
             q["sign"] = MccbSign(q);

@@ -101,14 +101,17 @@ namespace PaymentLib.Tests
         }
 
         [Theory]
-        [InlineData("WAP", "alipay.trade.wap.pay")]
-        [InlineData("APP", "alipay.trade.app.pay")]
-        public void AliPay2PayGivesFormOrOrderString(string tradeType, string method)
+        [InlineData("WAP", "alipay.trade.wap.pay", 30, "30m")]
+        [InlineData("APP", "alipay.trade.app.pay", 0, "1h")]
+        public void AliPay2PayGivesFormOrOrderString(string tradeType, string method, int timeoutMinutes, string timeoutExpress)
         {
-            string s = new PayLib(Base(BankType.AliPay2, tradeType)).Pay(Order());
+            PayInfo order = Order();
+            order.TimeOut = TimeSpan.FromMinutes(timeoutMinutes);
+            string s = new PayLib(Base(BankType.AliPay2, tradeType)).Pay(order);
             var f = tradeType == "WAP" ? Fields(s) : s.Split('&').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => HttpUtility.UrlDecode(kv[1]));
             Assert.Equal(method, f["method"]);
             Assert.Contains("\"total_amount\":\"12.34\"", f["biz_content"]);
+            Assert.Contains("\"timeout_express\":\"" + timeoutExpress + "\"", f["biz_content"]);
             Assert.True(AlipaySignature.RSACheckContent(AlipaySignature.GetSignContent(f), f["sign"], GatewayFixture.Key("ali_merchant_public.pem"), "utf-8", "RSA2", true));
         }
 

@@ -105,13 +105,15 @@ namespace PaymentLib.Tests
             Assert.Equal(ErrorMsg.E1003(bank), r.Msg);
         }
 
-        [Fact]
-        public void CCBPaySchOfAnOrderWhoseStatusIsNotSuccessFails()
+        [Theory]
+        [InlineData(BankType.CCBPay, "C1005")]
+        [InlineData(BankType.MCCBPay, "M1005")]
+        public void SchOfAnOrderWhoseStatusIsNotSuccessFails(BankType bank, string no)
         {
-            gateway.Orders.AddPaid("C1005", 150).Paid = false;
-            CallBackInfo r = new PayLib(Base(BankType.CCBPay)).Sch(new SchInfo { OrderNumber = "C1005", OrderTime = DateTime.Now });
+            gateway.Orders.AddPaid(no, 150).Paid = false;
+            CallBackInfo r = new PayLib(Base(bank)).Sch(new SchInfo { OrderNumber = no, OrderTime = DateTime.Now });
             Assert.Equal(SuccessType.Fail, r.Type);
-            Assert.Contains("失败", r.Msg);
+            if (bank == BankType.CCBPay) Assert.Contains("失败", r.Msg);
         }
 
         [Fact]
