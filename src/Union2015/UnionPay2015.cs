@@ -216,7 +216,7 @@ namespace PaymentLib.Union2015
 
             UnionPayLib.SDKUtil.Sign(param, _baseInfo.SignCertPath, _baseInfo.SignCertPwd, System.Text.Encoding.UTF8);
 
-            UnionPayLib.HttpClient hc = new UnionPayLib.HttpClient(this._baseInfo.SingleQueryUrl);
+            UnionPayLib.HttpClient hc = new UnionPayLib.HttpClient(this._baseInfo.BackTransUrl);
 
             int status = hc.Send(param, Encoding.UTF8);
 

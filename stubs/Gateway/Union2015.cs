@@ -1,6 +1,6 @@
-// Stand-in for the card network's 2015 / B2B / WTZPay back services (query, txnType 00, and refund,
-// txnType 04): checks the merchant's signature (union_merchant.cer), answers from the order book in
-// key=value form signed with the bank test certificate (union_bank.pfx).
+// Stand-in for the card network's 2015 / B2B / WTZPay back services (query, txnType 00, and, at the
+// refund addresses only, refund, txnType 04): checks the merchant's signature (union_merchant.cer),
+// answers from the order book in key=value form signed with the bank test certificate (union_bank.pfx).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -15,6 +15,7 @@ namespace PaymentLib.Gateway
     public partial class GatewayServer
     {
         [Route("/union2015/query")]
+        [Route("/union2015/refund")]
         [Route("/unionb2b/query")]
         [Route("/unionb2b/refund")]
         [Route("/wtz/query")]
@@ -36,7 +37,7 @@ namespace PaymentLib.Gateway
                 a["respCode"] = "11";
                 a["respMsg"] = "验证签名失败";
             }
-            else if (f["txnType"] == "04")
+            else if (f["txnType"] == "04" && req.Raw.Url.AbsolutePath.EndsWith("/refund"))
             {
                 string qid = f.ContainsKey("origQryId") ? f["origQryId"] : "";
                 Order o = qid.StartsWith("Q") ? Orders.Find(qid.Substring(1)) : null;

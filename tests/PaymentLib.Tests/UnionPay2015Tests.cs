@@ -151,6 +151,7 @@ namespace PaymentLib.Tests
         [InlineData(BankType.UnionPay2015, "union_forged", 100)]
         [InlineData(BankType.UnionPayB2B, "union_forged", 100)]
         [InlineData(BankType.UnionPayB2B, "union_verify", 500)]
+        [InlineData(BankType.UnionPay2015, "union_verify", 500)]
         public void RefundFailsOnABadSignatureOrTooMuch(BankType bank, string verifyDir, int je)
         {
             Order o = fx.Orders.AddPaid("F" + Guid.NewGuid().ToString("N").Substring(0, 10), 300);
