@@ -1,9 +1,8 @@
 /*
  * Holds a merchant's setup for the card-network gateway: version, encoding, channel, merchant
- * code, notification and transaction addresses, and the certificate files and password. The first
- * group of properties keeps its values per object. The certificate, query and back-transaction
- * settings share process-wide static storage behind instance properties. No property validates,
- * trims or defaults its value, so a null stays null.
+ * code, notification and transaction addresses, and the certificate files and password. Every
+ * property keeps its value per object, so two merchants set up in one process keep their own
+ * settings. No property validates, trims or defaults its value, so a null stays null.
  */
 using System;
 using System.Text;
@@ -68,8 +67,7 @@ namespace PaymentLib.UnionPayB2B
             get { return this._merId; }
         }
         /// <summary>
-        /// BackUrl belongs to each instance, unlike the similarly named static BackTransUrl below;
-        /// the two are independent values.
+        /// BackUrl and the similarly named BackTransUrl below are independent values.
         /// </summary>
         private string _backUrl;
         /// <summary>
@@ -84,11 +82,10 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         ///商户签名证书
         /// </summary>
-        private static string _signCertPath;
+        private string _signCertPath;
         /// <summary>
-        /// The backing field is static, so the last assignment from any instance wins: two
-        /// merchants configured in one process would read the same certificate path and the same
-        /// password.
+        /// Like the password, the path belongs to this object, so each merchant signs with its own
+        /// certificate.
         /// </summary>
         public string SignCertPath
         {
@@ -98,7 +95,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 商户签名证书密码
         /// </summary>
-        private static string _signCertPwd;
+        private string _signCertPwd;
         public string SignCertPwd
         {
             get { return _signCertPwd; }
@@ -107,7 +104,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         ///银联验证签名证书目录
         /// </summary>
-        private static string _validateCertDir;
+        private string _validateCertDir;
 
         public string ValidateCertDir
         {
@@ -117,7 +114,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 银联加密公钥证书
         /// </summary>
-        private static string _encryptCert;
+        private string _encryptCert;
 
         public string EncryptCert
         {
@@ -127,7 +124,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 加密公钥证书（中级）
         /// </summary>
-        private static string _middleCert;
+        private string _middleCert;
         public string MiddleCert
         {
             set { _middleCert = value; }
@@ -136,7 +133,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 加密公钥证书（根证书）
         /// </summary>
-        private static string _rootCert;
+        private string _rootCert;
         public string RootCert
         {
             set { _rootCert = value; }
@@ -145,10 +142,10 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 单笔查询地址
         /// </summary>
-        private static string _singleQueryUrl;
+        private string _singleQueryUrl;
         /// <summary>
-        /// The query and back-transaction addresses are static too, so they cannot differ between
-        /// instances, while FrontUrl, FrontTransUrl and BackUrl can.
+        /// The query and back-transaction addresses can differ between instances, like FrontUrl,
+        /// FrontTransUrl and BackUrl.
         /// </summary>
         public string SingleQueryUrl
         {
@@ -158,7 +155,7 @@ namespace PaymentLib.UnionPayB2B
         /// <summary>
         /// 后台交易地址
         /// </summary>
-        private static string _backTransUrl;
+        private string _backTransUrl;
         public string BackTransUrl
         {
             set { _backTransUrl = value; }

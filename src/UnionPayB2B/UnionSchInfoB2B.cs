@@ -110,8 +110,8 @@ namespace PaymentLib.UnionPayB2B
         }
 
         /// <summary>
-        /// Unlike the static certificate settings of the base info, this is an ordinary instance
-        /// field, so each query object holds its own value.
+        /// Like the certificate settings of the base info, this is an ordinary instance field, so
+        /// each query object holds its own value.
         /// </summary>
         private string _signPubKeyCert;
         public string SignPubKeyCert

@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using PaymentLib.Gateway;
+using PaymentLib.UnionPayB2B;
 using Xunit;
 
 namespace PaymentLib.Tests
@@ -54,14 +55,24 @@ namespace PaymentLib.Tests
                 .VerifyData(Encoding.UTF8.GetBytes(text), Convert.FromBase64String(f["signature"]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         }
 
+        /// <summary>The same payment on the bank class set up from bi, after a second merchant with a certificate of its own is set up beside it.</summary>
+        static string PayBesideASecondMerchant(BankType bank, PayBaseInfo bi)
+        {
+            UnionBaseInfoB2B mine = new UnionBaseInfoB2B { SignCertPath = bi.AppPram["SignCertPath"], SignCertPwd = bi.AppPram["SignCertPwd"], FrontTransUrl = bi.FrontPayUri };
+            new UnionBaseInfoB2B { SignCertPath = GatewayFixture.Key("wx_merchant.pfx"), SignCertPwd = "wxtest", FrontTransUrl = "http://127.0.0.1/other" };
+            return new UnionB2BPay(mine).pay(new UnionPayInfoB2B { OrderId = "P" + (int)bank, TxnAmt = "1234", TxnTime = OrderTime, TimeOut = TimeSpan.FromMinutes(30) });
+        }
+
         [Theory]
         [InlineData(BankType.UnionPay2015)]
         [InlineData(BankType.UnionPayB2B)]
         [InlineData(BankType.WTZPay)]
-        public void PayGivesASignedFormForTheGateway(BankType bank)
+        [InlineData(BankType.UnionPayB2B, true)]
+        public void PayGivesASignedFormForTheGateway(BankType bank, bool besideASecondMerchant = false)
         {
             PayBaseInfo bi = Base(bank);
-            string form = new PayLib(bi).Pay(new PayInfo { OrderNumber = "P" + (int)bank, OrderTime = OrderTime, Je = 1234, TimeOut = TimeSpan.FromMinutes(30) });
+            string form = besideASecondMerchant ? PayBesideASecondMerchant(bank, bi)
+                : new PayLib(bi).Pay(new PayInfo { OrderNumber = "P" + (int)bank, OrderTime = OrderTime, Je = 1234, TimeOut = TimeSpan.FromMinutes(30) });
             Dictionary<string, string> f = Fields(form);
             Assert.Contains("action=\"" + bi.FrontPayUri + "\"", form);
             Assert.Equal("1234", f["txnAmt"]);
