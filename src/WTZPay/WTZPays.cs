@@ -78,20 +78,20 @@ namespace PaymentLib.WTZPay
             set { _frontUrl = value; }
         }
 
-        static private string _signCertPath;
-        static private string _signCertPwd;
-        static private string _validateCertDir;
+        private string _signCertPath;
+        private string _signCertPwd;
+        private string _validateCertDir;
 
-        static private string _encryptCert;
-        static private string _middleCert;
-        static private string _rootCert;
-        static private string _singleQueryUrl;
+        private string _encryptCert;
+        private string _middleCert;
+        private string _rootCert;
+        private string _singleQueryUrl;
 
         private string _channelType;
 
-        static private string _frontTransUrl;
+        private string _frontTransUrl;
         private string _backUrl;
-        static private string _backTransUrl;
+        private string _backTransUrl;
         /// <summary>
         /// 前台请求地址
         /// </summary>

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using PaymentLib.Gateway;
 using PaymentLib.UnionPayB2B;
+using PaymentLib.WTZPay;
 using Xunit;
 
 namespace PaymentLib.Tests
@@ -58,6 +59,12 @@ namespace PaymentLib.Tests
         /// <summary>The same payment on the bank class set up from bi, after a second merchant with a certificate of its own is set up beside it.</summary>
         static string PayBesideASecondMerchant(BankType bank, PayBaseInfo bi)
         {
+            if (bank == BankType.WTZPay)
+            {
+                WTZBaseInfo wtz = new WTZBaseInfo { SignCertPath = bi.AppPram["SignCertPath"], SignCertPwd = bi.AppPram["SignCertPwd"], EncryptCert = bi.AppPram["EncryptCert"], FrontTransUrl = bi.FrontPayUri };
+                new WTZBaseInfo { SignCertPath = GatewayFixture.Key("wx_merchant.pfx"), SignCertPwd = "wxtest", FrontTransUrl = "http://127.0.0.1/other" };
+                return new WTZPays(wtz).WTZPay(new WTZPayInfo { OrderId = "P" + (int)bank, TxnAmt = "1234", TxnTime = OrderTime, AccessType = "0", BizType = "000301", TxnType = "01", TxnSubType = "01" });
+            }
             UnionBaseInfoB2B mine = new UnionBaseInfoB2B { SignCertPath = bi.AppPram["SignCertPath"], SignCertPwd = bi.AppPram["SignCertPwd"], FrontTransUrl = bi.FrontPayUri };
             new UnionBaseInfoB2B { SignCertPath = GatewayFixture.Key("wx_merchant.pfx"), SignCertPwd = "wxtest", FrontTransUrl = "http://127.0.0.1/other" };
             return new UnionB2BPay(mine).pay(new UnionPayInfoB2B { OrderId = "P" + (int)bank, TxnAmt = "1234", TxnTime = OrderTime, TimeOut = TimeSpan.FromMinutes(30) });
@@ -68,6 +75,7 @@ namespace PaymentLib.Tests
         [InlineData(BankType.UnionPayB2B)]
         [InlineData(BankType.WTZPay)]
         [InlineData(BankType.UnionPayB2B, true)]
+        [InlineData(BankType.WTZPay, true)]
         public void PayGivesASignedFormForTheGateway(BankType bank, bool besideASecondMerchant = false)
         {
             PayBaseInfo bi = Base(bank);
