@@ -447,13 +447,13 @@ namespace PaymentLib.Union
             callInfo.Type = SuccessType.Success;
             callInfo.CupReserved = resp.Fields["cupReserved"];
             callInfo.Qid = resp.Fields["qid"];
-            callInfo.RespTime = DateTime.ParseExact(resp.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
-            callInfo.OrderAmount = Convert.ToInt32(resp.Fields["orderAmount"]);
-            callInfo.OrderCurrency = resp.Fields["orderCurrency"] == "156" ? CurrencyType.RMB : CurrencyType.USD;
             callInfo.OrderNumber = resp.Fields["orderNumber"];
             if (status == "00")
             {
                 callInfo.Type = SuccessType.Success;
+                callInfo.RespTime = DateTime.ParseExact(resp.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
+                callInfo.OrderAmount = Convert.ToInt32(resp.Fields["orderAmount"]);
+                callInfo.OrderCurrency = resp.Fields["orderCurrency"] == "156" ? CurrencyType.RMB : CurrencyType.USD;
 
             }
             else

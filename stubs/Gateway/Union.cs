@@ -84,6 +84,7 @@ namespace PaymentLib.Gateway
                 { "qid", "Q" + no }, { "respCode", code }, { "respMsg", msg }, { "respTime", time.ToString("yyyyMMddHHmmss") },
                 { "cupReserved", "orderAmount=" + amount + "&orderCurrency=156" }, { "signMethod", "MD5" } };
             if (queryResult != null) a["queryResult"] = queryResult;
+            if (code != "00") a.Remove("respTime"); // a refused request's answer carries no time
             a["signature"] = UnionSign(a, UnionKey, req.Raw.ContentEncoding);
             req.ResponseEncoding = req.Raw.ContentEncoding;
             return string.Join("&", a.Select(p => p.Key + "=" + (p.Value.IndexOfAny(new[] { '&', '=' }) >= 0 ? "{" + p.Value + "}" : p.Value)));
