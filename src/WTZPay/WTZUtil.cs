@@ -77,7 +77,7 @@ namespace PaymentLib.WTZPay
             }
             catch (Exception)
             {
-                return new byte[0];
+                throw;
             }
         }
 

@@ -93,6 +93,7 @@ namespace PaymentLib.Tests
                 Assert.Equal("000301", f["bizType"]);
                 Assert.Equal("01", f["txnType"]);
                 Assert.Equal("01", f["txnSubType"]);
+                Assert.ThrowsAny<Exception>(() => WTZUtil.EncryptData(new string('9', 300), bi.AppPram["EncryptCert"], Encoding.UTF8));
             }
             else Assert.Equal("20261218103000", f["payTimeout"]);
         }
