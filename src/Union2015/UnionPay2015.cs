@@ -315,7 +315,7 @@ namespace PaymentLib.Union2015
                     // the code in brackets followed by respMsg, such as "[00]" and then the
                     // message.
                     call.Type = appCode == "00" ? SuccessType.Success : SuccessType.Fail;
-                    call.CupReserved = respParam.ContainsKey("reserved") ? respParam["reserved"] : "";
+                    call.CupReserved = respParam.ContainsKey("reqReserved") ? respParam["reqReserved"] : "";
                 }
                 else
                 {

@@ -197,7 +197,7 @@ namespace PaymentLib.UnionPayB2B
                     call.Qid = respParam["queryId"];
                     call.RespTime = DateTime.ParseExact(respParam["txnTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
                     call.Type = appCode == "00" ? SuccessType.Success : SuccessType.Fail;
-                    call.CupReserved = respParam.ContainsKey("reserved") ? respParam["reserved"] : "";
+                    call.CupReserved = respParam.ContainsKey("reqReserved") ? respParam["reqReserved"] : "";
                 }
                 else
                 {

@@ -593,7 +593,7 @@ namespace PaymentLib.WTZPay
                     callInfo.Qid = dic["queryId"];
                     callInfo.RespTime = DateTime.ParseExact(dic["txnTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
                     callInfo.Type = respCode == "00" ? SuccessType.Success : SuccessType.Fail;
-                    callInfo.CupReserved = dic.ContainsKey("reserved") ?dic["reserved"] : "";
+                    callInfo.CupReserved = dic.ContainsKey("reqReserved") ?dic["reqReserved"] : "";
                 }
                 else
                 {
