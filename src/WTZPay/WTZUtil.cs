@@ -96,10 +96,11 @@ namespace PaymentLib.WTZPay
             {
                   fs = new FileStream(encryptCertPath, FileMode.Open);
                   X509Certificate x509Cert = (X509Certificate)new X509CertificateParser().ReadCertificate(fs);
-                encryptCert = new Cert();
-                encryptCert.cert = x509Cert;
-                encryptCert.certId = x509Cert.SerialNumber.ToString();
-                encryptCert.key = x509Cert.GetPublicKey();
+                Cert cert = new Cert();
+                cert.cert = x509Cert;
+                cert.certId = x509Cert.SerialNumber.ToString();
+                cert.key = x509Cert.GetPublicKey();
+                encryptCert = cert;
             }
             finally
             {
