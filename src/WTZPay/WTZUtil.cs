@@ -94,7 +94,7 @@ namespace PaymentLib.WTZPay
             FileStream fs = null;
             try
             {
-                  fs = new FileStream(encryptCertPath, FileMode.Open);
+                  fs = new FileStream(encryptCertPath, FileMode.Open, FileAccess.Read);
                   X509Certificate x509Cert = (X509Certificate)new X509CertificateParser().ReadCertificate(fs);
                 Cert cert = new Cert();
                 cert.cert = x509Cert;
