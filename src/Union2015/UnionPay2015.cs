@@ -61,8 +61,9 @@ namespace PaymentLib.Union2015
             // back with.
             param["txnTime"] = info.TxnTime.ToString("yyyyMMddHHmmss");// 订单发送时间
             param["txnAmt"] = info.TxnAmt.ToString();   //交易金额
-            // Always 156 here; the notification handler below maps this same code to RMB.
-            param["currencyCode"] = "156";   //交易币种
+            // 156 (RMB) unless the order is in US dollars (840) or Hong Kong dollars (344); the
+            // notification handler below maps 156 back to RMB.
+            param["currencyCode"] = info.CurrencyCode == CurrencyType.USD ? "840" : info.CurrencyCode == CurrencyType.GANGB ? "344" : "156";   //交易币种
 
             if (!string.IsNullOrEmpty(info.ReqReserved))
             {
