@@ -447,13 +447,13 @@ namespace PaymentLib.Union
             callInfo.Type = SuccessType.Success;
             callInfo.CupReserved = resp.Fields["cupReserved"];
             callInfo.Qid = resp.Fields["qid"];
-            callInfo.RespTime = DateTime.ParseExact(resp.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
-            callInfo.OrderAmount = Convert.ToInt32(resp.Fields["orderAmount"]);
-            callInfo.OrderCurrency = resp.Fields["orderCurrency"] == "156" ? CurrencyType.RMB : CurrencyType.USD;
             callInfo.OrderNumber = resp.Fields["orderNumber"];
             if (status == "00")
             {
                 callInfo.Type = SuccessType.Success;
+                callInfo.RespTime = DateTime.ParseExact(resp.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
+                callInfo.OrderAmount = Convert.ToInt32(resp.Fields["orderAmount"]);
+                callInfo.OrderCurrency = resp.Fields["orderCurrency"] == "156" ? CurrencyType.RMB : CurrencyType.USD;
 
             }
             else
@@ -608,7 +608,7 @@ namespace PaymentLib.Union
             oriParams["orderNumber"] = info.OrderNumber == null ? "" : info.OrderNumber;
 
             oriParams["orderAmount"] = info.OrderAmount.ToString();
-            oriParams["orderCurrency"] = info.CurrencyType == CurrencyType.RMB ? "156" : "";
+            oriParams["orderCurrency"] = info.CurrencyType == CurrencyType.RMB ? "156" : info.CurrencyType == CurrencyType.USD ? "840" : info.CurrencyType == CurrencyType.GANGB ? "344" : "";
 
             oriParams["orderTime"] = info.OrderTime.ToString("yyyyMMddHHmmss");
             //用户自定义

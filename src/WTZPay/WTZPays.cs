@@ -78,20 +78,20 @@ namespace PaymentLib.WTZPay
             set { _frontUrl = value; }
         }
 
-        static private string _signCertPath;
-        static private string _signCertPwd;
-        static private string _validateCertDir;
+        private string _signCertPath;
+        private string _signCertPwd;
+        private string _validateCertDir;
 
-        static private string _encryptCert;
-        static private string _middleCert;
-        static private string _rootCert;
-        static private string _singleQueryUrl;
+        private string _encryptCert;
+        private string _middleCert;
+        private string _rootCert;
+        private string _singleQueryUrl;
 
         private string _channelType;
 
-        static private string _frontTransUrl;
+        private string _frontTransUrl;
         private string _backUrl;
-        static private string _backTransUrl;
+        private string _backTransUrl;
         /// <summary>
         /// 前台请求地址
         /// </summary>
@@ -467,7 +467,7 @@ namespace PaymentLib.WTZPay
             //异步通知地址  
             data["backUrl"] = _baseInfo.BackUrl;
 
-            data["currencyCode"] = "156";                                                   //交易币种（境内商户一般是156 人民币）
+            data["currencyCode"] = info.CurrencyCode == CurrencyType.USD ? "840" : info.CurrencyCode == CurrencyType.GANGB ? "344" : "156";   //交易币种（境内商户一般是156 人民币）
             data["txnAmt"] = info.TxnAmt;                                                     //交易金额，单位分
 
             data["txnType"] = info.TxnType;
@@ -593,7 +593,7 @@ namespace PaymentLib.WTZPay
                     callInfo.Qid = dic["queryId"];
                     callInfo.RespTime = DateTime.ParseExact(dic["txnTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
                     callInfo.Type = respCode == "00" ? SuccessType.Success : SuccessType.Fail;
-                    callInfo.CupReserved = dic.ContainsKey("reserved") ?dic["reserved"] : "";
+                    callInfo.CupReserved = dic.ContainsKey("reqReserved") ?dic["reqReserved"] : "";
                 }
                 else
                 {

@@ -77,7 +77,7 @@ namespace PaymentLib.WTZPay
             }
             catch (Exception)
             {
-                return new byte[0];
+                throw;
             }
         }
 
@@ -94,12 +94,13 @@ namespace PaymentLib.WTZPay
             FileStream fs = null;
             try
             {
-                  fs = new FileStream(encryptCertPath, FileMode.Open);
+                  fs = new FileStream(encryptCertPath, FileMode.Open, FileAccess.Read);
                   X509Certificate x509Cert = (X509Certificate)new X509CertificateParser().ReadCertificate(fs);
-                encryptCert = new Cert();
-                encryptCert.cert = x509Cert;
-                encryptCert.certId = x509Cert.SerialNumber.ToString();
-                encryptCert.key = x509Cert.GetPublicKey();
+                Cert cert = new Cert();
+                cert.cert = x509Cert;
+                cert.certId = x509Cert.SerialNumber.ToString();
+                cert.key = x509Cert.GetPublicKey();
+                encryptCert = cert;
             }
             finally
             {
