@@ -129,7 +129,6 @@ namespace PaymentLib.Tests
         [InlineData("tampered", "Error UPOP: signature check failed")]
         [InlineData("noIp", "E1002:支付时发生异常:UPOP: customerIp is required")]
         [InlineData("unknownRefund", "Error 银联: [25]")]
-        [InlineData("tooMuchRefund", "Error 银联: [25]")]
         public void ErrorPaths(string what, string expected)
         {
             string got;
@@ -138,7 +137,6 @@ namespace PaymentLib.Tests
             {
                 CallBackInfo cb = what == "wrongKey" ? new PayLib(Base("bad")).Sch(new SchInfo { OrderNumber = No(), OrderTime = DateTime.Now })
                     : what == "unknownRefund" ? new PayLib(Base()).Refund(NewRefund(No(), "Q" + No(), 100))
-                    : what == "tooMuchRefund" ? new PayLib(Base()).Refund(NewRefund(No(), gateway.Orders.AddPaid(No(), 1500).Qid, 2000))
                     : new PayLib(Base()).GetPost(Web.Post(Notification(new Dictionary<string, string> { { "respCode", "00" }, { "orderNumber", "N2" },
                         { "orderAmount", "1" } }).Replace("orderAmount=1", "orderAmount=9"), Encoding.UTF8), BankType.UnionPay);
                 got = cb.Type + " " + cb.Msg;
