@@ -114,6 +114,14 @@ namespace PaymentLib
         }
 
         /// <summary>
+        /// 币种代码：美元840，港币344，其余156（人民币）
+        /// </summary>
+        protected static string CuryId(CurrencyType type)
+        {
+            return type == CurrencyType.USD ? "840" : type == CurrencyType.GANGB ? "344" : "156";
+        }
+
+        /// <summary>
         /// 去掉商品名称中表单和报文不能带的字符
         /// </summary>
         public static string FixString(string str)

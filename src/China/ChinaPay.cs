@@ -137,11 +137,6 @@ namespace PaymentLib.China
             return call;
         }
 
-        static string CuryId(CurrencyType type)
-        {
-            return type == CurrencyType.USD ? "840" : type == CurrencyType.GANGB ? "344" : "156";
-        }
-
         static CurrencyType Currency(string curyId)
         {
             return curyId == "840" ? CurrencyType.USD : curyId == "344" ? CurrencyType.GANGB : curyId == "156" ? CurrencyType.RMB : CurrencyType.Other;

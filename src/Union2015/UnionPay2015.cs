@@ -63,7 +63,7 @@ namespace PaymentLib.Union2015
             param["txnAmt"] = info.TxnAmt.ToString();   //交易金额
             // 156 (RMB) unless the order is in US dollars (840) or Hong Kong dollars (344); the
             // notification handler below maps 156 back to RMB.
-            param["currencyCode"] = info.CurrencyCode == CurrencyType.USD ? "840" : info.CurrencyCode == CurrencyType.GANGB ? "344" : "156";   //交易币种
+            param["currencyCode"] = CuryId(info.CurrencyCode);   //交易币种
 
             if (!string.IsNullOrEmpty(info.ReqReserved))
             {

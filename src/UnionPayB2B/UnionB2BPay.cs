@@ -40,7 +40,7 @@ namespace PaymentLib.UnionPayB2B
             param["orderId"] = info.OrderId;     //商户订单号
             param["txnTime"] = info.TxnTime.ToString("yyyyMMddHHmmss");// 订单发送时间
             param["txnAmt"] = info.TxnAmt;   //交易金额
-            param["currencyCode"] = info.CurrencyCode == CurrencyType.USD ? "840" : info.CurrencyCode == CurrencyType.GANGB ? "344" : "156";   //交易币种
+            param["currencyCode"] = CuryId(info.CurrencyCode);   //交易币种
             if (!string.IsNullOrEmpty(info.ReqReserved))
             {
                 param["reqReserved"] = info.ReqReserved;     //请求方保留域

@@ -467,7 +467,7 @@ namespace PaymentLib.WTZPay
             //异步通知地址  
             data["backUrl"] = _baseInfo.BackUrl;
 
-            data["currencyCode"] = info.CurrencyCode == CurrencyType.USD ? "840" : info.CurrencyCode == CurrencyType.GANGB ? "344" : "156";   //交易币种（境内商户一般是156 人民币）
+            data["currencyCode"] = CuryId(info.CurrencyCode);   //交易币种（境内商户一般是156 人民币）
             data["txnAmt"] = info.TxnAmt;                                                     //交易金额，单位分
 
             data["txnType"] = info.TxnType;
