@@ -157,7 +157,9 @@ namespace PaymentLib.Tests
         [Fact]
         public void MCCBPayResultReadsASignedNotification()
         {
-            CallBackInfo r = new PayLib(Base(BankType.MCCBPay)).GetPost(Web.Post(MccbNotify("M1005", "150"), Encoding.UTF8), BankType.MCCBPay);
+            HttpContext ctx = Web.Post(MccbNotify("M1005", "150"), Encoding.UTF8);
+            HttpContext.Current = null;
+            CallBackInfo r = new PayLib(Base(BankType.MCCBPay)).GetPost(ctx, BankType.MCCBPay);
             Assert.Equal(SuccessType.Success, r.Type);
             Assert.Equal("M1005", r.OrderNumber);
             Assert.Equal(150, r.OrderAmount);
