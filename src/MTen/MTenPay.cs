@@ -68,7 +68,7 @@ namespace PaymentLib.MTen
                 cbinfo.Msg = ret["retmsg"];
                 return cbinfo;
             }
-            return ret["sign"] == Sign(ret) ? Read(ret) : SignError();
+            return ret["sign"] == PayRequestHandler.Sign(ret, baseinfo.key, "utf-8") ? Read(ret) : SignError();
         }
 
         /// <summary>
@@ -111,29 +111,11 @@ namespace PaymentLib.MTen
         }
 
         /// <summary>
-        /// 按参数名排序的“参数=值&amp;”串加“key=密钥”的MD5，不含sign
-        /// </summary>
-        private string Sign(NameValueCollection pram)
-        {
-            string[] names = pram.AllKeys;
-            Array.Sort(names, StringComparer.Ordinal);
-            StringBuilder strsb = new StringBuilder();
-            foreach (string name in names)
-            {
-                if (name != "sign")
-                {
-                    strsb.Append(name + "=" + pram[name] + "&");
-                }
-            }
-            return MD5Util.GetMD5(strsb.ToString() + "key=" + baseinfo.key, "utf-8");
-        }
-
-        /// <summary>
         /// 签名后POST，返回应答XML根节点下的字段
         /// </summary>
         private NameValueCollection Post(string uri, NameValueCollection pram)
         {
-            pram.Add("sign", Sign(pram));
+            pram.Add("sign", PayRequestHandler.Sign(pram, baseinfo.key, "utf-8"));
             StringBuilder body = new StringBuilder();
             foreach (string name in pram.AllKeys)
             {

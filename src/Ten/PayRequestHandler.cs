@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Text;
 
 namespace PaymentLib.Ten
@@ -55,25 +55,35 @@ namespace PaymentLib.Ten
         }
 
         /// <summary>
-        /// 全部参数，sign为按参数名排序的“参数=值&amp;”串加“key=密钥”的MD5（字符集取cs）
+        /// 全部参数，sign取Sign（字符集取cs）
         /// </summary>
         public Hashtable getAllParameters()
         {
-            SortedDictionary<string, string> signpram = new SortedDictionary<string, string>();
+            NameValueCollection signpram = new NameValueCollection();
             foreach (DictionaryEntry item in _parameters)
             {
-                if ((string)item.Key != "sign")
+                signpram.Add((string)item.Key, Convert.ToString(item.Value));
+            }
+            _parameters["sign"] = Sign(signpram, _key, Convert.ToString(_parameters["cs"]));
+            return _parameters;
+        }
+
+        /// <summary>
+        /// 按参数名排序的“参数=值&amp;”串加“key=密钥”的MD5，不含sign
+        /// </summary>
+        public static string Sign(NameValueCollection pram, string key, string charset)
+        {
+            string[] names = pram.AllKeys;
+            Array.Sort(names, StringComparer.Ordinal);
+            StringBuilder strsb = new StringBuilder();
+            foreach (string name in names)
+            {
+                if (name != "sign")
                 {
-                    signpram.Add((string)item.Key, Convert.ToString(item.Value));
+                    strsb.Append(name + "=" + pram[name] + "&");
                 }
             }
-            StringBuilder strsb = new StringBuilder();
-            foreach (KeyValuePair<string, string> item in signpram)
-            {
-                strsb.Append(item.Key + "=" + item.Value + "&");
-            }
-            _parameters["sign"] = MD5Util.GetMD5(strsb.ToString() + "key=" + _key, Convert.ToString(_parameters["cs"]));
-            return _parameters;
+            return MD5Util.GetMD5(strsb.ToString() + "key=" + key, charset);
         }
     }
 }

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Text;
 using System.Web;
 
 namespace PaymentLib.Ten
@@ -32,20 +30,7 @@ namespace PaymentLib.Ten
         public bool isTenpaySign()
         {
             NameValueCollection query = _context.Request.QueryString;
-            SortedDictionary<string, string> signpram = new SortedDictionary<string, string>();
-            foreach (string name in query.AllKeys)
-            {
-                if (name != "sign")
-                {
-                    signpram.Add(name, query[name]);
-                }
-            }
-            StringBuilder strsb = new StringBuilder();
-            foreach (KeyValuePair<string, string> item in signpram)
-            {
-                strsb.Append(item.Key + "=" + item.Value + "&");
-            }
-            return MD5Util.GetMD5(strsb.ToString() + "key=" + _key, PayBase.BaseEncoding.WebName) == query["sign"];
+            return PayRequestHandler.Sign(query, _key, PayBase.BaseEncoding.WebName) == query["sign"];
         }
     }
 }
