@@ -608,7 +608,7 @@ namespace PaymentLib.Union
             oriParams["orderNumber"] = info.OrderNumber == null ? "" : info.OrderNumber;
 
             oriParams["orderAmount"] = info.OrderAmount.ToString();
-            oriParams["orderCurrency"] = info.CurrencyType == CurrencyType.RMB ? "156" : info.CurrencyType == CurrencyType.USD ? "840" : info.CurrencyType == CurrencyType.GANGB ? "344" : "";
+            oriParams["orderCurrency"] = info.CurrencyType == CurrencyType.Other ? "" : CuryId(info.CurrencyType);
 
             oriParams["orderTime"] = info.OrderTime.ToString("yyyyMMddHHmmss");
             //用户自定义
