@@ -64,7 +64,7 @@ namespace PaymentLib
             api.Sign_name_ext = GetDicKey(info.AppPram, "Sign_name_ext");
             api.Subject = info.SpName;
             api.Token = GetDicKey(info.AppPram, "Token");
-            api.Total_fee = ((decimal)info.Je) / 100.00m;
+            api.Total_fee = info.Je / 100.00m;
 
             return ap.Ali_Pay(api);
         }
@@ -94,7 +94,7 @@ namespace PaymentLib
 
             ari.Detail_data = new Ali.AliRefundItemInfo()
             {
-                Je = ((decimal)info.Je) / 100.00m,
+                Je = info.Je / 100.00m,
                 Qid_old = info.OrderNumber_Old,
                 Msg = info.Prev,
             };
@@ -153,7 +153,7 @@ namespace PaymentLib
             api.Out_trade_no = info.OrderNumber;
 
             api.Subject = info.SpName;
-            api.Total_amount = ((decimal)info.Je) / 100.00m;
+            api.Total_amount = info.Je / 100.00m;
             api.Store_id = GetDicKey(info.AppPram, "Store_id");
 
             #endregion
@@ -182,7 +182,7 @@ namespace PaymentLib
             ALiPay2.AliRefundInfo ari = new ALiPay2.AliRefundInfo();
             ari.TradeNo = info.OrderNumber_Old;
             ari.OutRequestNo = info.OrderNumber;
-            ari.RefundAmount = (((decimal)info.Je) / 100.00m).ToString("F2");
+            ari.RefundAmount = (info.Je / 100.00m).ToString("F2");
             ari.StoreId = GetDicKey(info.AppPram, "Store_id");
             ari.TerminalId = GetDicKey(info.AppPram, "TerminalId");
             ari.OperatorId = GetDicKey(info.AppPram, "OperatorId");
@@ -230,8 +230,8 @@ namespace PaymentLib
         /// </summary>
         void Alipay_NogifyBankProcessResult(bool successFlag, string rMsg)
         {
-            ALiPay2.ALiPay2 wp = InitAliPay2();
-            wp.NotifyAlipayProcessResult(successFlag, rMsg);
+            ALiPay2.ALiPay2 ap = InitAliPay2();
+            ap.NotifyAlipayProcessResult(successFlag, rMsg);
         }
 
         #endregion
@@ -315,7 +315,7 @@ namespace PaymentLib
             payOrderParamInfo.ORDERVALIDITYTIME=info.OrderTime.Add(info.TimeOut).ToString("yyyyMMddHHmmss");
             payOrderParamInfo.PRODUCTDESC=prutectDesc;
             payOrderParamInfo.SUBJECT=prutectDesc;
-            decimal jinE=Decimal.Parse(info.Je.ToString())/100;
+            decimal jinE=info.Je/100m;
             string paySum=jinE.ToString("F2");
             payOrderParamInfo.ORDERAMOUNT=paySum;
             payOrderParamInfo.PRODUCTAMOUNT=paySum;
@@ -502,7 +502,7 @@ namespace PaymentLib
 
             QRSch qi = new QRSch()
             {
-                InstMid = "QRPAYDEFAULT",
+                InstMid = CScanBInstMid.InstMind,
                 Tid = GetDicKey(info.AppPram, "Tid"),
                 Mid = GetDicKey(info.AppPram, "Mid"),
                 RequestTimeStamp = info.OrderTime,
@@ -555,7 +555,7 @@ namespace PaymentLib
         {
             string SignKey = this.BaseInfo.Sign;
             string MerId = this.BaseInfo.MerId;
-            string pay_chch_uri = this.BaseInfo.SchUri;
+            string sch_uri = this.BaseInfo.SchUri;
 
             MCCB.MCCBPay mccb = new MCCBPay(
                 new CCB2BaseInfo()
@@ -571,7 +571,7 @@ namespace PaymentLib
                     OrderTime = info.OrderTime.ToString("yyyyMMddHHmmss"),
                     Qid = info.Qid
                 },
-                pay_chch_uri,
+                sch_uri,
                 out isSaveTrans
             );
             CallBackInfo rev = new CallBackInfo();
@@ -795,14 +795,14 @@ namespace PaymentLib
             UnionPayInfo2015 upi = new UnionPayInfo2015()
             {
                 AccessType = "0",
-                BizType = "000201",
-                ChannelType = "07",
+                BizType = Union_BizType2015.Consume,
+                ChannelType = Union_ChannelType2015.Web,
                 CurrencyCode = info.Currency,
                 OrderId = info.OrderNumber,
                 ReqReserved = info.Prev,
                 SignMethod = "01",
                 TxnAmt = info.Je,
-                TxnType = "01",
+                TxnType = Union_TxnType2015.Consume,
                 TxnSubType = "01",
                 TxnTime = info.OrderTime,
                 TimeOut = info.TimeOut
@@ -820,12 +820,12 @@ namespace PaymentLib
             UnionSchInfo2015 usi = new UnionSchInfo2015()
             {
                 AccessType = "0",
-                BizType = "000000",
-                ChannelType = "07",
+                BizType = Union_BizType2015.Query,
+                ChannelType = Union_ChannelType2015.Web,
                 OrderId = info.OrderNumber,
                 SignMethod = "01",
                 TxnSubType = "00",
-                TxnType = "00",
+                TxnType = Union_TxnType2015.Query,
                 TxnTime = info.OrderTime
             };
             PaymentLib.Union2015.UnionPay2015 up = InitUnionPay2015();
@@ -838,13 +838,13 @@ namespace PaymentLib
             {
                 AccessType = "0",
                 BizType = "000201",
-                ChannelType = "07",
+                ChannelType = Union_ChannelType2015.Web,
                 CurrencyCode = info.Currency,
                 OrderId = info.OrderNumber,
                 OrigQryId = info.OrigQryId,
                 SignMethod = "01",
                 TxnAmt = info.Je,
-                TxnType = "04",
+                TxnType = Union_TxnType2015.Refund,
                 TxnSubType = "04",
                 TxnTime = info.OrderTime
             };
@@ -1010,29 +1010,29 @@ namespace PaymentLib
             DateTime.TryParse(info.AppPram["OrigOrderTime"], out oldOrderTime);
             if (info.OrderTime.Date != oldOrderTime.Date || oldAmount != info.Je)
             {
-                PaymentLib.Union.UnionPayInfo api_fd = new PaymentLib.Union.UnionPayInfo();
-                api_fd.CurrencyType = info.Currency;
-                api_fd.OrderAmount = info.Je;
-                api_fd.OrderNumber = info.OrderNumber;
-                api_fd.OrderTime = info.OrderTime;
-                api_fd.OrigQid = info.OrderNumber_Old;
-                api_fd.Ip = info.Ip;
-                api_fd.BackEndUrl = this.BaseInfo.BackEndUrl;
-                api_fd.FrontEndUrl = this.BaseInfo.FrontEndUrl;
-                return up.Union_Refund(api_fd);
+                PaymentLib.Union.UnionPayInfo refundInfo = new PaymentLib.Union.UnionPayInfo();
+                refundInfo.CurrencyType = info.Currency;
+                refundInfo.OrderAmount = info.Je;
+                refundInfo.OrderNumber = info.OrderNumber;
+                refundInfo.OrderTime = info.OrderTime;
+                refundInfo.OrigQid = info.OrderNumber_Old;
+                refundInfo.Ip = info.Ip;
+                refundInfo.BackEndUrl = this.BaseInfo.BackEndUrl;
+                refundInfo.FrontEndUrl = this.BaseInfo.FrontEndUrl;
+                return up.Union_Refund(refundInfo);
             }
             else
             {
-                PaymentLib.Union.UnionPayInfo api_fd = new PaymentLib.Union.UnionPayInfo();
-                api_fd.CurrencyType = info.Currency;
-                api_fd.OrderAmount = info.Je;
-                api_fd.OrderNumber = info.OrderNumber;
-                api_fd.OrderTime = info.OrderTime;
-                api_fd.OrigQid = info.OrderNumber_Old;
-                api_fd.Ip = info.Ip;
-                api_fd.BackEndUrl = this.BaseInfo.BackEndUrl;
-                api_fd.FrontEndUrl = this.BaseInfo.FrontEndUrl;
-                return up.Union_PayCancel(api_fd);
+                PaymentLib.Union.UnionPayInfo refundInfo = new PaymentLib.Union.UnionPayInfo();
+                refundInfo.CurrencyType = info.Currency;
+                refundInfo.OrderAmount = info.Je;
+                refundInfo.OrderNumber = info.OrderNumber;
+                refundInfo.OrderTime = info.OrderTime;
+                refundInfo.OrigQid = info.OrderNumber_Old;
+                refundInfo.Ip = info.Ip;
+                refundInfo.BackEndUrl = this.BaseInfo.BackEndUrl;
+                refundInfo.FrontEndUrl = this.BaseInfo.FrontEndUrl;
+                return up.Union_PayCancel(refundInfo);
             }
         }
         /// <summary>
@@ -1045,20 +1045,19 @@ namespace PaymentLib
             PaymentLib.Union.UnionSchInfo usi = new PaymentLib.Union.UnionSchInfo();
             usi.OrderNumber = info.OrderNumber;
             usi.OrderTime = info.OrderTime;
-            CallBackInfo cbi = new CallBackInfo();
             //支付
-            usi.TransType = "01";
-            cbi = up.Union_Sch(usi);
+            usi.TransType = PaymentLib.Union.Union_transType.Pay;
+            CallBackInfo cbi = up.Union_Sch(usi);
             if (cbi.Type == SuccessType.NotFound)
             {
                 //退款
-                usi.TransType = "04";
+                usi.TransType = PaymentLib.Union.Union_transType.Refund;
                 cbi = up.Union_Sch(usi);
             }
             if (cbi.Type == SuccessType.NotFound)
             {
                 //撤销
-                usi.TransType = "31";
+                usi.TransType = PaymentLib.Union.Union_transType.PayCancel;
                 cbi = up.Union_Sch(usi);
             }
             return cbi;
@@ -1097,14 +1096,14 @@ namespace PaymentLib
             WTZPay.WTZPayInfo upi = new WTZPay.WTZPayInfo()
             {
                 AccessType = "0",
-                BizType = "000301",
+                BizType = PaymentLib.WTZPay.WTZ_bizType.Consume,
                 TxnTime = info.OrderTime,
                 CurrencyCode = info.Currency,
                 TxnAmt = info.Je.ToString(),
-                TxnType = "01",
+                TxnType = PaymentLib.WTZPay.WTZ_txnType.Consume,
                 TxnSubType = "01",
                 SignMethod = "01",
-                ChannelType = "07",
+                ChannelType = PaymentLib.WTZPay.WTZ_ChannelType.Web,
                 OrderId = info.OrderNumber,
                 ReqReserved = info.Prev
 
@@ -1123,11 +1122,11 @@ namespace PaymentLib
             WTZPay.WTZSchInfo usi = new WTZPay.WTZSchInfo()
             {
                 AccessType = 0,
-                BizType = "000301",
+                BizType = PaymentLib.WTZPay.WTZ_bizType.Query,
                 OrderId = info.OrderNumber,
                 SignMethod = "01",
                 TxnSubType = "00",
-                TxnType = "00",
+                TxnType = PaymentLib.WTZPay.WTZ_txnType.Query,
                 TxnTime = info.OrderTime
             };
 
@@ -1317,13 +1316,13 @@ namespace PaymentLib
         {
             MAli.MALiPay ap = InitMAliPay();
 
-            MAli.MAliPayInfo api_mfd = new MAli.MAliPayInfo();
-            api_mfd.Out_trade_no = info.OrderNumber;
-            api_mfd.Req_id = info.OrderTime.ToString("yyyyMMddHHmmss");
-            api_mfd.Subject = info.SpName;
-            api_mfd.Total_fee = ((decimal)info.Je / 100.00m).ToString();
-            api_mfd.It_b_pay = info.TimeOut;
-            return ap.MAli_Pay(api_mfd);
+            MAli.MAliPayInfo payInfo = new MAli.MAliPayInfo();
+            payInfo.Out_trade_no = info.OrderNumber;
+            payInfo.Req_id = info.OrderTime.ToString("yyyyMMddHHmmss");
+            payInfo.Subject = info.SpName;
+            payInfo.Total_fee = (info.Je / 100.00m).ToString();
+            payInfo.It_b_pay = info.TimeOut;
+            return ap.MAli_Pay(payInfo);
         }
 
         /// <summary>
@@ -1365,7 +1364,7 @@ namespace PaymentLib
 
         string ICBC_pay(PayInfo info)
         {
-            PaymentLib.ICBC.ICBCPayInfo fd_fd = new PaymentLib.ICBC.ICBCPayInfo();
+            PaymentLib.ICBC.ICBCPayInfo payInfo = new PaymentLib.ICBC.ICBCPayInfo();
             PaymentLib.ICBC.ICBCPay icbc_pay = InitICBCPay();
 
             //订单表单信息
@@ -1385,19 +1384,19 @@ namespace PaymentLib
             msg.Remark1 = GetDicKey(info.AppPram, "Remark1");
             msg.Remark2 = GetDicKey(info.AppPram, "Remark2");
             msg.ResultType = GetDicKey(info.AppPram, "ResultType", "0");
-            fd_fd.Message = msg;
+            payInfo.Message = msg;
 
             //配送信息
             PaymentLib.ICBC.custom cus = new PaymentLib.ICBC.custom();
             cus.VerifyJoinFlag = GetDicKey(info.AppPram, "VerifyJoinFlag", "0");
 
-            fd_fd.Custom = cus;
+            payInfo.Custom = cus;
 
             //订单
             PaymentLib.ICBC.orderInfo order = new PaymentLib.ICBC.orderInfo();
             order.MerID = BaseInfo.MerId;
             order.OrderDate = info.OrderTime.ToString("yyyyMMddHHmmss");
-            fd_fd.OrderInfo = order;
+            payInfo.OrderInfo = order;
 
             //订单详情
             PaymentLib.ICBC.subOrderInfo suborder = new PaymentLib.ICBC.subOrderInfo();
@@ -1413,15 +1412,15 @@ namespace PaymentLib
             suborder.InstallmentTimes = GetDicKey(info.AppPram, "InstallmentTimes", "1");
             suborder.MerAcct = GetDicKey(BaseInfo.AppPram, "MerAcct");
             suborder.Orderid = info.OrderNumber.Length >= 12 ? info.OrderNumber : info.OrderNumber.PadLeft(12, '0');
-            fd_fd.SubOrderInfo = suborder;
+            payInfo.SubOrderInfo = suborder;
 
-            return icbc_pay.ICBC_Pay(fd_fd);
+            return icbc_pay.ICBC_Pay(payInfo);
         }
 
         CallBackInfo ICBC_sch(SchInfo info)
         {
             PaymentLib.ICBC.ICBCPay icbc_pay = InitICBCPay();
-            PaymentLib.ICBC.ICBCSchInfo fd_fd = new PaymentLib.ICBC.ICBCSchInfo()
+            PaymentLib.ICBC.ICBCSchInfo schInfo = new PaymentLib.ICBC.ICBCSchInfo()
              {
                  QryOrderNum = info.OrderNumber.Length >= 12 ? info.OrderNumber : info.OrderNumber.PadLeft(12, '0'),
                  QrySerialNo = info.Qid,
@@ -1429,7 +1428,7 @@ namespace PaymentLib
                  PackageID = GetRandom(35, true),
              };
 
-            return icbc_pay.ICBC_Sch(fd_fd);
+            return icbc_pay.ICBC_Sch(schInfo);
         }
         /// <summary>
         /// 工商退款
@@ -1489,9 +1488,9 @@ namespace PaymentLib
         /// <returns></returns>
         string Ten_pay(PayInfo info)
         {
-            PaymentLib.Ten.TenPay fb_fd = InitTenPay();
+            PaymentLib.Ten.TenPay tenPay = InitTenPay();
 
-            PaymentLib.Ten.TenPayInfo fd_fd = new PaymentLib.Ten.TenPayInfo()
+            PaymentLib.Ten.TenPayInfo payInfo = new PaymentLib.Ten.TenPayInfo()
             {
                 Total_fee = info.Je,
                 Sp_billno = info.OrderNumber,
@@ -1505,7 +1504,7 @@ namespace PaymentLib
                 Desc = info.SpName,
             };
 
-            return fb_fd.Ten_PayFront(fd_fd);
+            return tenPay.Ten_PayFront(payInfo);
         }
 
         /// <summary>
@@ -1514,9 +1513,9 @@ namespace PaymentLib
         /// <returns></returns>
         CallBackInfo TenPay_sch(SchInfo info)
         {
-            PaymentLib.Ten.TenPay fb_fd = InitTenPay();
+            PaymentLib.Ten.TenPay tenPay = InitTenPay();
 
-            PaymentLib.Ten.TenSchInfo fd_fd = new PaymentLib.Ten.TenSchInfo()
+            PaymentLib.Ten.TenSchInfo schInfo = new PaymentLib.Ten.TenSchInfo()
             {
                 Sp_billno = info.OrderNumber,
                 Date = info.OrderTime,
@@ -1525,7 +1524,7 @@ namespace PaymentLib
                 Attach = info.Prev,
             };
 
-            return fb_fd.Ten_Sch(fd_fd);
+            return tenPay.Ten_Sch(schInfo);
         }
         #endregion
 
@@ -1553,9 +1552,9 @@ namespace PaymentLib
         /// <returns></returns>
         string MTen_pay(PayInfo info)
         {
-            PaymentLib.MTen.MTenPay fb_fd = InitMTenPay();
+            PaymentLib.MTen.MTenPay mTenPay = InitMTenPay();
 
-            PaymentLib.MTen.MTenPayInfo fd_fd = new PaymentLib.MTen.MTenPayInfo()
+            PaymentLib.MTen.MTenPayInfo payInfo = new PaymentLib.MTen.MTenPayInfo()
             {
                 Currtype = info.Currency,
                 Je = info.Je,
@@ -1565,7 +1564,7 @@ namespace PaymentLib
 
             };
 
-            return fb_fd.Pay(fd_fd);
+            return mTenPay.Pay(payInfo);
         }
         /// <summary>
         /// 财付通(H5)查询
@@ -1573,16 +1572,16 @@ namespace PaymentLib
         /// <returns></returns>
         CallBackInfo MTenPay_sch(SchInfo info)
         {
-            PaymentLib.MTen.MTenPay fb_fd = InitMTenPay();
+            PaymentLib.MTen.MTenPay mTenPay = InitMTenPay();
 
-            PaymentLib.MTen.MTenPaySchInfo fd_fd = new PaymentLib.MTen.MTenPaySchInfo()
+            PaymentLib.MTen.MTenPaySchInfo schInfo = new PaymentLib.MTen.MTenPaySchInfo()
             {
                 OrderID = info.OrderNumber,
                 Resv = info.Prev == null ? "" : info.Prev,
                 TransDate = info.OrderTime,
                 transid = info.Qid,
             };
-            return fb_fd.MTen_Sch(fd_fd);
+            return mTenPay.MTen_Sch(schInfo);
         }
         #endregion
 
@@ -1682,7 +1681,7 @@ namespace PaymentLib
         {
             MChinaUms.MChinaUmsPay ap = InitMChinaUmsPay();
 
-            MChinaUms.MChinaUmsPayInfo api_md = new MChinaUms.MChinaUmsPayInfo()
+            MChinaUms.MChinaUmsPayInfo payInfo = new MChinaUms.MChinaUmsPayInfo()
             {
                 Currtype = info.Currency,
                 Je = info.Je,
@@ -1691,7 +1690,7 @@ namespace PaymentLib
                 Priv = info.SpName,
 
             };
-            return ap.Pay(api_md);
+            return ap.Pay(payInfo);
         }
 
         /// <summary>
@@ -1700,16 +1699,16 @@ namespace PaymentLib
         /// <returns></returns>
         CallBackInfo MChinaUmsPay_sch(SchInfo info)
         {
-            PaymentLib.MChinaUms.MChinaUmsPay fb_fd = InitMChinaUmsPay();
+            PaymentLib.MChinaUms.MChinaUmsPay umsPay = InitMChinaUmsPay();
 
-            PaymentLib.MChinaUms.MChinaUmsPaySchInfo fd_fd = new PaymentLib.MChinaUms.MChinaUmsPaySchInfo()
+            PaymentLib.MChinaUms.MChinaUmsPaySchInfo schInfo = new PaymentLib.MChinaUms.MChinaUmsPaySchInfo()
             {
                 OrderID = info.OrderNumber,
                 Resv = info.Prev == null ? "" : info.Prev,
                 TransDate = info.OrderTime,
                 transid = info.Qid,
             };
-            return fb_fd.MChinaUms_Sch(fd_fd);
+            return umsPay.MChinaUms_Sch(schInfo);
         }
 
         #endregion
@@ -1821,15 +1820,13 @@ namespace PaymentLib
                 switch (this.BaseInfo.BankType)
                 {
                     case BankType.UnionPay:
-                        CallBackInfo cbi = new CallBackInfo();
-                        cbi = Union_refund(info);
+                        CallBackInfo cbi = Union_refund(info);
                         cbi.BankType = BankType.UnionPay;
                         
                         return cbi;
                     case BankType.UnionPay2015:
                         //银联
-                        CallBackInfo cb2n = new CallBackInfo();
-                        cb2n=Union_Refound2015(info);
+                        CallBackInfo cb2n = Union_Refound2015(info);
                         cb2n.BankType = BankType.UnionPay2015;
                         return cb2n;
                     case BankType.UnionPayB2B:
@@ -1850,25 +1847,20 @@ namespace PaymentLib
                         return cbi_mali;
                     case BankType.AliPay2:
                         //支付宝2.0
-                        CallBackInfo cb_aly2=new CallBackInfo();
-                        cb_aly2 = Ali_refund2(info);
+                        CallBackInfo cb_aly2 = Ali_refund2(info);
                         cb_aly2.BankType = BankType.AliPay2;
                         return cb_aly2;
                     case BankType.ICBCPay:
-                        CallBackInfo refoundcb = new CallBackInfo();
-                        refoundcb = ICBC_refund(info);
+                        CallBackInfo refoundcb = ICBC_refund(info);
                         refoundcb.BankType = BankType.ICBCPay;
                         return refoundcb;
                     case BankType.ChinaPay:
-                        CallBackInfo refoundCx = new CallBackInfo();
-                        
-                        refoundCx = China_refound(info);
+                        CallBackInfo refoundCx = China_refound(info);
                         refoundCx.BankType = BankType.ChinaPay;
                         
                         return refoundCx;
                     case BankType.WxPay:
-                        CallBackInfo refund_wx = new CallBackInfo();
-                        refund_wx = WxPay_refund(info);
+                        CallBackInfo refund_wx = WxPay_refund(info);
                         refund_wx.BankType = BankType.WxPay;
                         return refund_wx;             
                     default:
@@ -2072,8 +2064,8 @@ namespace PaymentLib
                         cbi = ten.Ten_GetPost(context);
                         break;
                     case BankType.MChinaUms:
-                        PaymentLib.MChinaUms.MChinaUmsPay mMss = InitMChinaUmsPay();
-                        cbi = mMss.MChinaUms_GetPost(context);
+                        PaymentLib.MChinaUms.MChinaUmsPay ums = InitMChinaUmsPay();
+                        cbi = ums.MChinaUms_GetPost(context);
                         break;
                     case BankType.MTenPay:
                         //财付通（H5）
@@ -2250,8 +2242,7 @@ namespace PaymentLib
         /// <param name="rMsg"></param>
         public void NotifyBankProcessResult(bool successFlag, string rMsg)
         {
-            CallBackInfo aaa = null;
-            this.NotifyBankProcessResult(successFlag, rMsg, aaa);
+            this.NotifyBankProcessResult(successFlag, rMsg, null);
         }
 
         /// <summary>
