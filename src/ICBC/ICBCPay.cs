@@ -26,9 +26,7 @@ namespace PaymentLib.ICBC
         {
             string xml = MakeXml(info);
 
-            string html = GetBW(xml, "ICBC_PERBANK_B2C");
-
-            return html;
+            return GetBW(xml, "ICBC_PERBANK_B2C");
 
         }
 
@@ -154,7 +152,6 @@ namespace PaymentLib.ICBC
         private string getsign(string signstr)
         {
             HttpWebResponse response = GetResponse(baseinfo.SignUri, signstr, "INFOSEC_SIGN/1.0", BaseEncoding);
-            StreamReader reader = new StreamReader(response.GetResponseStream(), BaseEncoding);
             string datastr = new StreamReader(response.GetResponseStream(), BaseEncoding).ReadToEnd();
             response.Close();
             XmlDocument document = new XmlDocument();
@@ -178,8 +175,8 @@ namespace PaymentLib.ICBC
         /// <returns></returns>
         private bool CheckSign(string notifyData, string signMsg)
         {
-            B2CUtilClass classs = new B2CUtilClass();
-            int result = classs.init(baseinfo.CertFN, baseinfo.CertFNM, baseinfo.KeyFN, baseinfo.Key);
+            B2CUtilClass b2cUtil = new B2CUtilClass();
+            int result = b2cUtil.init(baseinfo.CertFN, baseinfo.CertFNM, baseinfo.KeyFN, baseinfo.Key);
 
             if (result != 0)
             {
@@ -190,15 +187,15 @@ namespace PaymentLib.ICBC
 
             string tranData = System.Text.Encoding.Default.GetString(bytes);
 
-            int num = classs.verifySignC(tranData, (int)tranData.Length, signMsg, (int)signMsg.Length);
+            int verifyResult = b2cUtil.verifySignC(tranData, tranData.Length, signMsg, signMsg.Length);
 
-            if (num == 0)
+            if (verifyResult == 0)
             {
                 return true;
             }
             else
             {
-                log.Woring("工行验签失败:" + num.ToString(), tranData);
+                log.Woring("工行验签失败:" + verifyResult.ToString(), tranData);
                 return false;
             }
 
@@ -222,7 +219,7 @@ namespace PaymentLib.ICBC
             xml += "<orderInfo>";
             xml += "<orderDate>" + info.OrderInfo.OrderDate + "</orderDate>";
             xml += "<curType>" + info.OrderInfo.CurType + "</curType>";
-            xml += "<merID>" + info.OrderInfo.MerID + "</merID>"; ;
+            xml += "<merID>" + info.OrderInfo.MerID + "</merID>";
             xml += "<subOrderInfoList>";
             xml += "<subOrderInfo>";
             xml += "<orderid>" + info.SubOrderInfo.Orderid + "</orderid>";
@@ -515,33 +512,32 @@ namespace PaymentLib.ICBC
         /// 获取支付地址
         /// </summary>
         /// <returns></returns>
-        private string GetBW(string TransDataBase, string interfacename)
+        private string GetBW(string tranData, string interfacename)
         {
-            B2CUtilClass MyB2CUtilClass = new B2CUtilClass();
+            B2CUtilClass b2cUtil = new B2CUtilClass();
 
-            int result = MyB2CUtilClass.init(baseinfo.CertFN, baseinfo.CertFNM, baseinfo.KeyFN, baseinfo.Key);
+            int result = b2cUtil.init(baseinfo.CertFN, baseinfo.CertFNM, baseinfo.KeyFN, baseinfo.Key);
 
-            if (Convert.ToBoolean(result))
+            if (result != 0)
             {
                 throw new Exception("初始化失败！错误代码：" + result.ToString());
             }
 
 
 
-            byte[] orderStr = System.Text.Encoding.Default.GetBytes(TransDataBase);
-            string interorderStr = Convert.ToBase64String(orderStr);
+            string tranDataBase64 = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(tranData));
 
-            string signature = MyB2CUtilClass.signC(TransDataBase, TransDataBase.Length);
+            string signature = b2cUtil.signC(tranData, tranData.Length);
 
             if (string.IsNullOrEmpty(signature))
             {
-                throw new Exception("签名失败！错误原因：" + MyB2CUtilClass.getRC());
+                throw new Exception("签名失败！错误原因：" + b2cUtil.getRC());
             }
 
-            string Cert = MyB2CUtilClass.getCert(1);
-            if (string.IsNullOrEmpty(Cert))
+            string merCert = b2cUtil.getCert(1);
+            if (string.IsNullOrEmpty(merCert))
             {
-                throw new Exception("获取商户证书失败，错误原因：" + MyB2CUtilClass.getRC());
+                throw new Exception("获取商户证书失败，错误原因：" + b2cUtil.getRC());
             }
 
             StringBuilder html = new StringBuilder();
@@ -556,9 +552,9 @@ namespace PaymentLib.ICBC
 
             html.Append("<INPUT NAME=\"interfaceName\" TYPE=\"hidden\" value=\"" + interfacename + "\">");
             html.Append("<INPUT NAME=\"interfaceVersion\" TYPE=\"hidden\" value=\"1.0.0.11\">");
-            html.Append("<INPUT NAME=\"tranData\" TYPE=\"hidden\" value=\"" + interorderStr + "\">");
+            html.Append("<INPUT NAME=\"tranData\" TYPE=\"hidden\" value=\"" + tranDataBase64 + "\">");
             html.Append("<INPUT NAME=\"merSignMsg\" TYPE=\"hidden\" value=\"" + signature + "\">");
-            html.Append("<INPUT NAME=\"merCert\" TYPE=\"hidden\" value=\"" + Cert + "\">");
+            html.Append("<INPUT NAME=\"merCert\" TYPE=\"hidden\" value=\"" + merCert + "\">");
             html.Append("<input type='submit' style=\" display:none\" ></form>");
 
             html.Append("</body>");
@@ -575,10 +571,7 @@ namespace PaymentLib.ICBC
         /// <returns></returns>
         public static string DecodeBase64(System.Text.Encoding encode, string result)
         {
-            string decode = "";
-            byte[] bytes = Convert.FromBase64String(result);
-            decode = encode.GetString(bytes);
-            return decode;
+            return encode.GetString(Convert.FromBase64String(result));
             
         }
     }
