@@ -97,13 +97,7 @@ namespace PaymentLib.Ten
         /// <returns></returns>
         public string Ten_PayFront(TenPayInfo info)
         {
-            string bargainor_id = baseinfo.Bargainor_id;
             string key = baseinfo.Key;
-            //参数声明及初始化
-            string date = info.Date.ToString("yyyyMMdd");
-            string sp_billno = info.Sp_billno;
-            string transaction_id = info.Transaction_id;
-            string return_url = info.Return_url;
             //创建支付请求对象
             PayRequestHandler reqHandler = new PayRequestHandler();
             //初始化
@@ -129,10 +123,10 @@ namespace PaymentLib.Ten
             //************************财付通支付信 返回提交 JS*********************
             sHtmlText += "<body onload=\"javascript:document.getElementById('pay_form').submit();\">";
 
-            sHtmlText += "<form id=\"pay_form\" method=\"post\" action=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(reqHandler.getGateUrl())) + "\" >\n";
+            sHtmlText += "<form id=\"pay_form\" method=\"post\" action=\"" + HttpUtility.HtmlAttributeEncode(reqHandler.getGateUrl()) + "\" >\n";
             //创建xml请求字符串
-            Hashtable stable = reqHandler.getAllParameters();
-            foreach (DictionaryEntry element in stable)
+            Hashtable parameters = reqHandler.getAllParameters();
+            foreach (DictionaryEntry element in parameters)
             {
                 sHtmlText += "<input type=\"hidden\" name=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(element.Key)) + "\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(element.Value)) + "\" >\n";
             }
@@ -163,12 +157,10 @@ namespace PaymentLib.Ten
             {
                 strsb.Append(item.Key + "=" + item.Value + "&");
             }
-            int index = strsb.Length;
-            strsb.Remove(index - 1, 1);
-            string strTobeSign = MD5Util.GetMD5(strsb.ToString() + "&key=" + baseinfo.Key, pram["charset"].ToString());
-            string sign = pram["sign"];
+            strsb.Remove(strsb.Length - 1, 1);
+            string expectedSign = MD5Util.GetMD5(strsb.ToString() + "&key=" + baseinfo.Key, pram["charset"]);
 
-            return strTobeSign == sign;
+            return expectedSign == pram["sign"];
 
         }
 
@@ -227,7 +219,7 @@ namespace PaymentLib.Ten
                             cbinfo.OrderNumber = parma["sp_billno"];
                             cbinfo.Qid = parma["transaction_id"];
                             cbinfo.CupReserved = parma["attach"];
-                            cbinfo.OrderCurrency = (CurrencyType)(parma["fee_type"] == "1" ? 0 : 1);
+                            cbinfo.OrderCurrency = parma["fee_type"] == "1" ? CurrencyType.RMB : CurrencyType.Other;
                             cbinfo.OrderAmount = Convert.ToInt32(parma["total_fee"]);
                             cbinfo.RespTime = DateTime.ParseExact(parma["date"], "yyyyMMdd", CultureInfo.CurrentCulture);
                         }
@@ -251,8 +243,6 @@ namespace PaymentLib.Ten
         public CallBackInfo Ten_Refund(TenRefundInfo info)
         {
 
-            CallBackInfo cbinfo = new CallBackInfo();
-            
                 throw new Exception("网址连不上!");
         }
 
@@ -266,8 +256,8 @@ namespace PaymentLib.Ten
 
                 if (context.Request.QueryString["cmdno"] == "1")
                 {
-                    cbinfo.Type = (SuccessType)(context.Request.QueryString["pay_result"] == "0" ? 1 : 2); ;
-                    cbinfo.OrderCurrency = (CurrencyType)(context.Request.QueryString["fee_type"] == "1" ? 0 : 1);
+                    cbinfo.Type = context.Request.QueryString["pay_result"] == "0" ? SuccessType.Success : SuccessType.Fail;
+                    cbinfo.OrderCurrency = context.Request.QueryString["fee_type"] == "1" ? CurrencyType.RMB : CurrencyType.Other;
                     cbinfo.OrderNumber = context.Request.QueryString["sp_billno"];
                     cbinfo.Qid = context.Request.QueryString["transaction_id"];
                     cbinfo.OrderAmount = Convert.ToInt32(context.Request.QueryString["total_fee"]);
