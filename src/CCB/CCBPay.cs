@@ -26,17 +26,15 @@ namespace PaymentLib.CCB
         /// <returns></returns>
         public string Pay(CCBPayInfo info)
         {
-            string html = "";
             string oif = "MERCHANTID=" + baseInfo.MERCHANTID +
                     "&POSID=" + baseInfo.POSID +
                     "&BRANCHID=" + baseInfo.BRANCHID +
                     "&ORDERID=" +info.Orderid+
-                    "&PAYMENT=" + (decimal)info.Je / 100.00m +//元 
+                    "&PAYMENT=" + info.Je / 100.00m +//元 
                     "&CURCODE=" + baseInfo.CURCODE +
                     "&TXCODE=" + baseInfo.TXCODE +
                     "&REMARK1=" + baseInfo.REMARK1 +
                     "&REMARK2=" + baseInfo.REMARK2;
-            String CCBSign = "";     //MAC字符串校验值
             string strParam = oif;
 
             string macStr = oif;
@@ -67,9 +65,9 @@ namespace PaymentLib.CCB
             }
 
 
-            CCBSign = Hex_MD5(macStr);                          //MAC字符串校验值
+            string CCBSign = Hex_MD5(macStr);                          //MAC字符串校验值
             string strURL = baseInfo.URL + "?" + strParam + "&MAC=" + CCBSign;     //建行页面  
-            html = "<!DOCTYPE HTML PUBLIC '-//W3C//DTD HTML 4.01 Transitional//EN'>\r\n" +
+            return "<!DOCTYPE HTML PUBLIC '-//W3C//DTD HTML 4.01 Transitional//EN'>\r\n" +
                              "<html>\r\n" +
                                  "<head>\r\n" +
                                     "<meta http-equiv='Content-Type' content='text/html; charset=gb2312' />\r\n" +
@@ -80,7 +78,6 @@ namespace PaymentLib.CCB
                                       "</form>\r\n" +
                                  "</body>\r\n" +
                             "</html>";
-            return html;
         }
 
 
@@ -91,11 +88,11 @@ namespace PaymentLib.CCB
         /// <returns></returns>
         private String Hex_MD5(String str)
         {
-            Byte[] strTemp = System.Text.Encoding.Default.GetBytes(str);
-            strTemp = new MD5CryptoServiceProvider().ComputeHash(strTemp);
+            Byte[] bytes = System.Text.Encoding.Default.GetBytes(str);
+            bytes = new MD5CryptoServiceProvider().ComputeHash(bytes);
             String strResult = "";
-            for (int i = 0; i < strTemp.Length; i++)
-                strResult += strTemp[i].ToString("x2");
+            for (int i = 0; i < bytes.Length; i++)
+                strResult += bytes[i].ToString("x2");
             return strResult;
         }
 
@@ -125,7 +122,7 @@ namespace PaymentLib.CCB
                 {
                    model = new CallBackInfo(){ 
                         CupReserved = CURCODE,
-                        OrderAmount = (int)(Convert.ToDecimal(PAYMENT)*10000 / (decimal)100),
+                        OrderAmount = (int)(Convert.ToDecimal(PAYMENT)*10000 / 100),
                         OrderCurrency = CurrencyType.RMB,
                         OrderNumber = ORDERID.TrimStart('0'),
                         Qid = ORDERID,
@@ -184,8 +181,6 @@ namespace PaymentLib.CCB
         /// <param name="info"></param>
         public CallBackInfo CCBPay_Sch(CCBPaySchInfo info)
         {
-            string pSign = "";  //签名域
-
 
             string oif = "MERCHANTID=" + baseInfo.MERCHANTID +
                     "&BRANCHID=" + baseInfo.BRANCHID +
@@ -223,7 +218,7 @@ namespace PaymentLib.CCB
 
 
 
-            pSign = Hex_MD5(oif);
+            string pSign = Hex_MD5(oif);  //签名域
 
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(baseInfo.URL);
             httpWebRequest.AllowAutoRedirect = true;
@@ -280,7 +275,7 @@ namespace PaymentLib.CCB
                         {
                             model.Type = SuccessType.Success;
                             model.OrderNumber = respramtmap["ORDERID"];
-                            model.RespTime = DateTime.ParseExact(respramtmap["ORDERDATE"].ToString(),
+                            model.RespTime = DateTime.ParseExact(respramtmap["ORDERDATE"],
                                                     "yyyyMMddHHmmss",
                                                     CultureInfo.CurrentCulture);
                             model.OrderAmount = (int)(Convert.ToDecimal(respramtmap["AMOUNT"]) * 10000) / 100;
@@ -308,36 +303,35 @@ namespace PaymentLib.CCB
         //验证回执数据签名
         private bool CheckXML(XmlNode xml, ref SortedDictionary<string, string> signpram)
         {
-            SortedDictionary<string, string> isHoleSignMap = new SortedDictionary<string, string>();
-            BulidPram(xml, ref isHoleSignMap);
+            SortedDictionary<string, string> allFields = new SortedDictionary<string, string>();
+            BulidPram(xml, ref allFields);
             //构建签名验证map
-            signpram.Add("SIGN", isHoleSignMap["SIGN"]);
-            signpram.Add("MERCHANTID", isHoleSignMap["MERCHANTID"]);
-            signpram.Add("BRANCHID", isHoleSignMap["BRANCHID"]);
-            signpram.Add("POSID", isHoleSignMap["POSID"]);
-            signpram.Add("ORDERID", isHoleSignMap["ORDERID"]);
-            signpram.Add("ORDERDATE", isHoleSignMap["ORDERDATE"]);
-            signpram.Add("ACCDATE", isHoleSignMap["ACCDATE"]);
-            signpram.Add("AMOUNT", isHoleSignMap["AMOUNT"]);
-            signpram.Add("STATUSCODE", isHoleSignMap["STATUSCODE"]);
-            signpram.Add("STATUS", isHoleSignMap["STATUS"]);
-            signpram.Add("REFUND", isHoleSignMap["REFUND"]);
+            signpram.Add("SIGN", allFields["SIGN"]);
+            signpram.Add("MERCHANTID", allFields["MERCHANTID"]);
+            signpram.Add("BRANCHID", allFields["BRANCHID"]);
+            signpram.Add("POSID", allFields["POSID"]);
+            signpram.Add("ORDERID", allFields["ORDERID"]);
+            signpram.Add("ORDERDATE", allFields["ORDERDATE"]);
+            signpram.Add("ACCDATE", allFields["ACCDATE"]);
+            signpram.Add("AMOUNT", allFields["AMOUNT"]);
+            signpram.Add("STATUSCODE", allFields["STATUSCODE"]);
+            signpram.Add("STATUS", allFields["STATUS"]);
+            signpram.Add("REFUND", allFields["REFUND"]);
 
             StringBuilder pramstr = new StringBuilder();
-            pramstr.Append("MERCHANTID=" + isHoleSignMap["MERCHANTID"] + "&");
-            pramstr.Append("BRANCHID=" + isHoleSignMap["BRANCHID"] + "&");
-            pramstr.Append("POSID=" + isHoleSignMap["POSID"] + "&");
-            pramstr.Append("ORDERID=" + isHoleSignMap["ORDERID"] + "&");
-            pramstr.Append("ORDERDATE=" + isHoleSignMap["ORDERDATE"] + "&");
-            pramstr.Append("ACCDATE=" + isHoleSignMap["ACCDATE"] + "&");
-            pramstr.Append("AMOUNT=" + isHoleSignMap["AMOUNT"] + "&");
-            pramstr.Append("STATUSCODE=" + isHoleSignMap["STATUSCODE"] + "&");
-            pramstr.Append("STATUS=" + isHoleSignMap["STATUS"] + "&");
-            pramstr.Append("REFUND=" + isHoleSignMap["REFUND"] + "&");
-            pramstr.Append("SIGN=" + isHoleSignMap["SIGN"] + "&");
+            pramstr.Append("MERCHANTID=" + allFields["MERCHANTID"] + "&");
+            pramstr.Append("BRANCHID=" + allFields["BRANCHID"] + "&");
+            pramstr.Append("POSID=" + allFields["POSID"] + "&");
+            pramstr.Append("ORDERID=" + allFields["ORDERID"] + "&");
+            pramstr.Append("ORDERDATE=" + allFields["ORDERDATE"] + "&");
+            pramstr.Append("ACCDATE=" + allFields["ACCDATE"] + "&");
+            pramstr.Append("AMOUNT=" + allFields["AMOUNT"] + "&");
+            pramstr.Append("STATUSCODE=" + allFields["STATUSCODE"] + "&");
+            pramstr.Append("STATUS=" + allFields["STATUS"] + "&");
+            pramstr.Append("REFUND=" + allFields["REFUND"] + "&");
+            pramstr.Append("SIGN=" + allFields["SIGN"] + "&");
 
-            int last = pramstr.Length;
-            pramstr.Remove(last - 1, 1);
+            pramstr.Remove(pramstr.Length - 1, 1);
             //去掉最后的&符号。
 
             NetPaySocketUtil util = new NetPaySocketUtil();
