@@ -117,17 +117,17 @@ namespace PaymentLib.ALiPay2
             string totalamount = info.Total_amount.ToString("F2");
             string body = info.Body;
             var timeout_express = info.Timeout_express;
-            string timeout_express2 = "";
+            string timeoutText = "";
             if (timeout_express <= TimeSpan.Zero)
             {
-                timeout_express2 = "1h";
+                timeoutText = "1h";
             }
             else
             {
-                timeout_express2 = ((int)timeout_express.TotalMinutes).ToString() + "m";
+                timeoutText = ((int)timeout_express.TotalMinutes).ToString() + "m";
                 if ((int)(timeout_express.TotalMinutes) >= 60 && (int)(timeout_express.TotalMinutes) % 60 == 0)
                 {
-                    timeout_express2 = ((int)timeout_express.TotalHours).ToString() + "h";
+                    timeoutText = ((int)timeout_express.TotalHours).ToString() + "h";
                 }
             }
             if (baseinfo.Trade_type == "WAP")
@@ -141,7 +141,7 @@ namespace PaymentLib.ALiPay2
                 model.OutTradeNo = outtradeno;
                 model.ProductCode = info.Product_code;
                 model.QuitUrl = reurl;
-                model.TimeoutExpress = timeout_express2;
+                model.TimeoutExpress = timeoutText;
                 model.StoreId = info.Store_id;
 
                 //实例化具体API对应的request类,类名称和接口名称对应,当前调用接口名称：alipay.trade.wap.pay
@@ -171,7 +171,7 @@ namespace PaymentLib.ALiPay2
                     TotalAmount = totalamount,
                     OutTradeNo = outtradeno,
                     ProductCode = info.Product_code,
-                    TimeoutExpress = timeout_express2,
+                    TimeoutExpress = timeoutText,
                     StoreId = info.Store_id,
                 };
                 //实例化具体API对应的request类,类名称和接口名称对应,当前调用接口名称：alipay.trade.app.pay
@@ -197,19 +197,17 @@ namespace PaymentLib.ALiPay2
         public CallBackInfo Ali2_GetPost(HttpContext context)
         {
             CallBackInfo ret = new CallBackInfo();
-            Dictionary<String, String> dic = new Dictionary<string, string>();
 
             bool isGetReuqest = false;
             if (context.Request.RequestType.ToLower() == "get")
             {
                 isGetReuqest = true;
             }
-            dic = GetRequestNameValueCollection(context, isGetReuqest);
+            Dictionary<String, String> dic = GetRequestNameValueCollection(context, isGetReuqest);
 
 
             if (dic.Count > 0)
             {
-                string notifyId = isGetReuqest ? context.Request.QueryString["notify_id"] : context.Request.Form["notify_id"];
                 bool verifyResult = AlipaySignature.RSACheckV1(dic, baseinfo.PublicKey, baseinfo.Input_charset, baseinfo.Sign_type, true);
 
                 if (verifyResult)
@@ -219,9 +217,8 @@ namespace PaymentLib.ALiPay2
                     if (notify_type == "trade_status_sync")
                     {
                         DateTime resptime;
-                        resptime = new DateTime();
-                        string resptime1 = isGetReuqest ? context.Request.QueryString["notify_time"] : context.Request.Form["notify_time"];
-                        if (DateTime.TryParse(resptime1, out resptime))
+                        string notifyTime = isGetReuqest ? context.Request.QueryString["notify_time"] : context.Request.Form["notify_time"];
+                        if (DateTime.TryParse(notifyTime, out resptime))
                         {
                             ret.RespTime = resptime;
                         }
@@ -246,9 +243,8 @@ namespace PaymentLib.ALiPay2
                         var sn = (isGetReuqest ? context.Request.QueryString["success_num"] : context.Request.Form["success_num"]);
                         ret.Type = sn == "1" ? SuccessType.Success : SuccessType.Fail;
                         DateTime resptime;
-                        resptime = new DateTime();
-                        string resptime1 = isGetReuqest ? context.Request.QueryString["notify_time"] : context.Request.Form["notify_time"];
-                        if (DateTime.TryParse(resptime1, out resptime))
+                        string notifyTime = isGetReuqest ? context.Request.QueryString["notify_time"] : context.Request.Form["notify_time"];
+                        if (DateTime.TryParse(notifyTime, out resptime))
                         {
                             ret.RespTime = resptime;
                         }
@@ -393,9 +389,9 @@ namespace PaymentLib.ALiPay2
 
             try
             {
-                JObject esummaryReport = JsonConvert.DeserializeObject<JObject>(backstr);
+                JObject responseJson = JsonConvert.DeserializeObject<JObject>(backstr);
                 JToken responseRoot;
-                if (!esummaryReport.TryGetValue("alipay_trade_refund_response", out responseRoot) || responseRoot == null)
+                if (!responseJson.TryGetValue("alipay_trade_refund_response", out responseRoot) || responseRoot == null)
                 {
                     //错误响应返回
                     cbi.Type = SuccessType.Error;
@@ -500,9 +496,9 @@ namespace PaymentLib.ALiPay2
 
             try
             {
-                JObject esummaryReport = JsonConvert.DeserializeObject<JObject>(backstr);
+                JObject responseJson = JsonConvert.DeserializeObject<JObject>(backstr);
                 JToken responseRoot;
-                if (!esummaryReport.TryGetValue("alipay_trade_fastpay_refund_query_response", out responseRoot) || responseRoot == null)
+                if (!responseJson.TryGetValue("alipay_trade_fastpay_refund_query_response", out responseRoot) || responseRoot == null)
                 {
                     //错误响应返回
                     cbi.Type = SuccessType.Error;
@@ -574,8 +570,6 @@ namespace PaymentLib.ALiPay2
         /// <param name="rMsg">通知结果附言信息</param>
         public void NotifyAlipayProcessResult(bool successFlag, string rMsg)
         {
-            Dictionary<string, string> param = new Dictionary<string, string>();
-
             string resultText = successFlag ? "success" : "fail";
             HttpContext.Current.Response.Write(resultText);
         }
