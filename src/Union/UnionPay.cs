@@ -347,8 +347,7 @@ namespace PaymentLib.Union
         {
             baseinfo = info;
 
-             UPOPSrv.ConfigInf conf;
-            conf = new UPOPSrv.ConfigInf();
+             UPOPSrv.ConfigInf conf = new UPOPSrv.ConfigInf();
             StrDictSerializable predef = new StrDictSerializable();
             predef["version"] = baseinfo.Version;
             predef["charset"] = baseinfo.Charset;
@@ -579,7 +578,7 @@ namespace PaymentLib.Union
             UPOPSDK.SrvResponse resp1 = new SrvResponse(resp);
             CallBackInfo cb = new CallBackInfo();
 
-            System.Collections.Generic.Dictionary<string, string> data = resp1.Fields;
+            Dictionary<string, string> data = resp1.Fields;
             cb.Msg = data["respMsg"] ;
             cb.OrderAmount = Convert.ToInt32(data["orderAmount"]);
             cb.OrderCurrency = data["orderCurrency"] == "156" ? CurrencyType.RMB : CurrencyType.USD;

@@ -85,9 +85,7 @@ namespace PaymentLib.Union2015
 
             // What comes back is the form text built from FrontTransUrl and the signed fields, not
             // a bare URL.
-            string form = UnionPayLib.SDKUtil.CreateAutoSubmitForm(_baseInfo.FrontTransUrl, param, System.Text.Encoding.UTF8);
-
-            return form;
+            return UnionPayLib.SDKUtil.CreateAutoSubmitForm(_baseInfo.FrontTransUrl, param, System.Text.Encoding.UTF8);
         }
 
         /// <summary>
@@ -137,12 +135,12 @@ namespace PaymentLib.Union2015
 
                 // For example, origRespCode "00" gives Success, while any other code or a missing
                 // one gives Fail; the value is applied only if the signature check passes.
-                int success = origRespCode == "00" ? (int)SuccessType.Success : (int)SuccessType.Fail;
+                SuccessType success = origRespCode == "00" ? SuccessType.Success : SuccessType.Fail;
                
                 if (isValidate)
                 {
 
-                    call.Type =(SuccessType) success;
+                    call.Type = success;
                     // These indexers throw KeyNotFoundException if the reply lacks orderId, or, on
                     // success, lacks queryId, txnAmt or txnTime.
                     call.OrderNumber = respParam["orderId"];
@@ -213,15 +211,13 @@ namespace PaymentLib.Union2015
             param["txnAmt"] = info.TxnAmt.ToString();   //交易金额
             param["backUrl"] = this._baseInfo.BackUrl;   //后台通知地址
 
-            string rep = "";
-
             UnionPayLib.SDKUtil.Sign(param, _baseInfo.SignCertPath, _baseInfo.SignCertPwd, System.Text.Encoding.UTF8);
 
             UnionPayLib.HttpClient hc = new UnionPayLib.HttpClient(this._baseInfo.BackTransUrl);
 
             int status = hc.Send(param, Encoding.UTF8);
 
-            rep = hc.Result;
+            string rep = hc.Result;
 
             if (status == 200)
             {
@@ -233,13 +229,13 @@ namespace PaymentLib.Union2015
                     // Success or Fail.
                     string appCode = respParam["respCode"];
                     Boolean isValidate = UnionPayLib.SDKUtil.Validate(respParam, this._baseInfo.ValidateCertDir, Encoding.UTF8);
-                    int success = appCode == "00" ? (int)SuccessType.Success : (int)SuccessType.Fail;
+                    SuccessType success = appCode == "00" ? SuccessType.Success : SuccessType.Fail;
                     if (isValidate)
                     {
                         // With a valid signature every field is copied whatever respCode said, so
                         // a Fail result still carries orderId, queryId, txnAmt and txnTime, and a
                         // missing one throws.
-                        call.Type = (SuccessType)success;
+                        call.Type = success;
                         call.OrderNumber = respParam["orderId"];
                         call.Qid = respParam["queryId"];
                         call.OrderAmount = Convert.ToInt32(respParam["txnAmt"]);
