@@ -491,8 +491,7 @@ namespace PaymentLib.WTZPay
             UnionPayB2B.B2BUtil.Sign(data, this._baseInfo.SignCertPath, this._baseInfo.SignCertPwd, Encoding.UTF8);
 
             //创建自动提交的网页
-            string Html = UnionPayLib.SDKUtil.CreateAutoSubmitForm(_baseInfo.FrontTransUrl, data, Encoding.UTF8);
-            return Html;
+            return UnionPayLib.SDKUtil.CreateAutoSubmitForm(_baseInfo.FrontTransUrl, data, Encoding.UTF8);
         }
 
 

@@ -51,7 +51,7 @@ namespace PaymentLib.WTZPay
 
         public static string EncryptDatas(string dataString, string encryptCertPath, Encoding encoding)
         {
-            byte[] bytear = encryptedData(encoding.GetBytes(dataString), encryptCertPath) as Byte[];
+            byte[] bytear = encryptedData(encoding.GetBytes(dataString), encryptCertPath);
 
            
             return Convert.ToBase64String(bytear);
@@ -68,17 +68,10 @@ namespace PaymentLib.WTZPay
         /// <returns></returns>
         private static byte[] encryptedData(byte[] encData, string encryptCertPath)
         {
-            try
-            {
-                IBufferedCipher cipher = CipherUtilities.GetCipher("RSA/NONE/PKCS1Padding");
+            IBufferedCipher cipher = CipherUtilities.GetCipher("RSA/NONE/PKCS1Padding");
 
-                cipher.Init(true, new ParametersWithRandom(GetEncryptKey(encryptCertPath), new SecureRandom()));
-                return cipher.DoFinal(encData);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            cipher.Init(true, new ParametersWithRandom(GetEncryptKey(encryptCertPath), new SecureRandom()));
+            return cipher.DoFinal(encData);
         }
 
         public static AsymmetricKeyParameter GetEncryptKey(string encryptCertPath)
@@ -95,7 +88,7 @@ namespace PaymentLib.WTZPay
             try
             {
                   fs = new FileStream(encryptCertPath, FileMode.Open, FileAccess.Read);
-                  X509Certificate x509Cert = (X509Certificate)new X509CertificateParser().ReadCertificate(fs);
+                  X509Certificate x509Cert = new X509CertificateParser().ReadCertificate(fs);
                 Cert cert = new Cert();
                 cert.cert = x509Cert;
                 cert.certId = x509Cert.SerialNumber.ToString();
