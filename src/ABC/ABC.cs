@@ -38,7 +38,7 @@ namespace PaymentLib.ABC
         /// </summary>
         public string CurrencyCode { get { return _currencycode; } set { _currencycode = value; } }
         /// <summary>
-        /// 订单号最大长度30订单号最大长度30订单号最大长度30订单号最大长度30
+        /// 订单号最大长度30
         /// </summary>
         public string OrderNo { get { return _orderno; } set { _orderno = value; } }
         /// <summary>
